@@ -71,6 +71,13 @@ namespace OpenNETCF.Windows.Forms
 
 		// Kept only: WinForms draws the picker's border itself.
 		public BorderStyle BorderStyle { get; set; }
+
+		// The designer code sets the control's name as its text; a text that is no date is ignored.
+		public override string Text
+		{
+			get { return base.Text; }
+			set { DateTime date; if (DateTime.TryParse(value, out date)) base.Text = value; }
+		}
 	}
 
 	public class ColorDialog : System.Windows.Forms.ColorDialog

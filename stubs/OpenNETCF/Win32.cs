@@ -13,6 +13,13 @@ namespace OpenNETCF.Win32
 	{
 		public static readonly RegistryKey LocalMachine = new RegistryKey(Microsoft.Win32.Registry.LocalMachine);
 		public static readonly RegistryKey CurrentUser = new RegistryKey(Microsoft.Win32.Registry.CurrentUser);
+
+		// A Windows CE device's registry always holds the shell's own keys; a new file registry
+		// here starts empty, so the one the programs open without creating is made at first use.
+		static Registry()
+		{
+			Microsoft.Win32.Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion").Close();
+		}
 	}
 
 	public class RegistryKey

@@ -42,6 +42,13 @@ namespace Dordenex.Updater
             out long totalFreeBytes);
 		#endregion
 
+		public Downloader(Control parent, EventHandler downloadComplete, EventHandler progressNotify)
+		{
+			m_Parent = parent;
+			m_DownloadComplete = downloadComplete;
+			m_ProgressNotify = progressNotify;
+		}
+
 		#region Properties
 		/// <summary>
 		/// If an error occurs during the download, the err message is available in this property

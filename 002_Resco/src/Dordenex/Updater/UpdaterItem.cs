@@ -198,6 +198,18 @@ namespace Dordenex.Updater
 
 		};
 
+		/// <summary>
+		/// The MappingIndex columns under the names FormUpdaterList uses.
+		/// </summary>
+		public enum ColIndices
+		{
+			Name = (int)MappingIndex.Name, DisplayName = (int)MappingIndex.Text, Version = (int)MappingIndex.Version,
+			Enabled = (int)MappingIndex.Enabled, Link = (int)MappingIndex.DownloadLink, ProductInfoUrl = (int)MappingIndex.ProductInfoLink,
+			ProductChangeLogUrl = (int)MappingIndex.ChangeLogLink, InstallDir = (int)MappingIndex.InstallDir, Status = (int)MappingIndex.Status,
+			StatusText = (int)MappingIndex.StatusText, Priority = (int)MappingIndex.Priority, RegName = (int)MappingIndex.RegistryName,
+			IsBeta = (int)MappingIndex.IsBeta, Details = (int)MappingIndex.InfoImageIndex
+		};
+
 		#region Properties
 
 		public static string [] Mapping = new string [] { 
