@@ -18,7 +18,7 @@ namespace DayNotezPPC
 	/// filters, and a named event shared with the desktop sync process so that only one side opens
 	/// the file at a time.
 	/// </summary>
-	public class DayNotezDb
+	public partial class DayNotezDb
 	{
         private static string s_Key = "DATABASE-KEY-PLACEHOLDER-0";
         /// <summary>
@@ -106,7 +106,7 @@ namespace DayNotezPPC
 			}
 		}
 
-		public struct tabNameNotes
+		public partial struct tabNameNotes
 		{
 			public const string	TableName = "Notes";
 			public const string	FldId = "UniqueId";

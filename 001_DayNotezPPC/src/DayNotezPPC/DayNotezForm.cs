@@ -62,7 +62,7 @@ public class DayNotezForm : System.Windows.Forms.Form {
     s_ScaleY = DayNotezForm.GetDeviceCaps(hdc, (int) DayNotezForm.GetDeviceCapsEnum.LOGPIXELSY) / 96.0;
     DayNotezForm.ReleaseDC(System.IntPtr.Zero, hdc);
 
-    s_ResMan = null;
+    s_ResMan = new System.Resources.ResourceManager("DayNotezPPC.Strings", typeof(DayNotezForm).Assembly);
   }
 
   public DayNotezForm() {
@@ -402,22 +402,22 @@ public class DayNotezForm : System.Windows.Forms.Form {
   }
 
   System.IntPtr AllocateStringArray(string[] array) {
-    // The block starts with one 4-byte pointer per string, followed by the UTF-16 text of each
-    // string and room for a terminator. For {"Ab","C"} with 2-byte chars: 2*4 + 3*2 + 2*2 = 18
+    // The block starts with one pointer per string, followed by the UTF-16 text of each
+    // string and room for a terminator. For {"Ab","C"} with 4-byte pointers: 2*4 + 3*2 + 2*2 = 18
     // bytes.
-    int byteCount = 4 * array.Length;
+    int byteCount = System.IntPtr.Size * array.Length;
     for (int index = 0; index < array.Length; ++index) {
-      byteCount += (array[index].Length + 1) * System.Runtime.InteropServices.Marshal.SystemDefaultCharSize;
+      byteCount += (array[index].Length + 1) * 2;
     }
     System.IntPtr block = OpenNETCF.Runtime.InteropServices.MarshalEx.AllocHLocal(byteCount);
     // The first string begins right after the pointer table.
-    System.IntPtr stringPtr = new System.IntPtr(block.ToInt32() + 4 * array.Length);
+    System.IntPtr stringPtr = new System.IntPtr(block.ToInt64() + System.IntPtr.Size * array.Length);
     for (int i = 0; i < array.Length; i++) {
-      OpenNETCF.Runtime.InteropServices.MarshalEx.WriteIntPtr(block, i * 4, stringPtr);
+      OpenNETCF.Runtime.InteropServices.MarshalEx.WriteIntPtr(block, i * System.IntPtr.Size, stringPtr);
       byte[] bytes = System.Text.Encoding.Unicode.GetBytes(array[i]);
       OpenNETCF.Runtime.InteropServices.MarshalEx.WriteByteArray(stringPtr, 0, bytes);
       // Skips past the text plus one char for the terminator, matching the size counted above.
-      stringPtr = new System.IntPtr(stringPtr.ToInt32() + bytes.Length + System.Runtime.InteropServices.Marshal.SystemDefaultCharSize);
+      stringPtr = new System.IntPtr(stringPtr.ToInt64() + bytes.Length + 2);
     }
     return block;
   }

@@ -7,7 +7,7 @@ using System.Text;
 using System.Xml;
 using System.Windows.Forms;
 using OpenNETCF.Windows.Forms;
-using OpenNETCF.Windows.Forms.RichInk;
+using static OpenNETCF.Windows.Forms.RichInk;
 using OpenNETCF.Win32;
 using Day = OpenNETCF.Windows.Forms.Day;
 
@@ -122,6 +122,8 @@ namespace DayNotezPPC
             PrivateModeShow,
             PrivateModeHide,
             PrivateModeMask,
+            HidePrivateEntries = PrivateModeHide,
+            ShowPrivateEntries = PrivateModeShow,
         }
 
         public enum RoundByEnum

@@ -127,7 +127,7 @@ namespace DayNotezPPC
    };
 
 
-   public class ProductLicense {
+   public partial class ProductLicense {
 
       private const string m_ProductRegistry = @"SOFTWARE\";
       private const string m_RegistrationValueName = @"Registration";

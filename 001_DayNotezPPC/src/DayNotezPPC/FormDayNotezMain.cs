@@ -206,7 +206,7 @@ namespace DayNotezPPC
 			DateFilterTypeEnum m_DateFilterType = DateFilterTypeEnum.None;
 
 		protected FormEditNote	 m_EditNoteDlg				= null;
-		protected NotesSqlQueryBuilder m_NotesQueryBuilder	= null;
+		protected NotesSqlQueryBuilder m_NotesQueryBuilder	= new NotesSqlQueryBuilder();
 
 		ArrayList m_SeparatorList = new ArrayList();
 		/// <summary>
@@ -253,6 +253,9 @@ namespace DayNotezPPC
 		{
 			InitializeComponent();
 			m_WinMsgFilter = new WinMsgFilter();
+			OpenNETCF.Windows.Forms.ApplicationEx.AddMessageFilter(m_WinMsgFilter);
+			m_Timer = new System.Windows.Forms.Timer();
+			m_Timer.Tick += new EventHandler(OnTimerTick);
 			m_Assembly = Assembly.GetExecutingAssembly();
 			m_GfxPath = this.GetType().Namespace + ".Graphics.";
 		}
@@ -5362,8 +5365,8 @@ namespace DayNotezPPC
 		private bool m_bWasMainClosed = false;
 		Point m_ContextMenuMousePos = new Point();
 
-		TextEntryBox EntryBoxRegCode;
-		TextEntryBox EntryBoxPassword;
+		TextEntryBox EntryBoxRegCode = new TextEntryBox();
+		TextEntryBox EntryBoxPassword = new TextEntryBox();
 
 		enum PasswordTaskEnum {PswdStartup, PswdShowPrivate};
 		PasswordTaskEnum EntryBoxPasswordTask = PasswordTaskEnum.PswdStartup;

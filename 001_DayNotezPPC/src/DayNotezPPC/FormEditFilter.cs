@@ -9,7 +9,7 @@ namespace DayNotezPPC
     /// <summary>
     /// Summary description for FormEditFilter.
     /// </summary>
-    public class FormEditFilter : FormEditHelper
+    public partial class FormEditFilter : FormEditHelper
     {
         private Label label1;
 		private TextBox tboxMatchText;

@@ -10,7 +10,7 @@ namespace DayNotezPPC
 	using System.Data.SqlServerCe;
 	using OpenNETCF.WindowsCE.Forms;
 
-	public class FormListMgr : DayNotezForm
+	public partial class FormListMgr : DayNotezForm
 	{
 		public static int CategoryIdUnfiled = 0;
 		public static int CategoryIdEditCategories = -2;

@@ -2,7 +2,7 @@ using System;
 using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
-using OpenNETCF.Windows.Forms.RichInk;
+using static OpenNETCF.Windows.Forms.RichInk;
 
 namespace DayNotezPPC
 {

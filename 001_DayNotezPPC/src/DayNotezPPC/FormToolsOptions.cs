@@ -6,6 +6,7 @@ using System.Data.SqlServerCe;
 using System.Windows.Forms;
 using System.Xml;
 using OpenNETCF.Windows.Forms;
+using Day = OpenNETCF.Windows.Forms.Day;
 
 using Resco.Controls;
 
