@@ -159,6 +159,12 @@ namespace OpenNETCF.Windows.Forms
 
 			public bool PreFilterMessage(ref Message m)
 			{
+				// Mono's toolkit posts its own messages at WM_USER+1 (mouse enter) and WM_USER+3
+				// (async calls); on the device these numbers are the programs' own, so they stay here.
+				if (m.Msg == 0x401 || m.Msg == 0x403)
+				{
+					return false;
+				}
 				Microsoft.WindowsCE.Forms.Message ceMsg = Microsoft.WindowsCE.Forms.Message.Create(m.HWnd, m.Msg, m.WParam, m.LParam);
 				bool filtered = m_Filter.PreFilterMessage(ref ceMsg);
 				m.Result = ceMsg.Result;
