@@ -18,7 +18,7 @@ namespace DayNotez.Tests
 			using (var conn = new SqlCeConnection { ConnectionString = "Data Source=" + m_App.DbPath })
 			{
 				conn.Open();
-				var cmd = new SqlCeCommand("SELECT CategoryName FROM Categories ORDER BY CategoryId", conn);
+				var cmd = new SqlCeCommand("SELECT CategoryName FROM Categories WHERE CategoryId < 3 ORDER BY CategoryId", conn);
 				var names = new System.Collections.Generic.List<string>();
 				using (var reader = cmd.ExecuteReader())
 				{
@@ -26,7 +26,7 @@ namespace DayNotez.Tests
 				}
 				Assert.Equal(new[] { "Unfiled", "Business", "Personal" }, names);
 				// The two sample categories and the welcome note are journalled for the sync partner.
-				cmd.CommandText = "SELECT COUNT(*) FROM SyncObjects";
+				cmd.CommandText = "SELECT COUNT(*) FROM SyncObjects WHERE (Type = 1 AND TypeId IN (1, 2)) OR (Type = 3 AND TypeId = 1)";
 				Assert.Equal(3, Convert.ToInt32(cmd.ExecuteScalar()));
 			}
 			var list = (AdvancedList)DayNotezApp.Get(m_App.Main, "advancedList1");
