@@ -603,6 +603,8 @@ namespace DayNotezPPC
 			StatusLog.LogElapsedTime("InitializeComponent: Main form initialization.");
 			this.Menu = this.mainMenu1;
 			this.Text = NAT_NOTEZ_PROD_REG_KEY;
+			// The list takes the focus when tapped; its keys (Del, Enter, Ctrl+N, arrows) are the form's.
+			this.KeyPreview = true;
 			this.KeyDown += new System.Windows.Forms.KeyEventHandler(this.DayNotezMain_KeyDown);
 			this.Resize += new System.EventHandler(this.DayNotezMain_Resize);
 			this.Load += new System.EventHandler(this.DayNotezMain_Load);

@@ -908,6 +908,8 @@ namespace DayNotezPPC
 			this.panelHeader.BackColor = System.Drawing.SystemColors.Control;
 			this.panelHeader.Size = new System.Drawing.Size(240, 22);
 			this.panelHeader.MouseUp += new System.Windows.Forms.MouseEventHandler(this.panelHeader_MouseUp);
+			// On the device a label lets taps through to the header beneath it.
+			this.labelNoteDate.MouseUp += new System.Windows.Forms.MouseEventHandler(this.panelHeader_MouseUp);
 			// 
 			// panelToolbar
 			// 
