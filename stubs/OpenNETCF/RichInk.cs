@@ -1,6 +1,6 @@
 // Stand-in for OpenNETCF's RichInk control (OpenNETCF.Windows.Forms.RichInk), the Pocket PC
 // rich-ink note editor, built on the WinForms RichTextBox. Text, selection, RTF in and out,
-// character and paragraph format, undo, clipboard, word wrap and zoom do the real work.
+// character and paragraph format, undo, clipboard (the device's one in stubs/coredll, as ClipboardEx uses), word wrap and zoom do the real work.
 // The ink part (writing and drawing views, pen format, handwriting recognition, the voice bar
 // and recording) needs a pen and a microphone this machine lacks: it is a plain stand-in that
 // keeps what the callers set and reads it back.
@@ -176,6 +176,44 @@ namespace OpenNETCF.Windows.Forms
 					SetSelectedRtf(value as string ?? FromBytes((byte[])value));
 			}
 		}
+
+		#region Clipboard: the device's one (stubs/coredll), which ClipboardEx also uses
+
+		[System.Runtime.InteropServices.DllImport("coredll")] private static extern bool OpenClipboard(IntPtr hWnd);
+		[System.Runtime.InteropServices.DllImport("coredll")] private static extern bool CloseClipboard();
+		[System.Runtime.InteropServices.DllImport("coredll")] private static extern bool EmptyClipboard();
+		[System.Runtime.InteropServices.DllImport("coredll")] private static extern IntPtr SetClipboardData(uint format, IntPtr mem);
+		[System.Runtime.InteropServices.DllImport("coredll")] private static extern IntPtr GetClipboardData(uint format);
+		private const uint CF_UNICODETEXT = 13;
+
+		public new void Copy()
+		{
+			if (SelectionLength > 0 && OpenClipboard(IntPtr.Zero))
+			{
+				EmptyClipboard();
+				SetClipboardData(CF_UNICODETEXT, System.Runtime.InteropServices.Marshal.StringToHGlobalUni(base.SelectedText));
+				CloseClipboard();
+			}
+		}
+
+		public new void Cut()
+		{
+			Copy();
+			base.SelectedText = string.Empty;
+		}
+
+		public new void Paste()
+		{
+			if (OpenClipboard(IntPtr.Zero))
+			{
+				IntPtr text = GetClipboardData(CF_UNICODETEXT);
+				if (text != IntPtr.Zero)
+					base.SelectedText = System.Runtime.InteropServices.Marshal.PtrToStringUni(text);
+				CloseClipboard();
+			}
+		}
+
+		#endregion
 
 		public new string Text
 		{

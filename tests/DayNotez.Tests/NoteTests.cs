@@ -3,6 +3,7 @@ using System.Data.SqlServerCe;
 using System.Windows.Forms;
 using DayNotezPPC;
 using OpenNETCF.Windows.Forms;
+using DateTimePicker = OpenNETCF.Windows.Forms.DateTimePicker;
 using Resco.Controls;
 using Xunit;
 using static DayNotez.Tests.DayNotezApp;
@@ -148,6 +149,203 @@ namespace DayNotez.Tests
 			foreach (Row r in List.DataRows) if (r["UniqueId"] is int && (int)r["UniqueId"] == id) count++;
 			Assert.Equal(1, count);
 			Assert.StartsWith("Edited ", (string)RowOf(id)["NoteText"]);
+		}
+
+		[Fact]
+		public void TappingAnotherCellOfTheSelectedNoteOpensItsDetailsOnly()
+		{
+			int id = NewNote("Details only " + Guid.NewGuid().ToString("N"));
+			Row row = RowOf(id);
+			InEditor(() => Call(m_App.Main, "advancedList1_CellClick", List, new CellEventArgs(row, null, List.DataRows.IndexOf(row), 2, 0)), f =>
+			{
+				Assert.True(((Control)Get(f, "panelDetails")).Visible);
+				Assert.False(Ink(f).Visible);
+				f.Close();
+			});
+		}
+
+		[Fact]
+		public void DelKeyDeletesTheSelectedNoteOnlyWhenConfirmed()
+		{
+			int id = NewNote("Delete me " + Guid.NewGuid().ToString("N"));
+			List.SelectedRow = RowOf(id);
+			var del = new KeyEventArgs(Keys.Delete);
+			Answer(DialogResult.Cancel, () => Call(m_App.Main, "DayNotezMain_KeyDown", m_App.Main, del));
+			Assert.NotNull(RowOf(id));
+			var texts = Answer(DialogResult.OK, () => Call(m_App.Main, "DayNotezMain_KeyDown", m_App.Main, del));
+			Assert.Contains("Delete the selected note?", texts[0]);
+			Assert.Null(RowOf(id));
+			Assert.Null(Scalar("SELECT UniqueId FROM Notes WHERE UniqueId=@p0", id));
+			Assert.Equal(true, Scalar("SELECT Deleted FROM SyncObjects WHERE Type=3 AND TypeId=@p0", id));
+			List.SelectedRow = null;
+			texts = Answer(DialogResult.OK, () => Call(m_App.Main, "mitemNoteDelete_Click", null, EventArgs.Empty));
+			Assert.Contains(DayNotezForm.DnzGetString("ErrNoSelectNote"), texts[0]);
+		}
+
+		void TapForContextMenu(Row row)
+		{
+			int ix = List.DataRows.IndexOf(row);
+			List.EnsureVisible(ix, true);
+			Pump();
+			var pt = new System.Drawing.Point(5, (int)Call(List, "GetRowOffset", ix) + 2);
+			m_App.Main.GetType().GetField("m_ContextMenuMousePos", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(m_App.Main, pt);
+			Assert.Same(row, List.GetCellAtPoint(pt).DataRow);
+		}
+
+		[Fact]
+		public void ContextMenuCopyPutsTheNoteOnTheClipboardAndTheEditorPastesIt()
+		{
+			string text = "Copy me " + Guid.NewGuid().ToString("N");
+			TapForContextMenu(RowOf(NewNote(text)));
+			Call(m_App.Main, "mitemCMAdvancedListCopy_Click", null, EventArgs.Empty);
+			Assert.StartsWith(text, ClipboardEx.GetClipboardText());
+			Assert.NotNull(ClipboardEx.GetClipboardAsByteArray(ClipboardEx.GetClipboardFormat("Rich Ink Clipboard Format")));
+			InEditor(() => Call(m_App.Main, "mitemNew_Click", null, EventArgs.Empty), f =>
+			{
+				Call(f, "mitemEditPaste_Click", null, EventArgs.Empty);
+				Ink(f).Format = RichInk.RichInkFormat.UText;
+				Assert.Contains(text, Ink(f).Text);
+				Ink(f).Modified = false;
+				f.Close();
+			});
+		}
+
+		[Fact]
+		public void ContextMenuNewTakesTheTappedDaysDateAndEditAndDeleteTakeTheTappedNote()
+		{
+			string text = "Context " + Guid.NewGuid().ToString("N");
+			int id = NewNote(text);
+			var day = DateTime.Today.AddDays(-3);
+			Scalar("UPDATE Notes SET NoteDate=@p0 WHERE UniqueId=@p1", day.AddHours(9), id);
+			List.DataRows.Remove(RowOf(id));
+			Call(m_App.Main, "DisplayNote", new System.Collections.ArrayList { id }, new System.Collections.ArrayList { day }, false);
+			TapForContextMenu(RowOf(id));
+			InEditor(() => Call(m_App.Main, "mitemCMAdvancedListNew_Click", null, EventArgs.Empty), f =>
+			{
+				Assert.Equal(day, ((DateTimePicker)Get(f, "dtpickNoteDate")).Value.Date);
+				Type(f, "Same day " + text);
+				Key(f, Keys.Return | Keys.Control);
+			});
+			Assert.Equal(day, ((DateTime)Scalar("SELECT NoteDate FROM Notes WHERE UniqueId=@p0", NoteId("Same day " + text))).Date);
+			TapForContextMenu(RowOf(id));
+			InEditor(() => Call(m_App.Main, "mitemCMAdvancedListEdit_Click", null, EventArgs.Empty), f =>
+			{
+				Assert.Equal(id, f.Id);
+				f.Close();
+			});
+			TapForContextMenu(RowOf(id));
+			Answer(DialogResult.OK, () => Call(m_App.Main, "mitemCMAdvancedListDelete_Click", null, EventArgs.Empty));
+			Assert.Null(RowOf(id));
+		}
+
+		[Fact]
+		public void DetailsAreSavedWithTheNoteAndShownInItsRow()
+		{
+			string text = "Details " + Guid.NewGuid().ToString("N");
+			InEditor(() => Call(m_App.Main, "mitemNew_Click", null, EventArgs.Empty), f =>
+			{
+				Type(f, text);
+				((ComboBox)Get(f, "comboCategory")).SelectedValue = 1;
+				var keyword = (TextBox)Get(f, "tboxKeyword");
+				keyword.Text = "kw" + text.Substring(8, 6);
+				keyword.Modified = true;
+				((CheckBox)Get(f, "chkPrivate")).Checked = true;
+				((CheckBox)Get(f, "chkFollowup")).Checked = true;
+				((DateTimePicker)Get(f, "dtpickNoteDate")).Value = DateTime.Today.AddDays(-1);
+				Key(f, Keys.Return | Keys.Control);
+			});
+			int id = NoteId(text);
+			Assert.Equal("kw" + text.Substring(8, 6), Scalar("SELECT Keyword FROM Notes WHERE UniqueId=@p0", id));
+			Assert.Equal(1, Convert.ToInt32(Scalar("SELECT Category FROM Notes WHERE UniqueId=@p0", id)));
+			Assert.Equal(true, Scalar("SELECT Private FROM Notes WHERE UniqueId=@p0", id));
+			Assert.Equal(true, Scalar("SELECT Followup FROM Notes WHERE UniqueId=@p0", id));
+			Assert.Equal(DateTime.Today.AddDays(-1), ((DateTime)Scalar("SELECT NoteDate FROM Notes WHERE UniqueId=@p0", id)).Date);
+			Row row = RowOf(id);
+			Assert.Equal(6, row["ImageFollowup"]);
+			Assert.Equal(7, row["ImagePrivate"]);
+			Assert.Equal("Business", row["CategoryName"]);
+			// Reopened, the editor shows them again.
+			InEditor(() => Call(m_App.Main, "EditNote", row, true), f =>
+			{
+				Assert.Equal("kw" + text.Substring(8, 6), ((TextBox)Get(f, "tboxKeyword")).Text);
+				Assert.True(((CheckBox)Get(f, "chkFollowup")).Checked);
+				f.Close();
+			});
+		}
+
+		[Fact]
+		public void ANewNoteHiddenByTheCategoryFilterIsReported()
+		{
+			var combo = (ComboBox)Get(m_App.Main, "comboCategory");
+			combo.SelectedValue = 1;
+			try
+			{
+				string text = "Hidden " + Guid.NewGuid().ToString("N");
+				var texts = Answer(DialogResult.OK, () => NewNote(text));
+				Assert.Contains(DayNotezForm.DnzGetString("NoteAddedNotDisplayed"), texts[0]);
+				Assert.Null(RowOf(NoteId(text)));
+			}
+			finally
+			{
+				combo.SelectedValue = FormListMgr.CategoryIdAllCategories;
+			}
+		}
+
+		int MakeTemplate(string name, string body)
+		{
+			var t = new FormEditNote();
+			Call(t, "Initialize");
+			t.NewTemplate(name);
+			Type(t, body);
+			var keyword = (TextBox)Get(t, "tboxKeyword");
+			keyword.Text = name;
+			keyword.Modified = true;
+			((CheckBox)Get(t, "chkPrivate")).Checked = true;
+			Call(t, "SaveTemplate");
+			int id = (int)Get(t, "m_NoteId");
+			t.Dispose();
+			object db = Get(m_App.Main, "m_Db");
+			Call(db, "ReloadDataTables");
+			Call(db, "Close");
+			return id;
+		}
+
+		[Fact]
+		public void TheDefaultTemplateFillsANewNoteAndAChosenTemplateIsInsertedIntoATouchedOne()
+		{
+			string name = "T" + Guid.NewGuid().ToString("N").Substring(0, 8);
+			int tid = MakeTemplate(name, "Template body " + name);
+			DayNotezOptions.Options.NewNoteTemplateId = tid;
+			try
+			{
+				InEditor(() => Call(m_App.Main, "mitemNew_Click", null, EventArgs.Empty), f =>
+				{
+					Assert.Equal(name, ((TextBox)Get(f, "tboxKeyword")).Text);
+					Assert.True(((CheckBox)Get(f, "chkPrivate")).Checked);
+					Type(f, "Typed ");
+					Key(f, Keys.Return | Keys.Control);
+				});
+			}
+			finally
+			{
+				DayNotezOptions.Options.NewNoteTemplateId = FormListMgr.TemplateIdNoneSelected;
+			}
+			int id = NoteId("Typed Template body " + name);
+			Assert.True(id > 0);
+			Assert.Equal(name, Scalar("SELECT Keyword FROM Notes WHERE UniqueId=@p0", id));
+			Assert.Equal(true, Scalar("SELECT Private FROM Notes WHERE UniqueId=@p0", id));
+
+			InEditor(() => Call(m_App.Main, "mitemNew_Click", null, EventArgs.Empty), f =>
+			{
+				Type(f, "Own text " + name + " ");
+				foreach (MenuItem item in ((MenuItem)Get(f, "mitemToolsTemplates")).MenuItems)
+				{
+					if (item.Text == name) item.PerformClick();
+				}
+				Assert.Equal("", ((TextBox)Get(f, "tboxKeyword")).Text);
+				Key(f, Keys.Return | Keys.Control);
+			});
+			Assert.True(NoteId("Own text " + name + " Template body " + name) > 0);
 		}
 	}
 }
