@@ -105,7 +105,7 @@ namespace DayNotez.Tests
 		}
 
 		[Fact]
-		public void CtrlSSavesOnceAndClosingSavesTheLaterEditIntoTheSameNote()
+		public void CtrlSAutosaveAndClosingSaveIntoTheSameNote()
 		{
 			string text = "Saved twice " + Guid.NewGuid().ToString("N");
 			InEditor(() => Call(m_App.Main, "DayNotezMain_KeyDown", m_App.Main, new KeyEventArgs(Keys.N | Keys.Control)), f =>
@@ -114,11 +114,14 @@ namespace DayNotez.Tests
 				Key(f, Keys.S | Keys.Control);
 				Assert.True(NoteId(text) > 0);
 				Type(f, " more");
+				Call(f, "OnTimerTickAutoSave", null, EventArgs.Empty);
+				Assert.StartsWith(text + " more", (string)Scalar("SELECT NoteText FROM Notes WHERE NoteText LIKE @p0", text + "%"));
+				Type(f, " last");
 				f.Close();
 			});
 			int id = NoteId(text);
 			Assert.Equal(1, Convert.ToInt32(Scalar("SELECT COUNT(*) FROM Notes WHERE NoteText LIKE @p0", text + "%")));
-			Assert.StartsWith(text + " more", (string)Scalar("SELECT NoteText FROM Notes WHERE UniqueId=@p0", id));
+			Assert.StartsWith(text + " more last", (string)Scalar("SELECT NoteText FROM Notes WHERE UniqueId=@p0", id));
 			Assert.NotNull(RowOf(id));
 		}
 
