@@ -117,6 +117,8 @@ namespace DayNotezPPC
 			this.panelHotLinks.Bounds = new System.Drawing.Rectangle( 0, 130, 224, 48 );
 			this.panelHotLinks.MouseUp +=
 				new System.Windows.Forms.MouseEventHandler( this.panelHotLinks_MouseUp );
+			this.labelDordenexWebSite.MouseUp += new System.Windows.Forms.MouseEventHandler( this.labelHotLink_MouseUp );
+			this.labelSupportEmail.MouseUp += new System.Windows.Forms.MouseEventHandler( this.labelHotLink_MouseUp );
 			this.panelMain.Bounds = new System.Drawing.Rectangle( 8, 0, 224, 255 );
 			this.labelCFVersion.Bounds = new System.Drawing.Rectangle( 0, 232, 224, 20 );
 			this.labelCFVersion.TextAlign = System.Drawing.ContentAlignment.TopCenter;
@@ -154,6 +156,14 @@ namespace DayNotezPPC
 				CreateProcess( "iexplore", "MailTo:" + labelSupportEmail.Text, IntPtr.Zero, IntPtr.Zero, false,
 					0, IntPtr.Zero, IntPtr.Zero, IntPtr.Zero, IntPtr.Zero );
 			}
+		}
+
+		// A device label passes taps on to its parent panel; a WinForms label keeps them, so they
+		// are handed on in the panel's coordinates.
+		private void labelHotLink_MouseUp(object sender, System.Windows.Forms.MouseEventArgs e)
+		{
+			Control label = (Control) sender;
+			panelHotLinks_MouseUp( panelHotLinks, new MouseEventArgs( e.Button, e.Clicks, e.X + label.Left, e.Y + label.Top, e.Delta ) );
 		}
 
 		private void FormSplashScreen_Resize(object sender, System.EventArgs e)

@@ -62,6 +62,7 @@ namespace DayNotezPPC
 			this.labelFooter.Bounds = new Rectangle(8, 140, 224, 56);
 			this.labelFooterHotLink.Font = new Font("Tahoma", 8.25F, FontStyle.Italic);
 			this.labelFooterHotLink.ForeColor = Color.Blue;
+			this.labelFooterHotLink.UseMnemonic = false;
 			this.labelFooterHotLink.Bounds = new Rectangle(8, 198, 224, 56);
 			this.labelFooterHotLink.Click += new EventHandler(this.labelFooterHotLink_Click);
 
