@@ -397,6 +397,7 @@ namespace Dordenex.Updater
 
 					m_LastErr = "Dropped Connection";
 					ThreadCleanup();
+					NotifyDownloadComplete();
 				}
 				else
 				{

@@ -1556,7 +1556,8 @@ namespace Dordenex.Updater
 					if (null != objEnabled && null != objStatus && objEnabled is CheckBoxCell.CheckState)
 					{
 						if ((CheckBoxCell.CheckState)objEnabled == CheckBoxCell.CheckState.Checked ||
-							(CheckBoxCell.CheckState)objEnabled == CheckBoxCell.CheckState.CheckMarkOnly)
+							(CheckBoxCell.CheckState)objEnabled == CheckBoxCell.CheckState.CheckMarkOnly ||
+							(CheckBoxCell.CheckState)objEnabled == CheckBoxCell.CheckState.XMarkOnlyBlue)
 						{
 							if (objStatus is UpdaterItem.StatusEnum)
 							{

@@ -21,10 +21,9 @@ namespace Dordenex.Updater
 		private static bool			s_PerformanceEnabled	= false;
 		
 		/// <summary>
-		/// CodeBase of the running assembly; the log sits beside the program unless s_LogDirPath is
-		/// set first.
+		/// Folder of the running program; the log sits beside it unless s_LogDirPath is set first.
 		/// </summary>
-		private static string		s_ProgramDir			= Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase);
+		private static string		s_ProgramDir			= Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetModules()[0].FullyQualifiedName);
 		private static string		s_LogFileName			= "Updater.txt";
 		private static string		s_LogDirPath			= string.Empty;
 		private static string		s_LogFullName			= string.Empty;
