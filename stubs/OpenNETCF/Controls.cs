@@ -44,11 +44,16 @@ namespace OpenNETCF.Windows.Forms
 			set { base.FirstDayOfWeek = (System.Windows.Forms.Day)value; }
 		}
 
+		private DateTime m_LastStart;
+
+		// Mono's calendar reports every SetDate, also of the date it already shows; the device's
+		// reports a changed date only (else SetDate in a DateChanged handler never ends).
 		protected override void OnDateChanged(System.Windows.Forms.DateRangeEventArgs drevent)
 		{
 			base.OnDateChanged(drevent);
-			if (DateChanged != null)
+			if (DateChanged != null && drevent.Start != m_LastStart)
 			{
+				m_LastStart = drevent.Start;
 				DateChanged(this, new DateRangeEventArgs(drevent.Start));
 			}
 		}

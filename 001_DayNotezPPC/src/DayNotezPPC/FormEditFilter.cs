@@ -408,8 +408,9 @@ namespace DayNotezPPC
 
             if (m_CurrencyManager != null)
             {
-                // EndCurrentEdit pushes pending control values into the row first; EndEdit then
-                // commits the row itself.
+                // The controls' values are written into the row first (Mono's EndCurrentEdit does
+                // not pull them); EndEdit then commits the row itself.
+                foreach (Control c in Controls) foreach (Binding b in c.DataBindings) b.WriteValue();
                 m_CurrencyManager.EndCurrentEdit();	 
             }           
             m_drvRow.EndEdit();
