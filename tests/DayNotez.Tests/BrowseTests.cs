@@ -36,6 +36,15 @@ namespace DayNotez.Tests
 			Menu("mitemViewFiltersByTimeShowAll");
 			Menu("mitemViewExpandAll");
 			Combo.SelectedValue = FormListMgr.CategoryIdAllCategories;
+			SqlCeCommand cmd = Db.Command("DELETE FROM Notes WHERE Category = ?");
+			AddParams(cmd, m_Category);
+			cmd.ExecuteNonQuery();
+			Db.DtabCategories.Rows.Find(m_Category).Delete();
+			Db.UpdateCategories();
+			foreach (DataRow row in Db.DtabFilters.Select("Name = 'F" + m_Category + "'")) row.Delete();
+			Db.UpdateFilters();
+			Db.Close();
+			Call("UpdateFilterMenus");
 		}
 
 		DayNotezDb Db { get { return (DayNotezDb)DayNotezApp.Get(m_Main, "m_Db"); } }
@@ -272,7 +281,6 @@ namespace DayNotez.Tests
 			Assert.Equal(4, Texts().Count);
 			Menu("mitemViewFiltersByTimeYear");
 			Assert.Equal(4, Texts().Count);
-			Assert.Equal((int)2 /* Year? */, 2);
 			Menu("mitemViewFiltersByTimeShowAll");
 			Assert.Equal(4, Texts().Count);
 		}
@@ -352,18 +360,19 @@ namespace DayNotez.Tests
 			AddThreeNotes();
 			Menu("mitemViewCollapseAll");
 			Action<Form> find(string text) => f => { Set(f, "tboxFindText", text); Tap(f, "cmdOk_Click"); };
-			List.ActiveRowIndex = 1;
-			Modal(() => Menu("mitemToolsFind"), find("TWO"));
+			List.ActiveRowIndex = 1;	// 13 May, collapsed
+			Assert.Empty(Modal(() => Menu("mitemToolsFind"), find("O")));
 			Assert.Equal("beta two", List.SelectedRow["NoteText"]);
-			Key(Keys.F3);	// wraps round to the same note
-			Assert.Equal("beta two", List.SelectedRow["NoteText"]);
-			Modal(() => Key(Keys.F), find("o"));
-			var texts = Modal(() => Menu("mitemToolsFindNext"));
-			Assert.Empty(texts);
-			var texts2 = Modal(() => Menu("mitemToolsFind"), find("nowhere"));
-			Assert.Contains(texts2, t => t != null && t.Length > 0);
-			var empty = Modal(() => Menu("mitemToolsFind"), f => { Set(f, "tboxFindText", ""); Tap(f, "cmdOk_Click"); Tap(f, "cmdCancel_Click"); });
-			Assert.NotEmpty(empty);
+			// Upward to older notes, then round from the end of the list into the closed 14 May.
+			Assert.Empty(Modal(() => Key(Keys.F3)));
+			Assert.Equal("alpha one", List.SelectedRow["NoteText"]);
+			Assert.Contains(DayNotezForm.DnzGetString("FindStringNotFound"), Modal(() => Menu("mitemToolsFindNext")));
+			var empty = new List<string>();
+			Modal(() => Key(Keys.F | Keys.Control), f => { Set(f, "tboxFindText", ""); empty = DayNotezApp.Answer(DialogResult.OK, () => Tap(f, "cmdOk_Click")); Tap(f, "cmdCancel_Click"); });
+			Assert.Contains(empty, t => t.Contains(DayNotezForm.DnzGetString("ErrEmptyFindString")));
+			Assert.Contains(DayNotezForm.DnzGetString("FindStringNotFound"), Modal(() => Menu("mitemToolsFind"), find("nowhere")));
+			Assert.Equal(3, List.DataRows.Count);	// the days opened by the search are closed again
 		}
+
 	}
 }
