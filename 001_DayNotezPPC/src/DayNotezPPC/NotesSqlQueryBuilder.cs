@@ -110,14 +110,14 @@ namespace DayNotezPPC
 			m_ItemSeparator = " AND ";
 			if(m_HasBeginDateFilter == true)
 			{
-			string dateStart = m_BeginDateFilter.ToString("yyyy-MM-dd HH:mm:ss");
+			string dateStart = m_BeginDateFilter.ToString("yyyy-MM-dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
 			// The begin bound is inclusive and the end bound below is exclusive. Dates are
 			// compared as text in yyyy-MM-dd HH:mm:ss form, so a time of 9:05 AM becomes 09:05:00.
 			this.AddItem("((Notes.NoteDate) >= '" + dateStart + "')");
 			}
 			if(m_HasEndDateFilter == true)
 			{
-			string dateEnd = m_EndDateFilter.ToString("yyyy-MM-dd HH:mm:ss");
+			string dateEnd = m_EndDateFilter.ToString("yyyy-MM-dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
 			this.AddItem("((Notes.NoteDate) < '" + dateEnd + "')");
 			}
 			// An empty CategoryFilter is dropped by AddItem.
