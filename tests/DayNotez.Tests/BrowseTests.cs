@@ -331,7 +331,29 @@ namespace DayNotez.Tests
 			Assert.Equal(3, Texts().Count);
 		}
 
-		FormEditFilter EditFilter { get { return FormEditFilter.Form; } }
+		[Fact]
+		public void ManageFiltersNewUseAndAnExistingName()
+		{
+			AddThreeNotes();
+			string name = "F" + m_Category;
+			var warnings = new List<string>();
+			Modal(() => Menu("mitemViewFiltersManage"), mgr =>
+			{
+				Tap(mgr, "mitem2_Click");	// New
+				Set(mgr, "tboxName", name);
+				Modal(() => Tap(mgr, "cmdAdd_Click"), edit => { Set(edit, "tboxKeyword", "kw1"); edit.DialogResult = DialogResult.OK; });
+				Tap(mgr, "mitem2_Click");
+				Set(mgr, "tboxName", name);
+				warnings = DayNotezApp.Answer(DialogResult.OK, () => Tap(mgr, "cmdAdd_Click"));
+				Tap(mgr, "mitemCancel_Click");
+				var names = (ListBox)DayNotezApp.Get(mgr, "lboxNameList");
+				names.SelectedIndex = names.FindStringExact(name);
+				Tap(mgr, "mitem1_Click");	// Use
+			});
+			Assert.Contains(warnings, t => t.Contains(DayNotezForm.DnzGetString("FilterExist")));
+			Assert.Equal(new[] { "alpha one" }, Texts());
+			Assert.Equal(name, List.FooterRow[0]);
+		}
 
 		[Fact]
 		public void QuickFilterTextKeywordContactFollowupAndPrivate()
