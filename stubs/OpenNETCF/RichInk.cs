@@ -7,6 +7,7 @@
 // Paragraph format (alignment, bullet, indents, in tenths of an inch) is kept per paragraph by
 // this class, because Mono's RichTextBox keeps only the alignment; it is written into and read
 // back from the RTF. PocketWordInk data is the RTF plus the view, so it gives the same note back.
+// The selection's RTF (and so the clipboard's) is written by this class too.
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -128,7 +129,7 @@ namespace OpenNETCF.Windows.Forms
 		/// <summary>Applies the settings once the control has its parent (or stands alone as a converter).</summary>
 		public void Initialize()
 		{
-			WordWrap = m_WrapMode != RichInkWrapMode.None;
+			WordWrap = m_WrapMode == RichInkWrapMode.WrapToWindow;
 			ZoomFactor = (int)m_Zoom / 100f;
 			ResetParas();
 		}
@@ -144,7 +145,7 @@ namespace OpenNETCF.Windows.Forms
 			{
 				if (Format == RichInkFormat.UText)
 					return Encoding.Unicode.GetBytes(base.Text);
-				return ToBytes(BuildRtf(Format == RichInkFormat.PocketWordInk));
+				return ToBytes(BuildRtf(Format == RichInkFormat.PocketWordInk, 0, TextLength));
 			}
 			set
 			{
@@ -179,7 +180,7 @@ namespace OpenNETCF.Windows.Forms
 
 		public new string Text
 		{
-			get { return Format == RichInkFormat.UText ? base.Text : BuildRtf(Format == RichInkFormat.PocketWordInk); }
+			get { return Format == RichInkFormat.UText ? base.Text : BuildRtf(Format == RichInkFormat.PocketWordInk, 0, TextLength); }
 			set
 			{
 				if (Format == RichInkFormat.UText)
@@ -204,6 +205,52 @@ namespace OpenNETCF.Windows.Forms
 				else
 					SetSelectedRtf(value);
 			}
+		}
+
+		public new string SelectedRtf
+		{
+			get { return BuildRtf(false, SelectionStart, SelectionStart + SelLength); }
+			set { SetSelectedRtf(value); }
+		}
+
+		/// <summary>The clipboard takes the selection as RTF written here and as text.</summary>
+		public new void Copy()
+		{
+			DataObject data = new DataObject(DataFormats.Rtf, SelectedRtf);
+			data.SetData(DataFormats.UnicodeText, base.SelectedText);
+			Clipboard.SetDataObject(data, true);
+		}
+
+		public new void Cut()
+		{
+			Copy();
+			base.SelectedText = "";
+		}
+
+		public new void Paste()
+		{
+			IDataObject data = Clipboard.GetDataObject();
+			if (data != null && data.GetDataPresent(DataFormats.Rtf))
+			{
+				// The caret goes after the pasted text.
+				int start = SelectionStart, rest = TextLength - SelLength;
+				SetSelectedRtf((string)data.GetData(DataFormats.Rtf));
+				Select(start + TextLength - rest, 0);
+			}
+			else
+				base.Paste();
+		}
+
+		// The keyboard's cut, copy and paste go the same way.
+		protected override bool ProcessCmdKey(ref Message msg, Keys keyData)
+		{
+			switch (keyData)
+			{
+				case Keys.Control | Keys.C: Copy(); return true;
+				case Keys.Control | Keys.X: Cut(); return true;
+				case Keys.Control | Keys.V: Paste(); return true;
+			}
+			return base.ProcessCmdKey(ref msg, keyData);
 		}
 
 		public SelectionInfo Selection
@@ -236,7 +283,7 @@ namespace OpenNETCF.Windows.Forms
 			BeginCharWork();
 			Select(start, text.Length);
 			Font f = SelectionFont ?? Font;
-			SelectionFont = new Font(f, f.Style | FontStyle.Underline);
+			SelectionFont = new Font(FontName(f), f.SizeInPoints, f.Style | FontStyle.Underline);
 			SelectionColor = System.Drawing.Color.Blue;
 			EndCharWork(start + text.Length, 0);
 		}
@@ -283,11 +330,15 @@ namespace OpenNETCF.Windows.Forms
 					return;
 				}
 				int start = SelectionStart, end = start + SelLength;
-				BeginCharWork();
-				if (setFont && start == end)
+				if (start == end)
 				{
-					SelectionFont = MakeFont(SelectionFont ?? Font, value);
+					// At the caret the format is for what is typed next; Mono forgets it on a later
+					// Select or word wrap change, so it is set last.
+					if (setFont) SelectionFont = MakeFont(SelectionFont ?? Font, value);
+					if (value.SetColor) SelectionColor = ToColor(value.Color);
+					return;
 				}
+				BeginCharWork();
 				// Each run of one font keeps its other attributes.
 				for (int i = start; setFont && i < end; )
 				{
@@ -496,7 +547,8 @@ namespace OpenNETCF.Windows.Forms
 					groupStart = true;
 					continue;
 				}
-				if (c == '}' && saved.Count > 0)
+				// The outermost group is left open, so the last paragraph keeps its format.
+				if (c == '}' && saved.Count > 1)
 				{
 					cur = saved.Pop();
 					skip = savedSkip.Pop();
@@ -558,8 +610,9 @@ namespace OpenNETCF.Windows.Forms
 		#region RTF writer
 
 		// Mono's RTF writer drops paragraph format, adds a paragraph on each round trip and
-		// garbles characters above 255, so the RTF is written here, character by character.
-		private string BuildRtf(bool withView)
+		// garbles characters above 255, so the RTF (of the text from one offset to another) is
+		// written here, character by character.
+		private string BuildRtf(bool withView, int from, int to)
 		{
 			SyncParas();
 			string text = base.Text;
@@ -567,10 +620,10 @@ namespace OpenNETCF.Windows.Forms
 			BeginCharWork();
 			List<string> fonts = new List<string>();
 			List<int> colors = new List<int>();
-			StringBuilder body = new StringBuilder(ParaRtf(m_Paras[0]));
+			int para = text.Substring(0, from).Split('\n').Length - 1;
+			StringBuilder body = new StringBuilder(ParaRtf(m_Paras[para]));
 			string lastRun = null;
-			int para = 0;
-			for (int i = 0; i < text.Length; )
+			for (int i = from; i < to; )
 			{
 				if (text[i] == '\n')
 				{
@@ -581,7 +634,7 @@ namespace OpenNETCF.Windows.Forms
 				}
 				// A run of one format: grow the selection while the font and colour stay single.
 				int end = text.IndexOf('\n', i);
-				end = end < 0 ? text.Length : end;
+				end = end < 0 || end > to ? to : end;
 				Select(i, 1);
 				Font f = SelectionFont ?? Font;
 				Color color = SelectionColor.IsEmpty ? ForeColor : SelectionColor;
@@ -671,13 +724,14 @@ namespace OpenNETCF.Windows.Forms
 			}
 		}
 
+		// Only WrapToWindow wraps at the window; WrapToPage (the page is wider) lets lines run on.
 		public RichInkWrapMode WrapMode
 		{
 			get { return m_WrapMode; }
 			set
 			{
 				m_WrapMode = value;
-				WordWrap = value != RichInkWrapMode.None;
+				WordWrap = value == RichInkWrapMode.WrapToWindow;
 			}
 		}
 
