@@ -1291,10 +1291,9 @@ namespace DayNotezPPC
 
 		private void mitemViewVerticalScroll_Click(object sender, EventArgs e)
 		{
-			// When wrapping is on, whether to window or to page, it turns off by going to
-			// WrapToPage.
-			this.richInk1.WrapMode = this.richInk1.WrapMode == RichInk.RichInkWrapMode.None ?
-				RichInk.RichInkWrapMode.WrapToWindow : RichInk.RichInkWrapMode.WrapToPage;
+			// Wrapping to the window turns off by going to WrapToPage, and back on again.
+			this.richInk1.WrapMode = this.richInk1.WrapMode == RichInk.RichInkWrapMode.WrapToWindow ?
+				RichInk.RichInkWrapMode.WrapToPage : RichInk.RichInkWrapMode.WrapToWindow;
 		}
 
 		private void mitemViewToolbar_Click(object sender, EventArgs e)

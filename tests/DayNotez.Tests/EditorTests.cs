@@ -1,0 +1,257 @@
+using System;
+using System.Data.SqlServerCe;
+using System.Reflection;
+using System.Windows.Forms;
+using DayNotezPPC;
+using OpenNETCF.Windows.Forms;
+using Xunit;
+
+namespace DayNotez.Tests
+{
+	/// <summary>
+	/// The note editor's text, formatting and views (jobs J13-J15): the editor is opened as the
+	/// main form opens it (New, or a tapped row), worked while its modal loop runs, then closed.
+	/// </summary>
+	[Collection("DayNotez")]
+	public class EditorTests
+	{
+		const int WM_KEYDOWN = 0x100, WM_KEYUP = 0x101;
+		readonly DayNotezApp m_App;
+		public EditorTests(DayNotezApp app) { m_App = app; }
+
+		// Runs the steps in the editor shown by the main form's New, closes it (which saves) and
+		// gives back the new note's id.
+		int InNewNote(Action<FormEditNote, RichInk> steps)
+		{
+			int id = 0;
+			RunModal(() => DayNotezApp.Call(m_App.Main, "mitemNew_Click", null, EventArgs.Empty), form =>
+			{
+				steps(form, Ink(form));
+				form.Close();
+				id = form.Id;
+			});
+			return id;
+		}
+
+		void InEditedNote(int id, Action<FormEditNote, RichInk> steps)
+		{
+			Resco.Controls.Row row = null;
+			RunModal(() =>
+			{
+				foreach (Resco.Controls.Row r in ((Resco.Controls.AdvancedList)DayNotezApp.Get(m_App.Main, "advancedList1")).DataRows)
+				{
+					if (r["UniqueId"] is int && (int)r["UniqueId"] == id) row = r;
+				}
+				DayNotezApp.Call(m_App.Main, "EditNote", row, false);
+			}, form =>
+			{
+				steps(form, Ink(form));
+				form.Close();
+			});
+		}
+
+		// Starts a modal form and, once it is the visible top form, runs the steps in its loop.
+		static void RunModal(Action open, Action<FormEditNote> steps)
+		{
+			Exception error = null;
+			bool done = false;
+			var timer = new Timer { Interval = 50 };
+			timer.Tick += delegate
+			{
+				var form = (FormEditNote)typeof(FormEditNote).GetField("s_Form", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+				if (done || form == null || !form.Visible) return;
+				done = true;
+				timer.Stop();
+				try { steps(form); }
+				catch (Exception ex) { error = ex; form.Close(); }
+			};
+			timer.Start();
+			try { open(); DayNotezApp.Pump(); }
+			catch (Exception) when (error != null) { }
+			finally { timer.Stop(); timer.Dispose(); }
+			if (error != null) throw new Exception("in the editor", error);
+			Assert.True(done, "the editor was not shown");
+		}
+
+		// Answers the dialog the action shows with OK, after setting its controls.
+		static void WithDialog(Form dialog, Action<Form> set, Action action)
+		{
+			var timer = new Timer { Interval = 50 };
+			timer.Tick += delegate
+			{
+				if (!dialog.Visible) return;
+				timer.Stop();
+				try { set(dialog); }
+				finally { dialog.DialogResult = DialogResult.OK; }
+			};
+			timer.Start();
+			try { action(); }
+			finally { timer.Stop(); timer.Dispose(); }
+		}
+
+		static RichInk Ink(FormEditNote form) { return (RichInk)DayNotezApp.Get(form, "richInk1"); }
+
+		// Typing as a user does: each character goes to the control as WM_CHAR.
+		static void Type(RichInk ink, string text)
+		{
+			ink.Focus();
+			foreach (char c in text) WndProc(ink, 0x102, (IntPtr)c, (IntPtr)1);
+		}
+
+		// A key as the device's message filter sees it: Ctrl down, the key down and up, Ctrl up.
+		static void CtrlKey(FormEditNote form, Keys key)
+		{
+			var filter = (EditNoteWinMsgFilter)DayNotezApp.Get(form, "m_WinMsgFilter");
+			Send(filter, WM_KEYDOWN, Keys.ControlKey);
+			Send(filter, WM_KEYDOWN, key);
+			Send(filter, WM_KEYUP, key);
+			Send(filter, WM_KEYUP, Keys.ControlKey);
+		}
+
+		static void Send(EditNoteWinMsgFilter filter, int msg, Keys key)
+		{
+			var m = Microsoft.WindowsCE.Forms.Message.Create(IntPtr.Zero, msg, (IntPtr)(int)key, IntPtr.Zero);
+			filter.PreFilterMessage(ref m);
+		}
+
+		static void Click(object form, string handler) { DayNotezApp.Call(form, handler, null, EventArgs.Empty); }
+
+		object Column(int id, string column)
+		{
+			using (var conn = new SqlCeConnection { ConnectionString = "Data Source=" + m_App.DbPath })
+			{
+				conn.Open();
+				var cmd = new SqlCeCommand("SELECT " + column + " FROM Notes WHERE UniqueId = " + id, conn);
+				return cmd.ExecuteScalar();
+			}
+		}
+
+		static string Rtf(object data)
+		{
+			var bytes = (byte[])data;
+			var chars = new char[bytes.Length];
+			for (int i = 0; i < bytes.Length; i++) chars[i] = (char)bytes[i];
+			return new string(chars);
+		}
+
+		// A tap on a control, through the control's own window procedure (mouse down, then up).
+		static void Tap(Control c)
+		{
+			IntPtr at = (IntPtr)((c.Height / 2 << 16) | c.Width / 2);
+			WndProc(c, 0x201, (IntPtr)1, at);
+			WndProc(c, 0x202, IntPtr.Zero, at);
+		}
+
+		static void WndProc(Control c, int msg, IntPtr wParam, IntPtr lParam)
+		{
+			object[] args = { Message.Create(c.Handle, msg, wParam, lParam) };
+			typeof(Control).GetMethod("WndProc", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(c, args);
+		}
+
+		[Fact]
+		public void EditMenuAndKeysEditTheText()
+		{
+			string date = DateTime.Now.ToShortDateString();
+			int id = InNewNote((form, ink) =>
+			{
+				Type(ink, "see www.example.com ");
+				Click(form, "mitemEditUndo_Click");
+				Assert.Equal("", ((RichTextBox)ink).Text);
+				Click(form, "mitemEditRedo_Click");
+				ink.Select(4, 15);
+				Click(form, "mitemToolsInsertLink_Click");
+				ink.Select(ink.TextLength, 0);
+				CtrlKey(form, Keys.D);
+				Assert.Equal("see http://www.example.com " + date + " ", ((RichTextBox)ink).Text);
+				// Copy and paste keep the format and add no line.
+				ink.Select(0, 3);
+				Click(form, "mitemEditCopy_Click");
+				ink.Select(ink.TextLength, 0);
+				Click(form, "mitemEditPaste_Click");
+				ink.Select(0, 4);
+				Click(form, "mitemEditCut_Click");
+				Assert.Equal("http://www.example.com " + date + " see", ((RichTextBox)ink).Text);
+				Click(form, "mitemEditSelectAll_Click");
+				Assert.Equal(ink.TextLength, ((RichTextBox)ink).SelectedText.Length);
+				Click(form, "mitemViewVerticalScroll_Click");
+				Assert.False(ink.WordWrap);
+				Click(form, "mitemViewVerticalScroll_Click");
+				Assert.True(ink.WordWrap);
+			});
+			Assert.Equal("http://www.example.com " + date + " see", Column(id, "NoteText"));
+			string rtf = Rtf(Column(id, "NoteRTF"));
+			Assert.Contains("\\ul\\cf1 http://www.example.com", rtf);
+			Assert.DoesNotContain("\\par\\pard", rtf);
+		}
+
+		[Fact]
+		public void FormatShowsInTheTextAndIsKeptWhenTheNoteIsOpenedAgain()
+		{
+			int id = InNewNote((form, ink) =>
+			{
+				Type(ink, "bold italic");
+				ink.Select(0, 4);
+				CtrlKey(form, Keys.B);
+				ink.Select(5, 6);
+				WithDialog(FormCharacterFormat.Form, d => ((CheckBox)DayNotezApp.Get(d, "chkItalic")).Checked = true,
+					() => Click(form, "mitemEditCharacter_Click"));
+				// A format set at the caret is the one typed next.
+				ink.Select(ink.TextLength, 0);
+				CtrlKey(form, Keys.U);
+				Type(ink, " under");
+				Assert.True(ink.Modified);
+				WithDialog(FormParagraphFormat.Form, d =>
+				{
+					((ComboBox)DayNotezApp.Get(d, "comboAlignment")).SelectedIndex = 2;
+					((NumericUpDown)DayNotezApp.Get(d, "nupdownIndentLeft")).Value = 3;
+				}, () => Click(form, "mitemEditParagraph_Click"));
+				Tap((Control)DayNotezApp.Get(form, "icmdBullet"));
+				Assert.Equal(HorizontalAlignment.Center, ink.SelectionAlignment);
+			});
+			string rtf = Rtf(Column(id, "NoteRTF"));
+			Assert.Contains("\\b\\cf1 bold", rtf);
+			Assert.Contains("\\i\\cf1 italic", rtf);
+			Assert.Contains("\\ul\\cf1  under", rtf);
+			InEditedNote(id, (form, ink) =>
+			{
+				ink.Select(0, 1);
+				Assert.Equal(RichInk.RichInkFontWeight.Bold, ink.CharacterFormat.FontWeight);
+				RichInk.RichInkParagraphFormat para = ink.ParagraphFormat;
+				Assert.Equal(RichInk.RichInkParagraphAlignment.Center, para.Alignment);
+				Assert.Equal(3m, para.IndentLeft);
+				Assert.True(para.Bullet);
+			});
+		}
+
+		[Fact]
+		public void ViewsAreKeptInTheNoteAndTheOptions()
+		{
+			DayNotezOptions options = DayNotezOptions.Options;
+			int id = InNewNote((form, ink) =>
+			{
+				Type(ink, "views");
+				Click(form, "mitemViewDetails_Click");
+				Assert.True(((Control)DayNotezApp.Get(form, "panelDetails")).Visible);
+				Click(form, "mitemViewNote_Click");
+				Assert.True(ink.Visible);
+				Click(form, "mitemViewWriting_Click");
+				Click(form, "mitemViewZoom300_Click");
+				Assert.Equal(3f, ink.ZoomFactor);
+				Click(form, "mitemViewDrawing_Click");
+				Click(form, "mitemViewToolbar_Click");
+				Assert.False(((Control)DayNotezApp.Get(form, "panelToolbar")).Visible);
+			});
+			Assert.False(options.CurrentNoteToolbarState);
+			options.Save();
+			string xml = System.IO.File.ReadAllText(System.IO.Path.Combine(m_App.Dir, "data", "Options.xml"));
+			Assert.Contains("<CurrentNoteToolbarState>False</CurrentNoteToolbarState>", xml);
+			InEditedNote(id, (form, ink) =>
+			{
+				Assert.Equal(RichInk.RichInkView.Drawing, ink.View);
+				Assert.False(((Control)DayNotezApp.Get(form, "panelToolbar")).Visible);
+				Click(form, "mitemViewToolbar_Click");
+			});
+			Assert.True(options.CurrentNoteToolbarState);
+		}
+	}
+}
