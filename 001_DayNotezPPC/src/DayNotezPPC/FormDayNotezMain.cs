@@ -507,6 +507,8 @@ namespace DayNotezPPC
 			if (!m_EnableWM5Menu)
 			{
 				this.toolBar1.Parent = this;
+				// The device shows the toolbar in the menu bar below the form; here it docks at the bottom.
+				this.toolBar1.Dock = DockStyle.Bottom;
 			}
 			this.comboCategory.Parent = this.panel1;
 			this.comboCategory2.Parent = this.panel1;
@@ -3303,7 +3305,7 @@ namespace DayNotezPPC
 				int panelWidth;
 				int panelHeight;
 
-				panelHeight = this.ClientSize.Height;
+				panelHeight = this.ClientSize.Height - this.toolBar1.Height;
 				panelWidth = this.ClientSize.Width;
 
 				panelHeight -= this.panel1.Height;
