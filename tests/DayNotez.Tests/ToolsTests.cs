@@ -1,0 +1,159 @@
+using System;
+using System.Collections.Generic;
+using System.Data.SqlServerCe;
+using System.Windows.Forms;
+using DayNotezPPC;
+using Xunit;
+
+namespace DayNotez.Tests
+{
+	[Collection("DayNotez")]
+	public class ToolsTests
+	{
+		readonly DayNotezApp m_App;
+		public ToolsTests(DayNotezApp app) { m_App = app; }
+
+		/// <summary>
+		/// Runs an action that shows modal forms; each form shown gets the next step, as a user
+		/// would work it: a DialogResult taps that button (message boxes), an Action&lt;Form&gt; works
+		/// the program's own dialog (and may close it). Gives back the texts the forms showed.
+		/// </summary>
+		static List<string> Drive(Action action, params object[] steps)
+		{
+			var texts = new List<string>();
+			var done = new HashSet<Form>();
+			int next = 0;
+			Exception failed = null;
+			DateTime end = DateTime.Now.AddSeconds(30);
+			var timer = new Timer { Interval = 50 };
+			timer.Tick += delegate
+			{
+				if (DateTime.Now > end || failed != null)
+				{
+					// A step failed or the forms wait for more: close them so the test ends.
+					foreach (Form form in Application.OpenForms) if (!(form is FormDayNotezMain)) form.DialogResult = DialogResult.Cancel;
+					return;
+				}
+				Form top = null;
+				foreach (Form form in Application.OpenForms)
+				{
+					// The program's dialogs, shown with ShowDialog, don't say Modal under Mono.
+					if (!(form is FormDayNotezMain) && form.Visible && !done.Contains(form)) top = form;
+				}
+				if (top == null || next >= steps.Length) return;
+				done.Add(top);
+				object step = steps[next++];
+				var text = new System.Text.StringBuilder(top.Text);
+				foreach (var f in top.GetType().GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic))
+				{
+					if (f.FieldType == typeof(string)) text.Append("\n").Append(f.GetValue(top));
+				}
+				texts.Add(text.ToString());
+				if (step is DialogResult) top.DialogResult = (DialogResult)step;
+				// Run outside the tick: Mono fires no tick of a timer while its own tick runs.
+				else top.BeginInvoke((Action)delegate
+				{
+					try { ((Action<Form>)step)(top); }
+					catch (Exception ex) { failed = ex; }
+				});
+			};
+			timer.Start();
+			try { action(); DayNotezApp.Pump(); }
+			finally { timer.Stop(); timer.Dispose(); }
+			if (failed != null) throw new Exception("step failed", failed);
+			Assert.Equal(steps.Length, next);
+			return texts;
+		}
+
+		object Scalar(string sql, params object[] args)
+		{
+			using (var conn = new SqlCeConnection { ConnectionString = "Data Source=" + m_App.DbPath })
+			{
+				conn.Open();
+				var cmd = new SqlCeCommand(sql, conn);
+				for (int i = 0; i < args.Length; i++) cmd.Parameters.Add(new SqlCeParameter("@p" + i, args[i]));
+				return cmd.ExecuteScalar();
+			}
+		}
+
+		int CategoryId(string name)
+		{
+			object id = Scalar("SELECT CategoryId FROM Categories WHERE CategoryName = @p0", name);
+			return id == null ? -1 : Convert.ToInt32(id);
+		}
+
+		int AddNote(int category)
+		{
+			Scalar("INSERT INTO Notes (Category, Created, LastModified, NoteDate, Private, NoteText) VALUES (@p0, @p1, @p1, @p1, 0, 'x')", category, DateTime.Now);
+			return Convert.ToInt32(Scalar("SELECT MAX(UniqueId) FROM Notes"));
+		}
+
+		static void Name(Form form, string name)
+		{
+			((TextBox)DayNotezApp.Get(form, "tboxName")).Text = name;
+		}
+
+		static void Select(Form form, string name)
+		{
+			var list = (ListBox)DayNotezApp.Get(form, "lboxNameList");
+			list.SelectedIndex = list.FindStringExact(name);
+		}
+
+		[Fact]
+		public void CategoriesNewRenameMergeAndDeleteMoveNotesAndFollowInTheHeader()
+		{
+			string a = "CatA" + Environment.TickCount % 100000, b = "CatB" + Environment.TickCount % 100000, c = b + "c";
+			var main = m_App.Main;
+			Drive(() => DayNotezApp.Call(main, "mitemToolsCategories_Click", null, EventArgs.Empty),
+				(Action<Form>)(f =>
+				{
+					foreach (string n in new[] { a, b })
+					{
+						DayNotezApp.Call(f, "mitem2_Click", null, EventArgs.Empty);
+						Name(f, n);
+						DayNotezApp.Call(f, "cmdAdd_Click", null, EventArgs.Empty);
+					}
+					f.DialogResult = DialogResult.OK;
+				}));
+			int idA = CategoryId(a), idB = CategoryId(b);
+			Assert.True(idA > 0 && idB > 0);
+			var combo = (ComboBox)DayNotezApp.Get(main, "comboCategory");
+			Assert.True(combo.FindStringExact(b) >= 0);
+			int noteA = AddNote(idA), noteB = AddNote(idB);
+
+			// Rename a to b: merge, after the warning; then rename b to c and delete it: its notes go to Unfiled.
+			var texts = Drive(() => DayNotezApp.Call(main, "mitemToolsCategories_Click", null, EventArgs.Empty),
+				(Action<Form>)(f =>
+				{
+					Select(f, a);
+					DayNotezApp.Call(f, "mitem4_Click", null, EventArgs.Empty);
+					Name(f, b);
+					DayNotezApp.Call(f, "cmdRename_Click", null, EventArgs.Empty);
+					f.DialogResult = DialogResult.OK;
+				}),
+				DialogResult.Yes);
+			Assert.Contains(DayNotezForm.DnzGetString("CategoryMergeWarning"), texts[1]);
+			Assert.Equal(-1, CategoryId(a));
+			Assert.Equal(idB, Convert.ToInt32(Scalar("SELECT Category FROM Notes WHERE UniqueId = @p0", noteA)));
+			Assert.True(combo.FindStringExact(a) < 0);
+
+			texts = Drive(() => DayNotezApp.Call(main, "mitemToolsCategories_Click", null, EventArgs.Empty),
+				(Action<Form>)(f =>
+				{
+					Select(f, b);
+					DayNotezApp.Call(f, "mitem4_Click", null, EventArgs.Empty);
+					Name(f, c);
+					DayNotezApp.Call(f, "cmdRename_Click", null, EventArgs.Empty);
+					Select(f, c);
+					DayNotezApp.Call(f, "mitem5_Click", null, EventArgs.Empty);
+					f.DialogResult = DialogResult.OK;
+				}),
+				DialogResult.Yes);
+			Assert.Contains(DayNotezForm.DnzGetString("CategoryDeleteWarningWithNotes"), texts[1]);
+			Assert.Equal(-1, CategoryId(b));
+			Assert.Equal(-1, CategoryId(c));
+			Assert.Equal(0, Convert.ToInt32(Scalar("SELECT Category FROM Notes WHERE UniqueId = @p0", noteB)));
+			Assert.True(combo.FindStringExact(c) < 0);
+		}
+	}
+}
