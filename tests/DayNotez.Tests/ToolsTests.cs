@@ -16,7 +16,8 @@ namespace DayNotez.Tests
 		/// <summary>
 		/// Runs an action that shows modal forms; each form shown gets the next step, as a user
 		/// would work it: a DialogResult taps that button (message boxes), an Action&lt;Form&gt; works
-		/// the program's own dialog (and may close it). Gives back the texts the forms showed.
+		/// the program's own dialog (a dialog it leaves open takes the next step again). Gives back
+		/// the texts the forms showed.
 		/// </summary>
 		static List<string> Drive(Action action, params object[] steps)
 		{
@@ -28,33 +29,35 @@ namespace DayNotez.Tests
 			var timer = new Timer { Interval = 50 };
 			timer.Tick += delegate
 			{
-				if (DateTime.Now > end || failed != null)
-				{
-					// A step failed or the forms wait for more: close them so the test ends.
-					foreach (Form form in Application.OpenForms) if (!(form is FormDayNotezMain)) form.DialogResult = DialogResult.Cancel;
-					return;
-				}
 				Form top = null;
 				foreach (Form form in Application.OpenForms)
 				{
 					// The program's dialogs, shown with ShowDialog, don't say Modal under Mono.
 					if (!(form is FormDayNotezMain) && form.Visible && !done.Contains(form)) top = form;
 				}
+				if (DateTime.Now > end || failed != null)
+				{
+					// A step failed or the forms wait for more: close them so the test ends.
+					foreach (Form form in new List<Form>(System.Linq.Enumerable.Cast<Form>(Application.OpenForms)))
+					{
+						if (form is FormDayNotezMain) continue;
+						failed = failed ?? new Exception("no step for: " + Text(top ?? form));
+						form.DialogResult = DialogResult.Cancel;
+					}
+					return;
+				}
 				if (top == null || next >= steps.Length) return;
 				done.Add(top);
 				object step = steps[next++];
-				var text = new System.Text.StringBuilder(top.Text);
-				foreach (var f in top.GetType().GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic))
-				{
-					if (f.FieldType == typeof(string)) text.Append("\n").Append(f.GetValue(top));
-				}
-				texts.Add(text.ToString());
+				texts.Add(Text(top));
 				if (step is DialogResult) top.DialogResult = (DialogResult)step;
 				// Run outside the tick: Mono fires no tick of a timer while its own tick runs.
 				else top.BeginInvoke((Action)delegate
 				{
 					try { ((Action<Form>)step)(top); }
 					catch (Exception ex) { failed = ex; }
+					// A dialog left open takes the next step again.
+					if (top.DialogResult == DialogResult.None && top.Visible) done.Remove(top);
 				});
 			};
 			timer.Start();
@@ -63,6 +66,17 @@ namespace DayNotez.Tests
 			if (failed != null) throw new Exception("step failed", failed);
 			Assert.Equal(steps.Length, next);
 			return texts;
+		}
+
+		static string Text(Form form)
+		{
+			// Mono's message box draws its text itself and keeps it in a field.
+			var text = new System.Text.StringBuilder(form.Text);
+			foreach (var f in form.GetType().GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic))
+			{
+				if (f.FieldType == typeof(string)) text.Append("\n").Append(f.GetValue(form));
+			}
+			return text.ToString();
 		}
 
 		object Scalar(string sql, params object[] args)
@@ -154,6 +168,91 @@ namespace DayNotez.Tests
 			Assert.Equal(-1, CategoryId(c));
 			Assert.Equal(0, Convert.ToInt32(Scalar("SELECT Category FROM Notes WHERE UniqueId = @p0", noteB)));
 			Assert.True(combo.FindStringExact(c) < 0);
+		}
+
+		static void Click(object form, string handler) { DayNotezApp.Call(form, handler, null, EventArgs.Empty); }
+
+		[Fact]
+		public void TemplatesNewWithCursorAndCurrentTimeApplyInANewNoteThenRenameAndDelete()
+		{
+			string name = "Tpl" + Environment.TickCount % 100000, renamed = name + "r";
+			var main = m_App.Main;
+			DateTime minDate = DateTime.Now;
+			Drive(() => Click(main, "mitemToolsTemplates_Click"),
+				(Action<Form>)(f =>
+				{
+					Click(f, "mitem2_Click");
+					Name(f, name);
+					Click(f, "cmdAdd_Click");
+				}),
+				(Action<Form>)(editor =>
+				{
+					var ink = (OpenNETCF.Windows.Forms.RichInk)DayNotezApp.Get(editor, "richInk1");
+					ink.Format = OpenNETCF.Windows.Forms.RichInk.RichInkFormat.UText;
+					ink.Text = "Hello template";
+					ink.Modified = true;
+					ink.Selection = new OpenNETCF.Windows.Forms.RichInk.SelectionInfo(6, 0);
+					Click(editor, "mitemToolsSetCursorLoc_Click");
+					minDate = ((dynamic)DayNotezApp.Get(editor, "dtpickNoteTime")).MinDate;
+					editor.Close();
+				}),
+				(Action<Form>)(f => f.DialogResult = DialogResult.OK));
+			object[] row;
+			using (var conn = new SqlCeConnection { ConnectionString = "Data Source=" + m_App.DbPath })
+			{
+				conn.Open();
+				var cmd = new SqlCeCommand("SELECT CursorLocation, TemplateTime, UniqueId FROM Templates WHERE Name = @p0", conn);
+				cmd.Parameters.Add(new SqlCeParameter("@p0", name));
+				using (var reader = cmd.ExecuteReader())
+				{
+					Assert.True(reader.Read());
+					row = new object[3];
+					reader.GetValues(row);
+				}
+			}
+			Assert.Equal(6, Convert.ToInt32(row[0]));
+			// "Use current time" (the editor's default for a new template) is kept as the picker's MinDate.
+			Assert.Equal(minDate, (DateTime)row[1]);
+
+			// The template applies in a new note: its text, the caret at its cursor location.
+			string text = null;
+			int caret = -1;
+			Drive(() => Click(main, "mitemNew_Click"),
+				(Action<Form>)(editor =>
+				{
+					var item = new MenuItem(name);
+					DayNotezApp.Call(editor, "mitemTemplateList_Click", item, EventArgs.Empty);
+					var ink = (OpenNETCF.Windows.Forms.RichInk)DayNotezApp.Get(editor, "richInk1");
+					ink.Format = OpenNETCF.Windows.Forms.RichInk.RichInkFormat.UText;
+					text = ink.Text;
+					caret = ink.Selection.StartOffset;
+					ink.Text = string.Empty;
+					ink.Modified = false;
+					editor.DialogResult = DialogResult.Cancel;
+				}));
+			Assert.StartsWith("Hello template", text);
+			Assert.Equal(6, caret);
+
+			var texts = Drive(() => Click(main, "mitemToolsTemplates_Click"),
+				(Action<Form>)(f =>
+				{
+					Select(f, name);
+					Click(f, "mitem4_Click");
+					Name(f, renamed);
+					Click(f, "cmdRename_Click");
+					f.DialogResult = DialogResult.OK;
+				}));
+			Assert.Equal(renamed, Scalar("SELECT Name FROM Templates WHERE UniqueId = @p0", row[2]));
+			texts = Drive(() => Click(main, "mitemToolsTemplates_Click"),
+				(Action<Form>)(f =>
+				{
+					Select(f, renamed);
+					Click(f, "mitem5_Click");
+					f.DialogResult = DialogResult.OK;
+				}),
+				DialogResult.Yes);
+			Assert.Contains(DayNotezForm.DnzGetString("TemplateDeleteWarning"), texts[1]);
+			Assert.Null(Scalar("SELECT Name FROM Templates WHERE UniqueId = @p0", row[2]));
 		}
 	}
 }

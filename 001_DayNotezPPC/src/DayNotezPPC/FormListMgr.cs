@@ -620,8 +620,10 @@ namespace DayNotezPPC
 
 					if (deleteResult == DialogResult.Yes)
 					{
+						// The id is read before the row goes: the list then no longer holds it.
+						object[]		keyValues = new object[]{lboxNameList.SelectedValue};
 						// find item in the memory copy of the datatable
-						DataRow rowDelete = m_Db.DtabTemplates.Rows.Find(lboxNameList.SelectedValue);
+						DataRow rowDelete = m_Db.DtabTemplates.Rows.Find(keyValues[0]);
 						if (rowDelete != null)
 						{
 							// remove it from the datatable
@@ -629,7 +631,6 @@ namespace DayNotezPPC
 
 							// Batch up the templates id's to delete
 							ItemDeleteInfo	item = new ItemDeleteInfo();
-							object[]		keyValues = new object[]{lboxNameList.SelectedValue};
 
 							item.m_DeleteId = (int)keyValues[0];
 							
