@@ -254,5 +254,97 @@ namespace DayNotez.Tests
 			Assert.Contains(DayNotezForm.DnzGetString("TemplateDeleteWarning"), texts[1]);
 			Assert.Null(Scalar("SELECT Name FROM Templates WHERE UniqueId = @p0", row[2]));
 		}
+
+		static T Ctl<T>(object form, string name) { return (T)DayNotezApp.Get(form, name); }
+
+		[Fact]
+		public void OptionsEachTabSavedAndInForcePasswordGuardsPrivateNotes()
+		{
+			var main = m_App.Main;
+			var options = (DayNotezOptions)DayNotezApp.Get(main, "m_Options");
+			var saved = new DayNotezOptions().Copy(options);
+			var color = System.Drawing.Color.FromArgb(255, 10, 20, 30);
+			try
+			{
+				bool newest = !options.ShowNewestFirst, time = !options.DisplayTime;
+				var texts = Drive(() => Click(main, "mitemToolsOptions_Click"),
+					(Action<Form>)(f =>
+					{
+						Ctl<CheckBox>(f, "chkDisplayTime").Checked = time;
+						Ctl<CheckBox>(f, "chkShowNewestFirst").Checked = newest;
+						Ctl<CheckBox>(f, "chkHidePrivate").Checked = true;
+						Ctl<ComboBox>(f, "comboFirstDayOfWeek").SelectedIndex = 1;
+						Ctl<ComboBox>(f, "comboNewRoundBy").SelectedIndex = 2;
+						Ctl<Resco.Controls.AdvancedList>(f, "advlistColors").Templates[2].CellTemplates[0].BackColor = color;
+						Ctl<TextBox>(f, "tboxNewPasword").Text = "pw1";
+						Click(f, "cmdSavePassword_Click");
+					}),
+					DialogResult.OK,
+					(Action<Form>)(f =>
+					{
+						// A wrong current password changes nothing.
+						Ctl<TextBox>(f, "tboxCurrentPasword").Text = "bad";
+						Ctl<TextBox>(f, "tboxNewPasword").Text = "pw2";
+						Click(f, "cmdSavePassword_Click");
+					}),
+					DialogResult.OK,
+					(Action<Form>)(f => f.DialogResult = DialogResult.OK));
+				Assert.Contains(DayNotezForm.DnzGetString("PswdChanged"), texts[1]);
+				Assert.Contains(DayNotezForm.DnzGetString("ErrCurPswdMismatch"), texts[3]);
+				var list = Ctl<dynamic>(main, "advancedList1");
+				Assert.Equal(newest, (bool)list.ListTopDown);
+
+				// After a restart: Options.xml and the database hold them.
+				var fresh = new DayNotezOptions();
+				Assert.True(fresh.Load());
+				Assert.Equal(time, fresh.DisplayTime);
+				Assert.Equal(newest, fresh.ShowNewestFirst);
+				Assert.Equal(DayNotezOptions.PrivateModeEnum.HidePrivateEntries, fresh.PrivateMode);
+				Assert.Equal(OpenNETCF.Windows.Forms.Day.Monday, fresh.DayFirstDayOfWeek);
+				Assert.Equal(DayNotezOptions.RoundByEnum.HalfHour, fresh.NewNoteTimeRoundBy);
+				Assert.Equal(color.ToArgb(), fresh.ListColorSelected);
+				Assert.Equal("pw1", Scalar("SELECT ParameterValue FROM MiscValues WHERE ParameterName = 'HandshakeData'"));
+
+				// Showing private notes asks for the password: a wrong one is refused, the right one shows them.
+				var box = Ctl<TextEntryBox>(main, "EntryBoxPassword");
+				texts = Drive(() => Click(main, "mitemToolsOptions_Click"),
+					(Action<Form>)(f =>
+					{
+						Ctl<CheckBox>(f, "chkHidePrivate").Checked = false;
+						f.DialogResult = DialogResult.OK;
+					}));
+				Assert.True(box.Visible);
+				Assert.False((bool)list.Visible);
+				box.TboxText = "bad";
+				texts = Drive(() => Click(box, "cmdOK_Click"), DialogResult.OK);
+				Assert.Contains(DayNotezForm.DnzGetString("ErrPswdMismatch"), texts[0]);
+				Assert.True(box.Visible);
+				box.TboxText = "pw1";
+				Click(box, "cmdOK_Click");
+				Assert.False(box.Visible);
+				Assert.True((bool)list.Visible);
+				var again = new DayNotezOptions();
+				Assert.True(again.Load());
+				Assert.Equal(DayNotezOptions.PrivateModeEnum.ShowPrivateEntries, again.PrivateMode);
+
+				// An empty new password clears it.
+				Drive(() => Click(main, "mitemToolsOptions_Click"),
+					(Action<Form>)(f =>
+					{
+						Ctl<TextBox>(f, "tboxCurrentPasword").Text = "pw1";
+						Click(f, "cmdSavePassword_Click");
+					}),
+					DialogResult.OK,
+					(Action<Form>)(f => f.DialogResult = DialogResult.OK));
+				Assert.Equal(string.Empty, options.GetUserPassword());
+				Assert.Equal(string.Empty, Convert.ToString(Scalar("SELECT ParameterValue FROM MiscValues WHERE ParameterName = 'HandshakeData'")));
+			}
+			finally
+			{
+				options.Copy(saved);
+				options.Save();
+				DayNotezApp.Call(main, "SaveOptionUpdateUI");
+			}
+		}
 	}
 }
