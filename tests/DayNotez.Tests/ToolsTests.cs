@@ -1,0 +1,350 @@
+using System;
+using System.Collections.Generic;
+using System.Data.SqlServerCe;
+using System.Windows.Forms;
+using DayNotezPPC;
+using Xunit;
+
+namespace DayNotez.Tests
+{
+	[Collection("DayNotez")]
+	public class ToolsTests
+	{
+		readonly DayNotezApp m_App;
+		public ToolsTests(DayNotezApp app) { m_App = app; }
+
+		/// <summary>
+		/// Runs an action that shows modal forms; each form shown gets the next step, as a user
+		/// would work it: a DialogResult taps that button (message boxes), an Action&lt;Form&gt; works
+		/// the program's own dialog (a dialog it leaves open takes the next step again). Gives back
+		/// the texts the forms showed.
+		/// </summary>
+		static List<string> Drive(Action action, params object[] steps)
+		{
+			var texts = new List<string>();
+			var done = new HashSet<Form>();
+			int next = 0;
+			Exception failed = null;
+			DateTime end = DateTime.Now.AddSeconds(30);
+			var timer = new Timer { Interval = 50 };
+			timer.Tick += delegate
+			{
+				Form top = null;
+				foreach (Form form in Application.OpenForms)
+				{
+					// The program's dialogs, shown with ShowDialog, don't say Modal under Mono.
+					if (!(form is FormDayNotezMain) && form.Visible && !done.Contains(form)) top = form;
+				}
+				if (DateTime.Now > end || failed != null)
+				{
+					// A step failed or the forms wait for more: close them so the test ends.
+					foreach (Form form in new List<Form>(System.Linq.Enumerable.Cast<Form>(Application.OpenForms)))
+					{
+						if (form is FormDayNotezMain) continue;
+						failed = failed ?? new Exception("no step for: " + Text(top ?? form));
+						form.DialogResult = DialogResult.Cancel;
+					}
+					return;
+				}
+				if (top == null || next >= steps.Length) return;
+				done.Add(top);
+				object step = steps[next++];
+				texts.Add(Text(top));
+				if (step is DialogResult) top.DialogResult = (DialogResult)step;
+				// Run outside the tick: Mono fires no tick of a timer while its own tick runs.
+				else top.BeginInvoke((Action)delegate
+				{
+					try { ((Action<Form>)step)(top); }
+					catch (Exception ex) { failed = ex; }
+					// A dialog left open takes the next step again.
+					if (top.DialogResult == DialogResult.None && top.Visible) done.Remove(top);
+				});
+			};
+			timer.Start();
+			try { action(); DayNotezApp.Pump(); }
+			finally { timer.Stop(); timer.Dispose(); }
+			if (failed != null) throw new Exception("step failed", failed);
+			Assert.Equal(steps.Length, next);
+			return texts;
+		}
+
+		static string Text(Form form)
+		{
+			// Mono's message box draws its text itself and keeps it in a field.
+			var text = new System.Text.StringBuilder(form.Text);
+			foreach (var f in form.GetType().GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic))
+			{
+				if (f.FieldType == typeof(string)) text.Append("\n").Append(f.GetValue(form));
+			}
+			return text.ToString();
+		}
+
+		object Scalar(string sql, params object[] args)
+		{
+			using (var conn = new SqlCeConnection { ConnectionString = "Data Source=" + m_App.DbPath })
+			{
+				conn.Open();
+				var cmd = new SqlCeCommand(sql, conn);
+				for (int i = 0; i < args.Length; i++) cmd.Parameters.Add(new SqlCeParameter("@p" + i, args[i]));
+				return cmd.ExecuteScalar();
+			}
+		}
+
+		int CategoryId(string name)
+		{
+			object id = Scalar("SELECT CategoryId FROM Categories WHERE CategoryName = @p0", name);
+			return id == null ? -1 : Convert.ToInt32(id);
+		}
+
+		int AddNote(int category)
+		{
+			Scalar("INSERT INTO Notes (Category, Created, LastModified, NoteDate, Private, NoteText) VALUES (@p0, @p1, @p1, @p1, 0, 'x')", category, DateTime.Now);
+			return Convert.ToInt32(Scalar("SELECT MAX(UniqueId) FROM Notes"));
+		}
+
+		static void Name(Form form, string name)
+		{
+			((TextBox)DayNotezApp.Get(form, "tboxName")).Text = name;
+		}
+
+		static void Select(Form form, string name)
+		{
+			var list = (ListBox)DayNotezApp.Get(form, "lboxNameList");
+			list.SelectedIndex = list.FindStringExact(name);
+		}
+
+		[Fact]
+		public void CategoriesNewRenameMergeAndDeleteMoveNotesAndFollowInTheHeader()
+		{
+			string a = "CatA" + Environment.TickCount % 100000, b = "CatB" + Environment.TickCount % 100000, c = b + "c";
+			var main = m_App.Main;
+			Drive(() => DayNotezApp.Call(main, "mitemToolsCategories_Click", null, EventArgs.Empty),
+				(Action<Form>)(f =>
+				{
+					foreach (string n in new[] { a, b })
+					{
+						DayNotezApp.Call(f, "mitem2_Click", null, EventArgs.Empty);
+						Name(f, n);
+						DayNotezApp.Call(f, "cmdAdd_Click", null, EventArgs.Empty);
+					}
+					f.DialogResult = DialogResult.OK;
+				}));
+			int idA = CategoryId(a), idB = CategoryId(b);
+			Assert.True(idA > 0 && idB > 0);
+			var combo = (ComboBox)DayNotezApp.Get(main, "comboCategory");
+			Assert.True(combo.FindStringExact(b) >= 0);
+			int noteA = AddNote(idA), noteB = AddNote(idB);
+
+			// Rename a to b: merge, after the warning; then rename b to c and delete it: its notes go to Unfiled.
+			var texts = Drive(() => DayNotezApp.Call(main, "mitemToolsCategories_Click", null, EventArgs.Empty),
+				(Action<Form>)(f =>
+				{
+					Select(f, a);
+					DayNotezApp.Call(f, "mitem4_Click", null, EventArgs.Empty);
+					Name(f, b);
+					DayNotezApp.Call(f, "cmdRename_Click", null, EventArgs.Empty);
+					f.DialogResult = DialogResult.OK;
+				}),
+				DialogResult.Yes);
+			Assert.Contains(DayNotezForm.DnzGetString("CategoryMergeWarning"), texts[1]);
+			Assert.Equal(-1, CategoryId(a));
+			Assert.Equal(idB, Convert.ToInt32(Scalar("SELECT Category FROM Notes WHERE UniqueId = @p0", noteA)));
+			Assert.True(combo.FindStringExact(a) < 0);
+
+			texts = Drive(() => DayNotezApp.Call(main, "mitemToolsCategories_Click", null, EventArgs.Empty),
+				(Action<Form>)(f =>
+				{
+					Select(f, b);
+					DayNotezApp.Call(f, "mitem4_Click", null, EventArgs.Empty);
+					Name(f, c);
+					DayNotezApp.Call(f, "cmdRename_Click", null, EventArgs.Empty);
+					Select(f, c);
+					DayNotezApp.Call(f, "mitem5_Click", null, EventArgs.Empty);
+					f.DialogResult = DialogResult.OK;
+				}),
+				DialogResult.Yes);
+			Assert.Contains(DayNotezForm.DnzGetString("CategoryDeleteWarningWithNotes"), texts[1]);
+			Assert.Equal(-1, CategoryId(b));
+			Assert.Equal(-1, CategoryId(c));
+			Assert.Equal(0, Convert.ToInt32(Scalar("SELECT Category FROM Notes WHERE UniqueId = @p0", noteB)));
+			Assert.True(combo.FindStringExact(c) < 0);
+		}
+
+		static void Click(object form, string handler) { DayNotezApp.Call(form, handler, null, EventArgs.Empty); }
+
+		[Fact]
+		public void TemplatesNewWithCursorAndCurrentTimeApplyInANewNoteThenRenameAndDelete()
+		{
+			string name = "Tpl" + Environment.TickCount % 100000, renamed = name + "r";
+			var main = m_App.Main;
+			DateTime minDate = DateTime.Now;
+			Drive(() => Click(main, "mitemToolsTemplates_Click"),
+				(Action<Form>)(f =>
+				{
+					Click(f, "mitem2_Click");
+					Name(f, name);
+					Click(f, "cmdAdd_Click");
+				}),
+				(Action<Form>)(editor =>
+				{
+					var ink = (OpenNETCF.Windows.Forms.RichInk)DayNotezApp.Get(editor, "richInk1");
+					ink.Format = OpenNETCF.Windows.Forms.RichInk.RichInkFormat.UText;
+					ink.Text = "Hello template";
+					ink.Modified = true;
+					ink.Selection = new OpenNETCF.Windows.Forms.RichInk.SelectionInfo(6, 0);
+					Click(editor, "mitemToolsSetCursorLoc_Click");
+					minDate = ((dynamic)DayNotezApp.Get(editor, "dtpickNoteTime")).MinDate;
+					editor.Close();
+				}),
+				(Action<Form>)(f => f.DialogResult = DialogResult.OK));
+			object[] row;
+			using (var conn = new SqlCeConnection { ConnectionString = "Data Source=" + m_App.DbPath })
+			{
+				conn.Open();
+				var cmd = new SqlCeCommand("SELECT CursorLocation, TemplateTime, UniqueId FROM Templates WHERE Name = @p0", conn);
+				cmd.Parameters.Add(new SqlCeParameter("@p0", name));
+				using (var reader = cmd.ExecuteReader())
+				{
+					Assert.True(reader.Read());
+					row = new object[3];
+					reader.GetValues(row);
+				}
+			}
+			Assert.Equal(6, Convert.ToInt32(row[0]));
+			// "Use current time" (the editor's default for a new template) is kept as the picker's MinDate.
+			Assert.Equal(minDate, (DateTime)row[1]);
+
+			// The template applies in a new note: its text, the caret at its cursor location.
+			string text = null;
+			int caret = -1;
+			Drive(() => Click(main, "mitemNew_Click"),
+				(Action<Form>)(editor =>
+				{
+					var item = new MenuItem(name);
+					DayNotezApp.Call(editor, "mitemTemplateList_Click", item, EventArgs.Empty);
+					var ink = (OpenNETCF.Windows.Forms.RichInk)DayNotezApp.Get(editor, "richInk1");
+					ink.Format = OpenNETCF.Windows.Forms.RichInk.RichInkFormat.UText;
+					text = ink.Text;
+					caret = ink.Selection.StartOffset;
+					ink.Text = string.Empty;
+					ink.Modified = false;
+					editor.DialogResult = DialogResult.Cancel;
+				}));
+			Assert.StartsWith("Hello template", text);
+			Assert.Equal(6, caret);
+
+			var texts = Drive(() => Click(main, "mitemToolsTemplates_Click"),
+				(Action<Form>)(f =>
+				{
+					Select(f, name);
+					Click(f, "mitem4_Click");
+					Name(f, renamed);
+					Click(f, "cmdRename_Click");
+					f.DialogResult = DialogResult.OK;
+				}));
+			Assert.Equal(renamed, Scalar("SELECT Name FROM Templates WHERE UniqueId = @p0", row[2]));
+			texts = Drive(() => Click(main, "mitemToolsTemplates_Click"),
+				(Action<Form>)(f =>
+				{
+					Select(f, renamed);
+					Click(f, "mitem5_Click");
+					f.DialogResult = DialogResult.OK;
+				}),
+				DialogResult.Yes);
+			Assert.Contains(DayNotezForm.DnzGetString("TemplateDeleteWarning"), texts[1]);
+			Assert.Null(Scalar("SELECT Name FROM Templates WHERE UniqueId = @p0", row[2]));
+		}
+
+		static T Ctl<T>(object form, string name) { return (T)DayNotezApp.Get(form, name); }
+
+		[Fact]
+		public void OptionsEachTabSavedAndInForcePasswordGuardsPrivateNotes()
+		{
+			var main = m_App.Main;
+			var options = (DayNotezOptions)DayNotezApp.Get(main, "m_Options");
+			var saved = new DayNotezOptions().Copy(options);
+			var color = System.Drawing.Color.FromArgb(255, 10, 20, 30);
+			try
+			{
+				bool newest = !options.ShowNewestFirst, time = !options.DisplayTime;
+				var texts = Drive(() => Click(main, "mitemToolsOptions_Click"),
+					(Action<Form>)(f =>
+					{
+						Ctl<CheckBox>(f, "chkDisplayTime").Checked = time;
+						Ctl<CheckBox>(f, "chkShowNewestFirst").Checked = newest;
+						Ctl<CheckBox>(f, "chkHidePrivate").Checked = true;
+						Ctl<ComboBox>(f, "comboFirstDayOfWeek").SelectedIndex = 1;
+						Ctl<ComboBox>(f, "comboNewRoundBy").SelectedIndex = 2;
+						Ctl<Resco.Controls.AdvancedList>(f, "advlistColors").Templates[2].CellTemplates[0].BackColor = color;
+						Ctl<TextBox>(f, "tboxNewPasword").Text = "pw1";
+						Click(f, "cmdSavePassword_Click");
+					}),
+					DialogResult.OK,
+					(Action<Form>)(f =>
+					{
+						// A wrong current password changes nothing.
+						Ctl<TextBox>(f, "tboxCurrentPasword").Text = "bad";
+						Ctl<TextBox>(f, "tboxNewPasword").Text = "pw2";
+						Click(f, "cmdSavePassword_Click");
+					}),
+					DialogResult.OK,
+					(Action<Form>)(f => f.DialogResult = DialogResult.OK));
+				Assert.Contains(DayNotezForm.DnzGetString("PswdChanged"), texts[1]);
+				Assert.Contains(DayNotezForm.DnzGetString("ErrCurPswdMismatch"), texts[3]);
+				var list = Ctl<dynamic>(main, "advancedList1");
+				Assert.Equal(newest, (bool)list.ListTopDown);
+
+				// After a restart: Options.xml and the database hold them.
+				var fresh = new DayNotezOptions();
+				Assert.True(fresh.Load());
+				Assert.Equal(time, fresh.DisplayTime);
+				Assert.Equal(newest, fresh.ShowNewestFirst);
+				Assert.Equal(DayNotezOptions.PrivateModeEnum.HidePrivateEntries, fresh.PrivateMode);
+				Assert.Equal(OpenNETCF.Windows.Forms.Day.Monday, fresh.DayFirstDayOfWeek);
+				Assert.Equal(DayNotezOptions.RoundByEnum.HalfHour, fresh.NewNoteTimeRoundBy);
+				Assert.Equal(color.ToArgb(), fresh.ListColorSelected);
+				Assert.Equal("pw1", Scalar("SELECT ParameterValue FROM MiscValues WHERE ParameterName = 'HandshakeData'"));
+
+				// Showing private notes asks for the password: a wrong one is refused, the right one shows them.
+				var box = Ctl<TextEntryBox>(main, "EntryBoxPassword");
+				texts = Drive(() => Click(main, "mitemToolsOptions_Click"),
+					(Action<Form>)(f =>
+					{
+						Ctl<CheckBox>(f, "chkHidePrivate").Checked = false;
+						f.DialogResult = DialogResult.OK;
+					}));
+				Assert.True(box.Visible);
+				Assert.False((bool)list.Visible);
+				box.TboxText = "bad";
+				texts = Drive(() => Click(box, "cmdOK_Click"), DialogResult.OK);
+				Assert.Contains(DayNotezForm.DnzGetString("ErrPswdMismatch"), texts[0]);
+				Assert.True(box.Visible);
+				box.TboxText = "pw1";
+				Click(box, "cmdOK_Click");
+				Assert.False(box.Visible);
+				Assert.True((bool)list.Visible);
+				var again = new DayNotezOptions();
+				Assert.True(again.Load());
+				Assert.Equal(DayNotezOptions.PrivateModeEnum.ShowPrivateEntries, again.PrivateMode);
+
+				// An empty new password clears it.
+				Drive(() => Click(main, "mitemToolsOptions_Click"),
+					(Action<Form>)(f =>
+					{
+						Ctl<TextBox>(f, "tboxCurrentPasword").Text = "pw1";
+						Click(f, "cmdSavePassword_Click");
+					}),
+					DialogResult.OK,
+					(Action<Form>)(f => f.DialogResult = DialogResult.OK));
+				Assert.Equal(string.Empty, options.GetUserPassword());
+				Assert.Equal(string.Empty, Convert.ToString(Scalar("SELECT ParameterValue FROM MiscValues WHERE ParameterName = 'HandshakeData'")));
+			}
+			finally
+			{
+				options.Copy(saved);
+				options.Save();
+				DayNotezApp.Call(main, "SaveOptionUpdateUI");
+			}
+		}
+	}
+}
