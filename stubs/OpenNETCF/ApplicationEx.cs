@@ -127,12 +127,21 @@ namespace OpenNETCF.Windows.Forms
 			// A close that was cancelled leaves the dialog open with no result, as in WinForms.
 			form.DialogResult = DialogResult.None;
 			s_ClosedModals.Remove(form);
+			// The title bar's close button is the device's "ok" button: it ends the loop and
+			// leaves the form to its owner, instead of closing and disposing it.
+			FormClosingEventHandler ok = delegate(object sender, FormClosingEventArgs e)
+			{
+				e.Cancel = true;
+				ModalForm_Closed(form, e);
+			};
+			form.FormClosing += ok;
 			while (!s_Exiting && !s_ClosedModals.Contains(form) && !form.IsDisposed && form.Visible
 				&& form.DialogResult == DialogResult.None)
 			{
 				Application.DoEvents();
 				Thread.Sleep(10);
 			}
+			form.FormClosing -= ok;
 			s_ClosedModals.Remove(form);
 		}
 

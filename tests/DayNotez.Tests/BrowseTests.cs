@@ -6,6 +6,7 @@ using System.Windows.Forms;
 using DayNotezPPC;
 using Resco.Controls;
 using Xunit;
+using static DayNotez.Tests.DayNotezApp;
 
 namespace DayNotez.Tests
 {
@@ -110,10 +111,7 @@ namespace DayNotez.Tests
 					else if (form.GetType().Namespace != "DayNotezPPC")
 					{
 						form.DialogResult = DialogResult.OK;
-						foreach (var f in form.GetType().GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic))
-						{
-							if (f.FieldType == typeof(string)) texts.Add((string)f.GetValue(form));
-						}
+						texts.AddRange(StringFields(form));
 					}
 					break;
 				}
@@ -125,7 +123,6 @@ namespace DayNotez.Tests
 		}
 
 		static void Set(Form form, string control, string text) { ((Control)DayNotezApp.Get(form, control)).Text = text; }
-		static void Tap(Form form, string handler) { DayNotezApp.Call(form, handler, null, EventArgs.Empty); }
 
 		void Key(Keys key)
 		{
@@ -339,16 +336,16 @@ namespace DayNotez.Tests
 			var warnings = new List<string>();
 			Modal(() => Menu("mitemViewFiltersManage"), mgr =>
 			{
-				Tap(mgr, "mitem2_Click");	// New
+				Click(mgr, "mitem2_Click");	// New
 				Set(mgr, "tboxName", name);
-				Modal(() => Tap(mgr, "cmdAdd_Click"), edit => { Set(edit, "tboxKeyword", "kw1"); edit.DialogResult = DialogResult.OK; });
-				Tap(mgr, "mitem2_Click");
+				Modal(() => Click(mgr, "cmdAdd_Click"), edit => { Set(edit, "tboxKeyword", "kw1"); edit.DialogResult = DialogResult.OK; });
+				Click(mgr, "mitem2_Click");
 				Set(mgr, "tboxName", name);
-				warnings = DayNotezApp.Answer(DialogResult.OK, () => Tap(mgr, "cmdAdd_Click"));
-				Tap(mgr, "mitemCancel_Click");
+				warnings = DayNotezApp.Answer(DialogResult.OK, () => Click(mgr, "cmdAdd_Click"));
+				Click(mgr, "mitemCancel_Click");
 				var names = (ListBox)DayNotezApp.Get(mgr, "lboxNameList");
 				names.SelectedIndex = names.FindStringExact(name);
-				Tap(mgr, "mitem1_Click");	// Use
+				Click(mgr, "mitem1_Click");	// Use
 			});
 			Assert.Contains(warnings, t => t.Contains(DayNotezForm.DnzGetString("FilterExist")));
 			Assert.Equal(new[] { "alpha one" }, Texts());
@@ -361,18 +358,18 @@ namespace DayNotez.Tests
 			AddThreeNotes();
 			Modal(() => Menu("mitemViewFiltersQuickFilter"), f => { Set(f, "tboxMatchText", "TWO"); f.DialogResult = DialogResult.OK; });
 			Assert.Equal(new[] { "beta two" }, Texts());
-			Modal(() => Menu("mitemViewFiltersQuickFilter"), f => { Tap(f, "cmdClearFilter_Click"); Set(f, "tboxContact", "Ann"); f.DialogResult = DialogResult.OK; });
+			Modal(() => Menu("mitemViewFiltersQuickFilter"), f => { Click(f, "cmdClearFilter_Click"); Set(f, "tboxContact", "Ann"); f.DialogResult = DialogResult.OK; });
 			Assert.Equal(new[] { "alpha one" }, Texts());
-			Modal(() => Menu("mitemViewFiltersQuickFilter"), f => { Tap(f, "cmdClearFilter_Click"); ((ComboBox)DayNotezApp.Get(f, "comboFollowup")).SelectedIndex = 2; ((ComboBox)DayNotezApp.Get(f, "comboPrivate")).SelectedIndex = 2; f.DialogResult = DialogResult.OK; });
+			Modal(() => Menu("mitemViewFiltersQuickFilter"), f => { Click(f, "cmdClearFilter_Click"); ((ComboBox)DayNotezApp.Get(f, "comboFollowup")).SelectedIndex = 2; ((ComboBox)DayNotezApp.Get(f, "comboPrivate")).SelectedIndex = 2; f.DialogResult = DialogResult.OK; });
 			Assert.Equal(new[] { "alpha one" }, Texts());
-			Modal(() => Menu("mitemViewFiltersQuickFilter"), f => { Tap(f, "cmdClearFilter_Click"); ((ComboBox)DayNotezApp.Get(f, "comboPrivate")).SelectedIndex = 1; f.DialogResult = DialogResult.OK; });
+			Modal(() => Menu("mitemViewFiltersQuickFilter"), f => { Click(f, "cmdClearFilter_Click"); ((ComboBox)DayNotezApp.Get(f, "comboPrivate")).SelectedIndex = 1; f.DialogResult = DialogResult.OK; });
 			Assert.Equal(new[] { "gamma three" }, Texts());
 			// Cancel leaves the filter as it was.
-			Modal(() => Menu("mitemViewFiltersQuickFilter"), f => { Set(f, "tboxKeyword", "kw1"); Tap(f, "cmdCancel_Click"); });
+			Modal(() => Menu("mitemViewFiltersQuickFilter"), f => { Set(f, "tboxKeyword", "kw1"); Click(f, "cmdCancel_Click"); });
 			Assert.Equal(new[] { "gamma three" }, Texts());
-			Modal(() => Menu("mitemViewFiltersQuickFilter"), f => { Tap(f, "cmdClearFilter_Click"); Set(f, "tboxKeyword", "kw1"); f.DialogResult = DialogResult.OK; });
+			Modal(() => Menu("mitemViewFiltersQuickFilter"), f => { Click(f, "cmdClearFilter_Click"); Set(f, "tboxKeyword", "kw1"); f.DialogResult = DialogResult.OK; });
 			Assert.Equal(new[] { "alpha one" }, Texts());
-			Modal(() => Menu("mitemViewFiltersQuickFilter"), f => { Tap(f, "cmdClearFilter_Click"); f.DialogResult = DialogResult.OK; });
+			Modal(() => Menu("mitemViewFiltersQuickFilter"), f => { Click(f, "cmdClearFilter_Click"); f.DialogResult = DialogResult.OK; });
 			Assert.Equal(3, Texts().Count);
 		}
 
@@ -381,7 +378,7 @@ namespace DayNotez.Tests
 		{
 			AddThreeNotes();
 			Menu("mitemViewCollapseAll");
-			Action<Form> find(string text) => f => { Set(f, "tboxFindText", text); Tap(f, "cmdOk_Click"); };
+			Action<Form> find(string text) => f => { Set(f, "tboxFindText", text); Click(f, "cmdOk_Click"); };
 			List.ActiveRowIndex = 1;	// 13 May, collapsed
 			Assert.Empty(Modal(() => Menu("mitemToolsFind"), find("O")));
 			Assert.Equal("beta two", List.SelectedRow["NoteText"]);
@@ -390,7 +387,7 @@ namespace DayNotez.Tests
 			Assert.Equal("alpha one", List.SelectedRow["NoteText"]);
 			Assert.Contains(DayNotezForm.DnzGetString("FindStringNotFound"), Modal(() => Menu("mitemToolsFindNext")));
 			var empty = new List<string>();
-			Modal(() => Key(Keys.F | Keys.Control), f => { Set(f, "tboxFindText", ""); empty = DayNotezApp.Answer(DialogResult.OK, () => Tap(f, "cmdOk_Click")); Tap(f, "cmdCancel_Click"); });
+			Modal(() => Key(Keys.F | Keys.Control), f => { Set(f, "tboxFindText", ""); empty = DayNotezApp.Answer(DialogResult.OK, () => Click(f, "cmdOk_Click")); Click(f, "cmdCancel_Click"); });
 			Assert.Contains(empty, t => t.Contains(DayNotezForm.DnzGetString("ErrEmptyFindString")));
 			Assert.Contains(DayNotezForm.DnzGetString("FindStringNotFound"), Modal(() => Menu("mitemToolsFind"), find("nowhere")));
 			Assert.Equal(3, List.DataRows.Count);	// the days opened by the search are closed again

@@ -1,10 +1,10 @@
 using System;
-using System.Data.SqlServerCe;
 using System.Reflection;
 using System.Windows.Forms;
 using DayNotezPPC;
 using OpenNETCF.Windows.Forms;
 using Xunit;
+using static DayNotez.Tests.DayNotezApp;
 
 namespace DayNotez.Tests
 {
@@ -23,54 +23,24 @@ namespace DayNotez.Tests
 		// gives back the new note's id.
 		int InNewNote(Action<FormEditNote, RichInk> steps)
 		{
-			int id = 0;
-			RunModal(() => DayNotezApp.Call(m_App.Main, "mitemNew_Click", null, EventArgs.Empty), form =>
+			FormEditNote editor = null;
+			InEditor(() => Click(m_App.Main, "mitemNew_Click"), form =>
 			{
 				steps(form, Ink(form));
 				form.Close();
-				id = form.Id;
+				editor = form;
 			});
-			return id;
+			// The close (the title bar's "ok") saves once the editor's modal loop has ended.
+			return editor.Id;
 		}
 
 		void InEditedNote(int id, Action<FormEditNote, RichInk> steps)
 		{
-			Resco.Controls.Row row = null;
-			RunModal(() =>
-			{
-				foreach (Resco.Controls.Row r in ((Resco.Controls.AdvancedList)DayNotezApp.Get(m_App.Main, "advancedList1")).DataRows)
-				{
-					if (r["UniqueId"] is int && (int)r["UniqueId"] == id) row = r;
-				}
-				DayNotezApp.Call(m_App.Main, "EditNote", row, false);
-			}, form =>
+			InEditor(() => DayNotezApp.Call(m_App.Main, "EditNote", m_App.RowOf(id), false), form =>
 			{
 				steps(form, Ink(form));
 				form.Close();
 			});
-		}
-
-		// Starts a modal form and, once it is the visible top form, runs the steps in its loop.
-		static void RunModal(Action open, Action<FormEditNote> steps)
-		{
-			Exception error = null;
-			bool done = false;
-			var timer = new Timer { Interval = 50 };
-			timer.Tick += delegate
-			{
-				var form = (FormEditNote)typeof(FormEditNote).GetField("s_Form", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
-				if (done || form == null || !form.Visible) return;
-				done = true;
-				timer.Stop();
-				try { steps(form); }
-				catch (Exception ex) { error = ex; form.Close(); }
-			};
-			timer.Start();
-			try { open(); DayNotezApp.Pump(); }
-			catch (Exception) when (error != null) { }
-			finally { timer.Stop(); timer.Dispose(); }
-			if (error != null) throw new Exception("in the editor", error);
-			Assert.True(done, "the editor was not shown");
 		}
 
 		// Answers the dialog the action shows with OK, after setting its controls.
@@ -88,8 +58,6 @@ namespace DayNotez.Tests
 			try { action(); }
 			finally { timer.Stop(); timer.Dispose(); }
 		}
-
-		static RichInk Ink(FormEditNote form) { return (RichInk)DayNotezApp.Get(form, "richInk1"); }
 
 		// Typing as a user does: each character goes to the control as WM_CHAR.
 		static void Type(RichInk ink, string text)
@@ -114,17 +82,7 @@ namespace DayNotez.Tests
 			filter.PreFilterMessage(ref m);
 		}
 
-		static void Click(object form, string handler) { DayNotezApp.Call(form, handler, null, EventArgs.Empty); }
-
-		object Column(int id, string column)
-		{
-			using (var conn = new SqlCeConnection { ConnectionString = "Data Source=" + m_App.DbPath })
-			{
-				conn.Open();
-				var cmd = new SqlCeCommand("SELECT " + column + " FROM Notes WHERE UniqueId = " + id, conn);
-				return cmd.ExecuteScalar();
-			}
-		}
+		object Column(int id, string column) { return m_App.Scalar("SELECT " + column + " FROM Notes WHERE UniqueId = " + id); }
 
 		static string Rtf(object data)
 		{

@@ -6,6 +6,7 @@ using System.Windows.Forms;
 using DayNotezPPC;
 using Resco.Controls;
 using Xunit;
+using static DayNotez.Tests.DayNotezApp;
 
 namespace DayNotez.Tests
 {
@@ -17,6 +18,7 @@ namespace DayNotez.Tests
 	public class LifecycleTests
 	{
 		const string EvalKey = @"SOFTWARE\Microsoft\Windows\CurrentVersion";
+		const string InsertNoteSql = "INSERT INTO Notes (Created, LastModified, NoteDate, NoteText, Category, Private, Followup) VALUES (?, ?, ?, ?, 0, 0, 0)";
 		readonly DayNotezApp m_App;
 		public LifecycleTests(DayNotezApp app) { m_App = app; }
 
@@ -37,18 +39,6 @@ namespace DayNotez.Tests
 		static string Shown(Action action)
 		{
 			return string.Join("\n", DayNotezApp.Answer(DialogResult.OK, action));
-		}
-
-		SqlCeConnection OpenDb(string path)
-		{
-			var conn = new SqlCeConnection { ConnectionString = "Data Source=" + path };
-			conn.Open();
-			return conn;
-		}
-
-		static object Scalar(SqlCeConnection conn, string sql)
-		{
-			return new SqlCeCommand(sql, conn).ExecuteScalar();
 		}
 
 		[Fact]
@@ -106,7 +96,7 @@ namespace DayNotez.Tests
 		public void RegisterShowsTheEntryBoxAndRejectsWrongCodesWithoutTouchingTheTrial()
 		{
 			object trial = Size9;
-			DayNotezApp.Call(m_App.Main, "mitemToolsRegister_Click", null, EventArgs.Empty);
+			Click(m_App.Main, "mitemToolsRegister_Click");
 			var box = (TextEntryBox)DayNotezApp.Get(m_App.Main, "EntryBoxRegCode");
 			try
 			{
@@ -144,30 +134,18 @@ namespace DayNotez.Tests
 			string log = Path.Combine(m_App.Dir, "iexplore.log");
 			Environment.SetEnvironmentVariable("DNZ_IEXPLORE_LOG", log);
 			string shown = null;
-			var timer = new Timer { Interval = 50 };
-			timer.Tick += delegate
+			InModalForm<FormSplashScreen>(() => Click(m_App.Main, "mitemToolsAbout_Click"), form =>
 			{
-				foreach (Form form in Application.OpenForms)
+				var panel = (Control)DayNotezApp.Get(form, "panelMain");
+				shown = "";
+				foreach (Control c in panel.Controls) shown += c.Text + "\n";
+				// The user taps each link.
+				foreach (string link in new[] { "labelDordenexWebSite", "labelSupportEmail" })
 				{
-					if (form is FormSplashScreen && form.Visible)
-					{
-						timer.Stop();
-						var panel = (Control)DayNotezApp.Get(form, "panelMain");
-						shown = "";
-						foreach (Control c in panel.Controls) shown += c.Text + "\n";
-						// The user taps each link.
-						foreach (string link in new[] { "labelDordenexWebSite", "labelSupportEmail" })
-						{
-							DayNotezApp.Call(DayNotezApp.Get(form, link), "OnMouseUp", new MouseEventArgs(MouseButtons.Left, 1, 5, 5, 0));
-						}
-						form.DialogResult = DialogResult.OK;
-						break;
-					}
+					DayNotezApp.Call(DayNotezApp.Get(form, link), "OnMouseUp", new MouseEventArgs(MouseButtons.Left, 1, 5, 5, 0));
 				}
-			};
-			timer.Start();
-			try { DayNotezApp.Call(m_App.Main, "mitemToolsAbout_Click", null, EventArgs.Empty); }
-			finally { timer.Stop(); timer.Dispose(); }
+				form.DialogResult = DialogResult.OK;
+			});
 
 			Assert.Contains("Version " + typeof(FormDayNotezMain).Assembly.GetName().Version, shown);
 			Assert.Contains("Evaluation will expire in", shown);
@@ -190,7 +168,7 @@ namespace DayNotez.Tests
 				return;
 			}
 			Assert.Contains(@"Could not start the updater: \Program Files\Dordenex\UpdaterPPC.exe",
-				Shown(() => DayNotezApp.Call(m_App.Main, "mitemToolsCheckForUpdate_Click", null, EventArgs.Empty)));
+				Shown(() => Click(m_App.Main, "mitemToolsCheckForUpdate_Click")));
 		}
 
 		[Fact]
@@ -229,7 +207,7 @@ namespace DayNotez.Tests
 			try
 			{
 				// View > Zoom > 150 %, then the timer's autosave.
-				DayNotezApp.Call(m_App.Main, "mitemViewZoom150_Click", null, EventArgs.Empty);
+				Click(m_App.Main, "mitemViewZoom150_Click");
 				options.CurrentCollapseExceptions.Add(DateTime.Today.Ticks);
 				options.CurrentSelectedNoteId = -7;
 				DayNotezApp.Call(m_App.Main, "OnTimerTick", null, EventArgs.Empty);
@@ -252,7 +230,7 @@ namespace DayNotez.Tests
 			finally
 			{
 				options.CurrentCollapseExceptionsArray.Remove(DateTime.Today.Ticks);
-				DayNotezApp.Call(m_App.Main, "mitemViewZoom100_Click", null, EventArgs.Empty);
+				Click(m_App.Main, "mitemViewZoom100_Click");
 			}
 		}
 
@@ -262,12 +240,7 @@ namespace DayNotez.Tests
 			// A large note, deleted, leaves free pages in the file.
 			using (var conn = OpenDb(m_App.DbPath))
 			{
-				var cmd = new SqlCeCommand("INSERT INTO Notes (Created, LastModified, NoteDate, NoteText, Category, Private, Followup) VALUES (?, ?, ?, ?, 0, 0, 0)", conn);
-				cmd.Parameters.Add("@c", DateTime.Now);
-				cmd.Parameters.Add("@m", DateTime.Now);
-				cmd.Parameters.Add("@d", DateTime.Now);
-				cmd.Parameters.Add("@t", new string('x', 400000));
-				cmd.ExecuteNonQuery();
+				Scalar(conn, InsertNoteSql, DateTime.Now, DateTime.Now, DateTime.Now, new string('x', 400000));
 				new SqlCeCommand("DELETE FROM Notes WHERE LENGTH(NoteText) = 400000", conn).ExecuteNonQuery();
 			}
 			long before = new FileInfo(m_App.DbPath).Length;
@@ -288,12 +261,7 @@ namespace DayNotez.Tests
 			int id;
 			using (var conn = OpenDb(m_App.DbPath))
 			{
-				var cmd = new SqlCeCommand("INSERT INTO Notes (Created, LastModified, NoteDate, NoteText, Category, Private, Followup) VALUES (?, ?, ?, ?, 0, 0, 0)", conn);
-				cmd.Parameters.Add("@c", DateTime.Now);
-				cmd.Parameters.Add("@m", DateTime.Now);
-				cmd.Parameters.Add("@d", DateTime.Now);
-				cmd.Parameters.Add("@t", text);
-				cmd.ExecuteNonQuery();
+				Scalar(conn, InsertNoteSql, DateTime.Now, DateTime.Now, DateTime.Now, text);
 				id = Convert.ToInt32(Scalar(conn, "SELECT MAX(UniqueId) FROM Notes"));
 				new SqlCeCommand("INSERT INTO SyncObjects (Type, TypeId, Deleted, ModBitPartner1, ModBitPartner2, ModBitInSync) VALUES (3, " + id + ", 0, 0, 0, 1)", conn).ExecuteNonQuery();
 			}
@@ -310,11 +278,7 @@ namespace DayNotez.Tests
 				.SetValue(m_App.Main, DateTime.Now.AddSeconds(-1));
 			DayNotezApp.Call(m_App.Main, "OnTimerTick", timer, EventArgs.Empty);
 			var list = (AdvancedList)DayNotezApp.Get(m_App.Main, "advancedList1");
-			Row row = null;
-			foreach (Row r in list.DataRows)
-			{
-				if (r["UniqueId"] is int && (int)r["UniqueId"] == id) row = r;
-			}
+			Row row = m_App.RowOf(id);
 			Assert.NotNull(row);
 			Assert.Equal(text, row["NoteText"]);
 

@@ -1,5 +1,4 @@
 using System;
-using System.Data.SqlServerCe;
 using System.Windows.Forms;
 using DayNotezPPC;
 using OpenNETCF.Windows.Forms;
@@ -18,36 +17,6 @@ namespace DayNotez.Tests
 
 		AdvancedList List { get { return (AdvancedList)Get(m_App.Main, "advancedList1"); } }
 
-		/// <summary>Starts what opens the note editor, and acts in the editor once it shows.</summary>
-		static void InEditor(Action open, Action<FormEditNote> act)
-		{
-			Exception error = null;
-			bool done = false;
-			var timer = new Timer { Interval = 50 };
-			timer.Tick += delegate
-			{
-				foreach (Form f in Application.OpenForms)
-				{
-					var form = f as FormEditNote;
-					if (form != null && form.Visible && !done)
-					{
-						done = true;
-						timer.Stop();
-						try { act(form); }
-						catch (Exception ex) { error = ex; form.Close(); }
-						break;
-					}
-				}
-			};
-			timer.Start();
-			try { open(); Pump(); }
-			finally { timer.Stop(); timer.Dispose(); }
-			if (error != null) throw new Exception("In the editor", error);
-			Assert.True(done);
-		}
-
-		static RichInk Ink(FormEditNote f) { return (RichInk)Get(f, "richInk1"); }
-
 		static void Type(FormEditNote f, string text)
 		{
 			Ink(f).Format = RichInk.RichInkFormat.UText;
@@ -57,35 +26,15 @@ namespace DayNotez.Tests
 
 		static void Key(FormEditNote f, Keys keys) { Call(f, "richInk1_KeyUp", f, new KeyEventArgs(keys)); }
 
-		object Scalar(string sql, params object[] args)
-		{
-			using (var conn = new SqlCeConnection { ConnectionString = "Data Source=" + m_App.DbPath })
-			{
-				conn.Open();
-				var cmd = new SqlCeCommand(sql, conn);
-				for (int i = 0; i < args.Length; i++) cmd.Parameters.Add(new SqlCeParameter("@p" + i, args[i]));
-				return cmd.ExecuteScalar();
-			}
-		}
-
 		int NoteId(string text)
 		{
-			object o = Scalar("SELECT UniqueId FROM Notes WHERE NoteText LIKE @p0", text + "%");
+			object o = m_App.Scalar("SELECT UniqueId FROM Notes WHERE NoteText LIKE @p0", text + "%");
 			return o == null ? -1 : Convert.ToInt32(o);
-		}
-
-		Row RowOf(int id)
-		{
-			foreach (Row row in List.DataRows)
-			{
-				if (row["UniqueId"] is int && (int)row["UniqueId"] == id) return row;
-			}
-			return null;
 		}
 
 		int NewNote(string text)
 		{
-			InEditor(() => Call(m_App.Main, "mitemNew_Click", null, EventArgs.Empty), f =>
+			InEditor(() => Click(m_App.Main, "mitemNew_Click"), f =>
 			{
 				Type(f, text);
 				Key(f, Keys.Return | Keys.Control);
@@ -99,9 +48,9 @@ namespace DayNotez.Tests
 			string text = "New note " + Guid.NewGuid().ToString("N");
 			int id = NewNote(text);
 			Assert.True(id > 0);
-			Assert.Equal(1, Convert.ToInt32(Scalar("SELECT COUNT(*) FROM SyncObjects WHERE Type=3 AND TypeId=@p0", id)));
-			Assert.Equal(DateTime.Today, ((DateTime)Scalar("SELECT NoteDate FROM Notes WHERE UniqueId=@p0", id)).Date);
-			Assert.NotNull(RowOf(id));
+			Assert.Equal(1, Convert.ToInt32(m_App.Scalar("SELECT COUNT(*) FROM SyncObjects WHERE Type=3 AND TypeId=@p0", id)));
+			Assert.Equal(DateTime.Today, ((DateTime)m_App.Scalar("SELECT NoteDate FROM Notes WHERE UniqueId=@p0", id)).Date);
+			Assert.NotNull(m_App.RowOf(id));
 		}
 
 		[Fact]
@@ -115,22 +64,22 @@ namespace DayNotez.Tests
 				Assert.True(NoteId(text) > 0);
 				Type(f, " more");
 				Call(f, "OnTimerTickAutoSave", null, EventArgs.Empty);
-				Assert.StartsWith(text + " more", (string)Scalar("SELECT NoteText FROM Notes WHERE NoteText LIKE @p0", text + "%"));
+				Assert.StartsWith(text + " more", (string)m_App.Scalar("SELECT NoteText FROM Notes WHERE NoteText LIKE @p0", text + "%"));
 				Type(f, " last");
 				f.Close();
 			});
 			int id = NoteId(text);
-			Assert.Equal(1, Convert.ToInt32(Scalar("SELECT COUNT(*) FROM Notes WHERE NoteText LIKE @p0", text + "%")));
-			Assert.StartsWith(text + " more last", (string)Scalar("SELECT NoteText FROM Notes WHERE UniqueId=@p0", id));
-			Assert.NotNull(RowOf(id));
+			Assert.Equal(1, Convert.ToInt32(m_App.Scalar("SELECT COUNT(*) FROM Notes WHERE NoteText LIKE @p0", text + "%")));
+			Assert.StartsWith(text + " more last", (string)m_App.Scalar("SELECT NoteText FROM Notes WHERE UniqueId=@p0", id));
+			Assert.NotNull(m_App.RowOf(id));
 		}
 
 		[Fact]
 		public void AnUntouchedNewNoteIsNotSaved()
 		{
-			int before = Convert.ToInt32(Scalar("SELECT COUNT(*) FROM Notes"));
-			InEditor(() => Call(m_App.Main, "mitemNew_Click", null, EventArgs.Empty), f => f.Close());
-			Assert.Equal(before, Convert.ToInt32(Scalar("SELECT COUNT(*) FROM Notes")));
+			int before = Convert.ToInt32(m_App.Scalar("SELECT COUNT(*) FROM Notes"));
+			InEditor(() => Click(m_App.Main, "mitemNew_Click"), f => f.Close());
+			Assert.Equal(before, Convert.ToInt32(m_App.Scalar("SELECT COUNT(*) FROM Notes")));
 		}
 
 		[Fact]
@@ -138,7 +87,7 @@ namespace DayNotez.Tests
 		{
 			string text = "Edit me " + Guid.NewGuid().ToString("N");
 			int id = NewNote(text);
-			Row row = RowOf(id);
+			Row row = m_App.RowOf(id);
 			var cea = new CellEventArgs(row, null, List.DataRows.IndexOf(row), 8, 0);
 			InEditor(() => Call(m_App.Main, "advancedList1_CellClick", List, cea), f =>
 			{
@@ -147,18 +96,18 @@ namespace DayNotez.Tests
 				Type(f, "Edited ");
 				Key(f, Keys.Return | Keys.Control);
 			});
-			Assert.StartsWith("Edited " + text, (string)Scalar("SELECT NoteText FROM Notes WHERE UniqueId=@p0", id));
+			Assert.StartsWith("Edited " + text, (string)m_App.Scalar("SELECT NoteText FROM Notes WHERE UniqueId=@p0", id));
 			int count = 0;
 			foreach (Row r in List.DataRows) if (r["UniqueId"] is int && (int)r["UniqueId"] == id) count++;
 			Assert.Equal(1, count);
-			Assert.StartsWith("Edited ", (string)RowOf(id)["NoteText"]);
+			Assert.StartsWith("Edited ", (string)m_App.RowOf(id)["NoteText"]);
 		}
 
 		[Fact]
 		public void TappingAnotherCellOfTheSelectedNoteOpensItsDetailsOnly()
 		{
 			int id = NewNote("Details only " + Guid.NewGuid().ToString("N"));
-			Row row = RowOf(id);
+			Row row = m_App.RowOf(id);
 			InEditor(() => Call(m_App.Main, "advancedList1_CellClick", List, new CellEventArgs(row, null, List.DataRows.IndexOf(row), 2, 0)), f =>
 			{
 				Assert.True(((Control)Get(f, "panelDetails")).Visible);
@@ -171,17 +120,17 @@ namespace DayNotez.Tests
 		public void DelKeyDeletesTheSelectedNoteOnlyWhenConfirmed()
 		{
 			int id = NewNote("Delete me " + Guid.NewGuid().ToString("N"));
-			List.SelectedRow = RowOf(id);
+			List.SelectedRow = m_App.RowOf(id);
 			var del = new KeyEventArgs(Keys.Delete);
 			Answer(DialogResult.Cancel, () => Call(m_App.Main, "DayNotezMain_KeyDown", m_App.Main, del));
-			Assert.NotNull(RowOf(id));
+			Assert.NotNull(m_App.RowOf(id));
 			var texts = Answer(DialogResult.OK, () => Call(m_App.Main, "DayNotezMain_KeyDown", m_App.Main, del));
 			Assert.Contains("Delete the selected note?", texts[0]);
-			Assert.Null(RowOf(id));
-			Assert.Null(Scalar("SELECT UniqueId FROM Notes WHERE UniqueId=@p0", id));
-			Assert.Equal(true, Scalar("SELECT Deleted FROM SyncObjects WHERE Type=3 AND TypeId=@p0", id));
+			Assert.Null(m_App.RowOf(id));
+			Assert.Null(m_App.Scalar("SELECT UniqueId FROM Notes WHERE UniqueId=@p0", id));
+			Assert.Equal(true, m_App.Scalar("SELECT Deleted FROM SyncObjects WHERE Type=3 AND TypeId=@p0", id));
 			List.SelectedRow = null;
-			texts = Answer(DialogResult.OK, () => Call(m_App.Main, "mitemNoteDelete_Click", null, EventArgs.Empty));
+			texts = Answer(DialogResult.OK, () => Click(m_App.Main, "mitemNoteDelete_Click"));
 			Assert.Contains(DayNotezForm.DnzGetString("ErrNoSelectNote"), texts[0]);
 		}
 
@@ -199,13 +148,13 @@ namespace DayNotez.Tests
 		public void ContextMenuCopyPutsTheNoteOnTheClipboardAndTheEditorPastesIt()
 		{
 			string text = "Copy me " + Guid.NewGuid().ToString("N");
-			TapForContextMenu(RowOf(NewNote(text)));
-			Call(m_App.Main, "mitemCMAdvancedListCopy_Click", null, EventArgs.Empty);
+			TapForContextMenu(m_App.RowOf(NewNote(text)));
+			Click(m_App.Main, "mitemCMAdvancedListCopy_Click");
 			Assert.StartsWith(text, ClipboardEx.GetClipboardText());
 			Assert.NotNull(ClipboardEx.GetClipboardAsByteArray(ClipboardEx.GetClipboardFormat("Rich Ink Clipboard Format")));
-			InEditor(() => Call(m_App.Main, "mitemNew_Click", null, EventArgs.Empty), f =>
+			InEditor(() => Click(m_App.Main, "mitemNew_Click"), f =>
 			{
-				Call(f, "mitemEditPaste_Click", null, EventArgs.Empty);
+				Click(f, "mitemEditPaste_Click");
 				Ink(f).Format = RichInk.RichInkFormat.UText;
 				Assert.Contains(text, Ink(f).Text);
 				Ink(f).Modified = false;
@@ -219,33 +168,33 @@ namespace DayNotez.Tests
 			string text = "Context " + Guid.NewGuid().ToString("N");
 			int id = NewNote(text);
 			var day = DateTime.Today.AddDays(-3);
-			Scalar("UPDATE Notes SET NoteDate=@p0 WHERE UniqueId=@p1", day.AddHours(9), id);
-			List.DataRows.Remove(RowOf(id));
+			m_App.Scalar("UPDATE Notes SET NoteDate=@p0 WHERE UniqueId=@p1", day.AddHours(9), id);
+			List.DataRows.Remove(m_App.RowOf(id));
 			Call(m_App.Main, "DisplayNote", new System.Collections.ArrayList { id }, new System.Collections.ArrayList { day }, false);
-			TapForContextMenu(RowOf(id));
-			InEditor(() => Call(m_App.Main, "mitemCMAdvancedListNew_Click", null, EventArgs.Empty), f =>
+			TapForContextMenu(m_App.RowOf(id));
+			InEditor(() => Click(m_App.Main, "mitemCMAdvancedListNew_Click"), f =>
 			{
 				Assert.Equal(day, ((DateTimePicker)Get(f, "dtpickNoteDate")).Value.Date);
 				Type(f, "Same day " + text);
 				Key(f, Keys.Return | Keys.Control);
 			});
-			Assert.Equal(day, ((DateTime)Scalar("SELECT NoteDate FROM Notes WHERE UniqueId=@p0", NoteId("Same day " + text))).Date);
-			TapForContextMenu(RowOf(id));
-			InEditor(() => Call(m_App.Main, "mitemCMAdvancedListEdit_Click", null, EventArgs.Empty), f =>
+			Assert.Equal(day, ((DateTime)m_App.Scalar("SELECT NoteDate FROM Notes WHERE UniqueId=@p0", NoteId("Same day " + text))).Date);
+			TapForContextMenu(m_App.RowOf(id));
+			InEditor(() => Click(m_App.Main, "mitemCMAdvancedListEdit_Click"), f =>
 			{
 				Assert.Equal(id, f.Id);
 				f.Close();
 			});
-			TapForContextMenu(RowOf(id));
-			Answer(DialogResult.OK, () => Call(m_App.Main, "mitemCMAdvancedListDelete_Click", null, EventArgs.Empty));
-			Assert.Null(RowOf(id));
+			TapForContextMenu(m_App.RowOf(id));
+			Answer(DialogResult.OK, () => Click(m_App.Main, "mitemCMAdvancedListDelete_Click"));
+			Assert.Null(m_App.RowOf(id));
 		}
 
 		[Fact]
 		public void DetailsAreSavedWithTheNoteAndShownInItsRow()
 		{
 			string text = "Details " + Guid.NewGuid().ToString("N");
-			InEditor(() => Call(m_App.Main, "mitemNew_Click", null, EventArgs.Empty), f =>
+			InEditor(() => Click(m_App.Main, "mitemNew_Click"), f =>
 			{
 				Type(f, text);
 				((ComboBox)Get(f, "comboCategory")).SelectedValue = 1;
@@ -258,12 +207,12 @@ namespace DayNotez.Tests
 				Key(f, Keys.Return | Keys.Control);
 			});
 			int id = NoteId(text);
-			Assert.Equal("kw" + text.Substring(8, 6), Scalar("SELECT Keyword FROM Notes WHERE UniqueId=@p0", id));
-			Assert.Equal(1, Convert.ToInt32(Scalar("SELECT Category FROM Notes WHERE UniqueId=@p0", id)));
-			Assert.Equal(true, Scalar("SELECT Private FROM Notes WHERE UniqueId=@p0", id));
-			Assert.Equal(true, Scalar("SELECT Followup FROM Notes WHERE UniqueId=@p0", id));
-			Assert.Equal(DateTime.Today.AddDays(-1), ((DateTime)Scalar("SELECT NoteDate FROM Notes WHERE UniqueId=@p0", id)).Date);
-			Row row = RowOf(id);
+			Assert.Equal("kw" + text.Substring(8, 6), m_App.Scalar("SELECT Keyword FROM Notes WHERE UniqueId=@p0", id));
+			Assert.Equal(1, Convert.ToInt32(m_App.Scalar("SELECT Category FROM Notes WHERE UniqueId=@p0", id)));
+			Assert.Equal(true, m_App.Scalar("SELECT Private FROM Notes WHERE UniqueId=@p0", id));
+			Assert.Equal(true, m_App.Scalar("SELECT Followup FROM Notes WHERE UniqueId=@p0", id));
+			Assert.Equal(DateTime.Today.AddDays(-1), ((DateTime)m_App.Scalar("SELECT NoteDate FROM Notes WHERE UniqueId=@p0", id)).Date);
+			Row row = m_App.RowOf(id);
 			Assert.Equal(6, row["ImageFollowup"]);
 			Assert.Equal(7, row["ImagePrivate"]);
 			Assert.Equal("Business", row["CategoryName"]);
@@ -286,7 +235,7 @@ namespace DayNotez.Tests
 				string text = "Hidden " + Guid.NewGuid().ToString("N");
 				var texts = Answer(DialogResult.OK, () => NewNote(text));
 				Assert.Contains(DayNotezForm.DnzGetString("NoteAddedNotDisplayed"), texts[0]);
-				Assert.Null(RowOf(NoteId(text)));
+				Assert.Null(m_App.RowOf(NoteId(text)));
 			}
 			finally
 			{
@@ -321,7 +270,7 @@ namespace DayNotez.Tests
 			DayNotezOptions.Options.NewNoteTemplateId = tid;
 			try
 			{
-				InEditor(() => Call(m_App.Main, "mitemNew_Click", null, EventArgs.Empty), f =>
+				InEditor(() => Click(m_App.Main, "mitemNew_Click"), f =>
 				{
 					Assert.Equal(name, ((TextBox)Get(f, "tboxKeyword")).Text);
 					Assert.True(((CheckBox)Get(f, "chkPrivate")).Checked);
@@ -335,10 +284,10 @@ namespace DayNotez.Tests
 			}
 			int id = NoteId("Typed Template body " + name);
 			Assert.True(id > 0);
-			Assert.Equal(name, Scalar("SELECT Keyword FROM Notes WHERE UniqueId=@p0", id));
-			Assert.Equal(true, Scalar("SELECT Private FROM Notes WHERE UniqueId=@p0", id));
+			Assert.Equal(name, m_App.Scalar("SELECT Keyword FROM Notes WHERE UniqueId=@p0", id));
+			Assert.Equal(true, m_App.Scalar("SELECT Private FROM Notes WHERE UniqueId=@p0", id));
 
-			InEditor(() => Call(m_App.Main, "mitemNew_Click", null, EventArgs.Empty), f =>
+			InEditor(() => Click(m_App.Main, "mitemNew_Click"), f =>
 			{
 				Type(f, "Own text " + name + " ");
 				foreach (MenuItem item in ((MenuItem)Get(f, "mitemToolsTemplates")).MenuItems)

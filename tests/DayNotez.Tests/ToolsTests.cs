@@ -4,6 +4,7 @@ using System.Data.SqlServerCe;
 using System.Windows.Forms;
 using DayNotezPPC;
 using Xunit;
+using static DayNotez.Tests.DayNotezApp;
 
 namespace DayNotez.Tests
 {
@@ -68,38 +69,18 @@ namespace DayNotez.Tests
 			return texts;
 		}
 
-		static string Text(Form form)
-		{
-			// Mono's message box draws its text itself and keeps it in a field.
-			var text = new System.Text.StringBuilder(form.Text);
-			foreach (var f in form.GetType().GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic))
-			{
-				if (f.FieldType == typeof(string)) text.Append("\n").Append(f.GetValue(form));
-			}
-			return text.ToString();
-		}
-
-		object Scalar(string sql, params object[] args)
-		{
-			using (var conn = new SqlCeConnection { ConnectionString = "Data Source=" + m_App.DbPath })
-			{
-				conn.Open();
-				var cmd = new SqlCeCommand(sql, conn);
-				for (int i = 0; i < args.Length; i++) cmd.Parameters.Add(new SqlCeParameter("@p" + i, args[i]));
-				return cmd.ExecuteScalar();
-			}
-		}
+		static string Text(Form form) { return form.Text + string.Concat(System.Linq.Enumerable.Select(StringFields(form), field => "\n" + field)); }
 
 		int CategoryId(string name)
 		{
-			object id = Scalar("SELECT CategoryId FROM Categories WHERE CategoryName = @p0", name);
+			object id = m_App.Scalar("SELECT CategoryId FROM Categories WHERE CategoryName = @p0", name);
 			return id == null ? -1 : Convert.ToInt32(id);
 		}
 
 		int AddNote(int category)
 		{
-			Scalar("INSERT INTO Notes (Category, Created, LastModified, NoteDate, Private, NoteText) VALUES (@p0, @p1, @p1, @p1, 0, 'x')", category, DateTime.Now);
-			return Convert.ToInt32(Scalar("SELECT MAX(UniqueId) FROM Notes"));
+			m_App.Scalar("INSERT INTO Notes (Category, Created, LastModified, NoteDate, Private, NoteText) VALUES (@p0, @p1, @p1, @p1, 0, 'x')", category, DateTime.Now);
+			return Convert.ToInt32(m_App.Scalar("SELECT MAX(UniqueId) FROM Notes"));
 		}
 
 		static void Name(Form form, string name)
@@ -118,14 +99,14 @@ namespace DayNotez.Tests
 		{
 			string a = "CatA" + Environment.TickCount % 100000, b = "CatB" + Environment.TickCount % 100000, c = b + "c";
 			var main = m_App.Main;
-			Drive(() => DayNotezApp.Call(main, "mitemToolsCategories_Click", null, EventArgs.Empty),
+			Drive(() => Click(main, "mitemToolsCategories_Click"),
 				(Action<Form>)(f =>
 				{
 					foreach (string n in new[] { a, b })
 					{
-						DayNotezApp.Call(f, "mitem2_Click", null, EventArgs.Empty);
+						Click(f, "mitem2_Click");
 						Name(f, n);
-						DayNotezApp.Call(f, "cmdAdd_Click", null, EventArgs.Empty);
+						Click(f, "cmdAdd_Click");
 					}
 					f.DialogResult = DialogResult.OK;
 				}));
@@ -136,41 +117,39 @@ namespace DayNotez.Tests
 			int noteA = AddNote(idA), noteB = AddNote(idB);
 
 			// Rename a to b: merge, after the warning; then rename b to c and delete it: its notes go to Unfiled.
-			var texts = Drive(() => DayNotezApp.Call(main, "mitemToolsCategories_Click", null, EventArgs.Empty),
+			var texts = Drive(() => Click(main, "mitemToolsCategories_Click"),
 				(Action<Form>)(f =>
 				{
 					Select(f, a);
-					DayNotezApp.Call(f, "mitem4_Click", null, EventArgs.Empty);
+					Click(f, "mitem4_Click");
 					Name(f, b);
-					DayNotezApp.Call(f, "cmdRename_Click", null, EventArgs.Empty);
+					Click(f, "cmdRename_Click");
 					f.DialogResult = DialogResult.OK;
 				}),
 				DialogResult.Yes);
 			Assert.Contains(DayNotezForm.DnzGetString("CategoryMergeWarning"), texts[1]);
 			Assert.Equal(-1, CategoryId(a));
-			Assert.Equal(idB, Convert.ToInt32(Scalar("SELECT Category FROM Notes WHERE UniqueId = @p0", noteA)));
+			Assert.Equal(idB, Convert.ToInt32(m_App.Scalar("SELECT Category FROM Notes WHERE UniqueId = @p0", noteA)));
 			Assert.True(combo.FindStringExact(a) < 0);
 
-			texts = Drive(() => DayNotezApp.Call(main, "mitemToolsCategories_Click", null, EventArgs.Empty),
+			texts = Drive(() => Click(main, "mitemToolsCategories_Click"),
 				(Action<Form>)(f =>
 				{
 					Select(f, b);
-					DayNotezApp.Call(f, "mitem4_Click", null, EventArgs.Empty);
+					Click(f, "mitem4_Click");
 					Name(f, c);
-					DayNotezApp.Call(f, "cmdRename_Click", null, EventArgs.Empty);
+					Click(f, "cmdRename_Click");
 					Select(f, c);
-					DayNotezApp.Call(f, "mitem5_Click", null, EventArgs.Empty);
+					Click(f, "mitem5_Click");
 					f.DialogResult = DialogResult.OK;
 				}),
 				DialogResult.Yes);
 			Assert.Contains(DayNotezForm.DnzGetString("CategoryDeleteWarningWithNotes"), texts[1]);
 			Assert.Equal(-1, CategoryId(b));
 			Assert.Equal(-1, CategoryId(c));
-			Assert.Equal(0, Convert.ToInt32(Scalar("SELECT Category FROM Notes WHERE UniqueId = @p0", noteB)));
+			Assert.Equal(0, Convert.ToInt32(m_App.Scalar("SELECT Category FROM Notes WHERE UniqueId = @p0", noteB)));
 			Assert.True(combo.FindStringExact(c) < 0);
 		}
-
-		static void Click(object form, string handler) { DayNotezApp.Call(form, handler, null, EventArgs.Empty); }
 
 		[Fact]
 		public void TemplatesNewWithCursorAndCurrentTimeApplyInANewNoteThenRenameAndDelete()
@@ -187,20 +166,20 @@ namespace DayNotez.Tests
 				}),
 				(Action<Form>)(editor =>
 				{
-					var ink = (OpenNETCF.Windows.Forms.RichInk)DayNotezApp.Get(editor, "richInk1");
+					var ink = Ink(editor);
 					ink.Format = OpenNETCF.Windows.Forms.RichInk.RichInkFormat.UText;
 					ink.Text = "Hello template";
 					ink.Modified = true;
 					ink.Selection = new OpenNETCF.Windows.Forms.RichInk.SelectionInfo(6, 0);
 					Click(editor, "mitemToolsSetCursorLoc_Click");
 					minDate = ((dynamic)DayNotezApp.Get(editor, "dtpickNoteTime")).MinDate;
-					editor.Close();
+					// The title bar's "ok": the editor saves as its modal loop ends.
+					editor.DialogResult = DialogResult.OK;
 				}),
 				(Action<Form>)(f => f.DialogResult = DialogResult.OK));
 			object[] row;
-			using (var conn = new SqlCeConnection { ConnectionString = "Data Source=" + m_App.DbPath })
+			using (var conn = OpenDb(m_App.DbPath))
 			{
-				conn.Open();
 				var cmd = new SqlCeCommand("SELECT CursorLocation, TemplateTime, UniqueId FROM Templates WHERE Name = @p0", conn);
 				cmd.Parameters.Add(new SqlCeParameter("@p0", name));
 				using (var reader = cmd.ExecuteReader())
@@ -222,7 +201,7 @@ namespace DayNotez.Tests
 				{
 					var item = new MenuItem(name);
 					DayNotezApp.Call(editor, "mitemTemplateList_Click", item, EventArgs.Empty);
-					var ink = (OpenNETCF.Windows.Forms.RichInk)DayNotezApp.Get(editor, "richInk1");
+					var ink = Ink(editor);
 					ink.Format = OpenNETCF.Windows.Forms.RichInk.RichInkFormat.UText;
 					text = ink.Text;
 					caret = ink.Selection.StartOffset;
@@ -242,7 +221,7 @@ namespace DayNotez.Tests
 					Click(f, "cmdRename_Click");
 					f.DialogResult = DialogResult.OK;
 				}));
-			Assert.Equal(renamed, Scalar("SELECT Name FROM Templates WHERE UniqueId = @p0", row[2]));
+			Assert.Equal(renamed, m_App.Scalar("SELECT Name FROM Templates WHERE UniqueId = @p0", row[2]));
 			texts = Drive(() => Click(main, "mitemToolsTemplates_Click"),
 				(Action<Form>)(f =>
 				{
@@ -252,7 +231,7 @@ namespace DayNotez.Tests
 				}),
 				DialogResult.Yes);
 			Assert.Contains(DayNotezForm.DnzGetString("TemplateDeleteWarning"), texts[1]);
-			Assert.Null(Scalar("SELECT Name FROM Templates WHERE UniqueId = @p0", row[2]));
+			Assert.Null(m_App.Scalar("SELECT Name FROM Templates WHERE UniqueId = @p0", row[2]));
 		}
 
 		static T Ctl<T>(object form, string name) { return (T)DayNotezApp.Get(form, name); }
@@ -288,7 +267,8 @@ namespace DayNotez.Tests
 						Click(f, "cmdSavePassword_Click");
 					}),
 					DialogResult.OK,
-					(Action<Form>)(f => f.DialogResult = DialogResult.OK));
+					// OK is the "ok" in the dialog's title bar.
+					(Action<Form>)(f => f.Close()));
 				Assert.Contains(DayNotezForm.DnzGetString("PswdChanged"), texts[1]);
 				Assert.Contains(DayNotezForm.DnzGetString("ErrCurPswdMismatch"), texts[3]);
 				var list = Ctl<dynamic>(main, "advancedList1");
@@ -303,7 +283,7 @@ namespace DayNotez.Tests
 				Assert.Equal(OpenNETCF.Windows.Forms.Day.Monday, fresh.DayFirstDayOfWeek);
 				Assert.Equal(DayNotezOptions.RoundByEnum.HalfHour, fresh.NewNoteTimeRoundBy);
 				Assert.Equal(color.ToArgb(), fresh.ListColorSelected);
-				Assert.Equal("pw1", Scalar("SELECT ParameterValue FROM MiscValues WHERE ParameterName = 'HandshakeData'"));
+				Assert.Equal("pw1", m_App.Scalar("SELECT ParameterValue FROM MiscValues WHERE ParameterName = 'HandshakeData'"));
 
 				// Showing private notes asks for the password: a wrong one is refused, the right one shows them.
 				var box = Ctl<TextEntryBox>(main, "EntryBoxPassword");
@@ -337,7 +317,7 @@ namespace DayNotez.Tests
 					DialogResult.OK,
 					(Action<Form>)(f => f.DialogResult = DialogResult.OK));
 				Assert.Equal(string.Empty, options.GetUserPassword());
-				Assert.Equal(string.Empty, Convert.ToString(Scalar("SELECT ParameterValue FROM MiscValues WHERE ParameterName = 'HandshakeData'")));
+				Assert.Equal(string.Empty, Convert.ToString(m_App.Scalar("SELECT ParameterValue FROM MiscValues WHERE ParameterName = 'HandshakeData'")));
 			}
 			finally
 			{

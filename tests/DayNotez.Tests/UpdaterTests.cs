@@ -78,7 +78,7 @@ namespace DayNotez.Tests
 
 		void Close()
 		{
-			DayNotezApp.Answer(DialogResult.Yes, () => DayNotezApp.Call(m_Form, "mitemClose_Click", null, EventArgs.Empty));
+			DayNotezApp.Answer(DialogResult.Yes, () => DayNotezApp.Click(m_Form, "mitemClose_Click"));
 		}
 
 		MenuItem Menu(string name) { return (MenuItem)DayNotezApp.Get(m_Form, name); }
@@ -134,10 +134,10 @@ namespace DayNotez.Tests
 				"Installed Software", "Demo Viewer v1.0.0.0 Up to date [Unchecked]", "Demo Tool v1.2.0.0 Update available [Checked]",
 				"Other Titles", "DayNotez v1.0.0.0  [Unchecked]" }, Lines());
 
-			var texts = DayNotezApp.Answer(DialogResult.No, () => DayNotezApp.Call(m_Form, "mitemClose_Click", null, EventArgs.Empty));
+			var texts = DayNotezApp.Answer(DialogResult.No, () => DayNotezApp.Click(m_Form, "mitemClose_Click"));
 			Assert.Contains("Exit anyway?", texts.Single());
 			Assert.False(m_Form.IsDisposed);
-			DayNotezApp.Answer(DialogResult.Yes, () => DayNotezApp.Call(m_Form, "mitemClose_Click", null, EventArgs.Empty));
+			DayNotezApp.Answer(DialogResult.Yes, () => DayNotezApp.Click(m_Form, "mitemClose_Click"));
 			Assert.True(m_Form.IsDisposed);
 		}
 
@@ -149,7 +149,7 @@ namespace DayNotez.Tests
 			DayNotezApp.Call(m_Form, "updaterList_KeyDown", null, new KeyEventArgs(Keys.Enter));
 			Assert.Equal(CheckBoxCell.CheckState.Checked, Row("DemoViewer")["Enabled"]);
 
-			DayNotezApp.Call(m_Form, "mitemInstall_Click", null, EventArgs.Empty);
+			DayNotezApp.Click(m_Form, "mitemInstall_Click");
 			WaitFor(() => m_Form.IsDisposed);
 			// The required runtime first (priority), one at a time, saved under the link's file name.
 			Assert.Equal(new[] { "/catalog.xml", "/DemoRuntime.cab", "/DemoViewer.cab" }, m_Server.Requests);
@@ -165,7 +165,7 @@ namespace DayNotez.Tests
 			Assert.Contains("The software has been installed.", texts.Single());
 			Assert.Equal(UpdaterItem.StatusEnum.Installed, Status("DemoViewer"));
 			Assert.Equal(UpdaterItem.StatusEnum.Installed, Status("DemoRuntime"));
-			DayNotezApp.Call(m_Form, "mitemClose_Click", null, EventArgs.Empty);
+			DayNotezApp.Click(m_Form, "mitemClose_Click");
 			Assert.False(File.Exists(dlDir.Replace('\\', '/') + "DemoViewer.cab"));
 		}
 
@@ -184,7 +184,7 @@ namespace DayNotez.Tests
 			DayNotezApp.Call(m_Form, "SwitchCheck", Row("DemoViewer"), "Enabled");
 			var texts = DayNotezApp.Answer(DialogResult.OK, () =>
 			{
-				DayNotezApp.Call(m_Form, "mitemInstall_Click", null, EventArgs.Empty);
+				DayNotezApp.Click(m_Form, "mitemInstall_Click");
 				WaitFor(() => Menu("mitemInstall").Text == "Retry");
 			});
 			Assert.Contains("Tap Retry", texts.Single());
@@ -195,7 +195,7 @@ namespace DayNotez.Tests
 			int count = m_Server.Requests.Count;
 			DayNotezApp.Answer(DialogResult.OK, () =>
 			{
-				DayNotezApp.Call(m_Form, "mitemInstall_Click", null, EventArgs.Empty);
+				DayNotezApp.Click(m_Form, "mitemInstall_Click");
 				WaitFor(() => Menu("mitemInstall").Text == "Retry");
 			});
 			Assert.Equal(new[] { "/DemoRuntime.cab", "/DemoTool.cab", "/DemoViewer.cab" }, m_Server.Requests.Skip(count).OrderBy(s => s));
@@ -216,11 +216,11 @@ namespace DayNotez.Tests
 			};
 			Start();
 			DayNotezApp.Call(m_Form, "SwitchCheck", Row("DemoViewer"), "Enabled");
-			DayNotezApp.Call(m_Form, "mitemInstall_Click", null, EventArgs.Empty);
+			DayNotezApp.Click(m_Form, "mitemInstall_Click");
 			WaitFor(() => (string)Row("DemoRuntime")["StatusText"] == "Downloading 1%");
 			Assert.Equal("Cancel", Menu("mitemInstall").Text);
 
-			DayNotezApp.Call(m_Form, "mitemInstall_Click", null, EventArgs.Empty);
+			DayNotezApp.Click(m_Form, "mitemInstall_Click");
 			release.Set();
 			WaitFor(() => Menu("mitemInstall").Text == "Retry");
 			Assert.Equal(UpdaterItem.StatusEnum.DownloadAborted, Status("DemoRuntime"));
@@ -235,7 +235,7 @@ namespace DayNotez.Tests
 			SetInstalled("DemoTool", "1.1.0.0");
 			Start();
 			List.SelectedRow = Row("DemoTool");
-			DayNotezApp.Call(m_Form, "mitemGetDetails_Click", null, EventArgs.Empty);
+			DayNotezApp.Click(m_Form, "mitemGetDetails_Click");
 			Row viewer = Row("DemoViewer");
 			Cell info = List.Templates[viewer.TemplateIndex].CellTemplates[2];
 			DayNotezApp.Call(m_Form, "updaterList_CellClick", null, new CellEventArgs(viewer, info, List.DataRows.IndexOf(viewer), 2, 0));
