@@ -9,17 +9,7 @@
 # 1.0.0.0 (current) and DemoTool 1.1.0.0 (the catalog offers 1.2.0.0); Version and InstallPath
 # under HKLM\SOFTWARE\Dordenex Software\<RegistryName>. DemoViewer (needs DemoRuntime) is not.
 
-reg_set()	# reg_set KEYFOLDER NAME VALUE: sets a string value, keeps the others
-{
-	mkdir -p "$1"
-	v=$(printf %s "$3" | sed 's/&/\&amp;/g; s/</\&lt;/g; s/>/\&gt;/g')
-	{
-		echo '<values>'
-		[ -f "$1/values.xml" ] && tr '\n' ' ' < "$1/values.xml" | sed 's#</value>#&\n#g' |
-			grep -o '<value .*</value>' | grep -v "^<value name=\"$2\""
-		printf '<value name="%s" type="string">%s</value>\n</values>\n' "$2" "$v"
-	} > "$1/values.new" && mv "$1/values.new" "$1/values.xml"
-}
+reg_set() { "$(dirname "$0")/../bin/mono-reg-set" "$@"; }
 
 seed=
 [ "$1" = --seed ] && { seed=1; shift; }
