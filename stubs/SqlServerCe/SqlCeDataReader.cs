@@ -198,6 +198,7 @@ namespace System.Data.SqlServerCe
 		public SqlCeCommandBuilder(SqlCeDataAdapter adapter)
 		{
 			DataAdapter = adapter;
+			ConflictOption = ConflictOption.OverwriteChanges;	// finds a changed row by its key, as the device does
 		}
 
 		protected override void ApplyParameterInfo(DbParameter parameter, DataRow row, StatementType statementType, bool whereClause)

@@ -131,7 +131,7 @@ namespace DayNotez.Tests
 			Start();
 			Assert.Equal(new[] {
 				"Required Components", "Demo Runtime v1.0.0.0 Required [XMarkOnlyBlue]",
-				"Installed Software", "Demo Viewer v1.0.0.0 Up to date [Unchecked]", "Demo Tool v1.2.0.0 Update available [Checked]",
+				"Installed Software", "Demo Tool v1.2.0.0 Update available [Checked]", "Demo Viewer v1.0.0.0 Up to date [Unchecked]",
 				"Other Titles", "DayNotez v1.0.0.0  [Unchecked]" }, Lines());
 
 			var texts = DayNotezApp.Answer(DialogResult.No, () => DayNotezApp.Click(m_Form, "mitemClose_Click"));

@@ -370,6 +370,10 @@ namespace DayNotezPPC
 		/// </summary>
 		public void UnbindControls()
 		{
+			// Mono: a binding cleared from its control still writes the control's value into its old row
+			foreach (Control c in new Control[] { tboxMatchText, tboxKeyword, tboxContact, chkCaseSensitive, chkMatchWholeWord, comboFollowup, comboPrivate })
+				foreach (Binding b in c.DataBindings)
+					b.DataSourceUpdateMode = DataSourceUpdateMode.Never;
 			tboxMatchText.DataBindings.Clear();
 			tboxKeyword.DataBindings.Clear();
 			tboxContact.DataBindings.Clear();			

@@ -1491,7 +1491,7 @@ namespace Dordenex.Updater
 				{
 					Row r = m_UpdaterList.DataRows[index];
 					object name = r[UpdaterItem.Mapping[(int)UpdaterItem.ColIndices.Name]];
-					if (null == name || !(name is string) || 0 < item.Name.CompareTo((string)name))
+					if (null == name || !(name is string) || 0 > item.Name.CompareTo((string)name))
 					{	// Sort lexicographically
 						break;
 					}
@@ -1519,7 +1519,7 @@ namespace Dordenex.Updater
 				{
 					Row r = m_UpdaterList.DataRows[index];
 					object name = r[UpdaterItem.Mapping[(int)UpdaterItem.ColIndices.Name]];
-					if (null == name || !(name is string) || 0 < item.Name.CompareTo((string)name))
+					if (null == name || !(name is string) || 0 > item.Name.CompareTo((string)name))
 					{	// Sort lexicographically
 						break;
 					}
