@@ -353,6 +353,36 @@ namespace DayNotez.Tests
 		}
 
 		[Fact]
+		public void EditingOneFilterLeavesTheOtherFiltersAsTheyWere()
+		{
+			AddThreeNotes();
+			string name = "F" + m_Category;
+			AddFilter(name, keyword: "kw2");
+			// The user types into a box and leaves it, which validates the box's bindings.
+			Action<Form> type(string box, string text) => f =>
+			{
+				Set(f, box, text);
+				DayNotezApp.Call(DayNotezApp.Get(f, box), "OnValidating", new System.ComponentModel.CancelEventArgs());
+			};
+			Modal(() => Menu("mitemViewFiltersQuickFilter"), f => { type("tboxContact", "Ann")(f); f.DialogResult = DialogResult.OK; });
+			Modal(() => Menu("mitemViewFiltersManage"), mgr =>
+			{
+				var names = (ListBox)DayNotezApp.Get(mgr, "lboxNameList");
+				names.SelectedIndex = names.FindStringExact(name);
+				Modal(() => Click(mgr, "mitem3_Click"), edit => { type("tboxMatchText", "xyz")(edit); Click(edit, "cmdCancel_Click"); });
+				mgr.DialogResult = DialogResult.OK;
+			});
+			Modal(() => Menu("mitemViewFiltersQuickFilter"), f => { type("tboxKeyword", "kw1")(f); f.DialogResult = DialogResult.OK; });
+			DataRow quick = Db.DtabFilters.Rows.Find(FormListMgr.FilterIdQuickFilter), saved = Db.DtabFilters.Select("Name = '" + name + "'")[0];
+			Assert.Equal(new object[] { "", "kw1", "Ann" }, new[] { quick["SearchText"], quick["Keyword"], quick["ContactName"] });
+			Assert.Equal(new object[] { "", "kw2", "" }, new[] { saved["SearchText"], saved["Keyword"], saved["ContactName"] });
+			Assert.Equal(new[] { "alpha one" }, Texts());
+			FilterItem("mitemViewFilters", name).PerformClick();
+			Assert.Equal(new[] { "beta two" }, Texts());
+			Modal(() => Menu("mitemViewFiltersQuickFilter"), f => { Click(f, "cmdClearFilter_Click"); f.DialogResult = DialogResult.OK; });
+		}
+
+		[Fact]
 		public void QuickFilterTextKeywordContactFollowupAndPrivate()
 		{
 			AddThreeNotes();

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data.SqlServerCe;
 using System.IO;
+using System.Linq;
 using System.Windows.Forms;
 using DayNotezPPC;
 using Resco.Controls;
@@ -73,6 +74,8 @@ namespace DayNotez.Tests
 				DayNotezApp.Call(m_App.Main, "DisplayRegitrationDialog");
 				Assert.True(box.Visible);
 				Assert.EndsWith("&Days=-1", box.FooterHotLinkText);
+				// The box holds the menu bar: New, Note, View and Tools run nothing.
+				Assert.All(m_App.Main.Menu.MenuItems.Cast<MenuItem>(), item => Assert.False(item.Enabled));
 				m_App.Main.FormClosing += keepOpen;
 				DayNotezApp.Call(box, "cmdCancel_Click", box, EventArgs.Empty);
 				Assert.True(closing);
@@ -90,6 +93,7 @@ namespace DayNotez.Tests
 			Assert.False(closing);
 			Assert.False(box.Visible);
 			Assert.True(((Control)DayNotezApp.Get(m_App.Main, "advancedList1")).Visible);
+			Assert.All(m_App.Main.Menu.MenuItems.Cast<MenuItem>(), item => Assert.True(item.Enabled));
 		}
 
 		[Fact]

@@ -152,7 +152,7 @@ namespace DayNotez.Tests
 		}
 
 		[Fact]
-		public void TemplatesNewWithCursorAndCurrentTimeApplyInANewNoteThenRenameAndDelete()
+		public void TemplatesNewWithCursorAndCurrentTimeThenRenameInOneSessionApplyInANewNoteAndDelete()
 		{
 			string name = "Tpl" + Environment.TickCount % 100000, renamed = name + "r";
 			var main = m_App.Main;
@@ -176,12 +176,19 @@ namespace DayNotez.Tests
 					// The title bar's "ok": the editor saves as its modal loop ends.
 					editor.DialogResult = DialogResult.OK;
 				}),
-				(Action<Form>)(f => f.DialogResult = DialogResult.OK));
+				(Action<Form>)(f =>
+				{
+					Select(f, name);
+					Click(f, "mitem4_Click");
+					Name(f, renamed);
+					Click(f, "cmdRename_Click");
+					f.DialogResult = DialogResult.OK;
+				}));
 			object[] row;
 			using (var conn = OpenDb(m_App.DbPath))
 			{
 				var cmd = new SqlCeCommand("SELECT CursorLocation, TemplateTime, UniqueId FROM Templates WHERE Name = @p0", conn);
-				cmd.Parameters.Add(new SqlCeParameter("@p0", name));
+				cmd.Parameters.Add(new SqlCeParameter("@p0", renamed));
 				using (var reader = cmd.ExecuteReader())
 				{
 					Assert.True(reader.Read());
@@ -199,7 +206,7 @@ namespace DayNotez.Tests
 			Drive(() => Click(main, "mitemNew_Click"),
 				(Action<Form>)(editor =>
 				{
-					var item = new MenuItem(name);
+					var item = new MenuItem(renamed);
 					DayNotezApp.Call(editor, "mitemTemplateList_Click", item, EventArgs.Empty);
 					var ink = Ink(editor);
 					ink.Format = OpenNETCF.Windows.Forms.RichInk.RichInkFormat.UText;
@@ -213,16 +220,6 @@ namespace DayNotez.Tests
 			Assert.Equal(6, caret);
 
 			var texts = Drive(() => Click(main, "mitemToolsTemplates_Click"),
-				(Action<Form>)(f =>
-				{
-					Select(f, name);
-					Click(f, "mitem4_Click");
-					Name(f, renamed);
-					Click(f, "cmdRename_Click");
-					f.DialogResult = DialogResult.OK;
-				}));
-			Assert.Equal(renamed, m_App.Scalar("SELECT Name FROM Templates WHERE UniqueId = @p0", row[2]));
-			texts = Drive(() => Click(main, "mitemToolsTemplates_Click"),
 				(Action<Form>)(f =>
 				{
 					Select(f, renamed);

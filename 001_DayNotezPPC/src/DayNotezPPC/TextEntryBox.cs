@@ -22,6 +22,8 @@ namespace DayNotezPPC
 		private bool m_bIsInitialized = false;
 		// The owner's toolbar, disabled while the box is shown.
 		private ToolBar m_ToolBar;
+		// The owner's menu bar items that were enabled, disabled while the box is shown.
+		private System.Collections.ArrayList m_MenuItems = new System.Collections.ArrayList();
 
 		public event EventHandler CloseOK;
 		public event EventHandler CloseCancel;
@@ -121,8 +123,8 @@ namespace DayNotezPPC
 		}
 
 		/// <summary>
-		/// Shows the box over the whole client area of owner and disables toolBar until the box
-		/// is hidden again.
+		/// Shows the box over the whole client area of owner and disables toolBar and the owner's
+		/// menu bar until the box is hidden again.
 		/// </summary>
 		public void Show(Form owner, ToolBar toolBar)
 		{
@@ -132,6 +134,17 @@ namespace DayNotezPPC
 			if (m_ToolBar != null)
 			{
 				m_ToolBar.Enabled = false;
+			}
+			if (owner.Menu != null)
+			{
+				foreach (MenuItem item in owner.Menu.MenuItems)
+				{
+					if (item.Enabled)
+					{
+						item.Enabled = false;
+						m_MenuItems.Add(item);
+					}
+				}
 			}
 			this.Visible = true;
 			this.BringToFront();
@@ -144,6 +157,14 @@ namespace DayNotezPPC
 			{
 				m_ToolBar.Enabled = true;
 				m_ToolBar = null;
+			}
+			if (!this.Visible)
+			{
+				foreach (MenuItem item in m_MenuItems)
+				{
+					item.Enabled = true;
+				}
+				m_MenuItems.Clear();
 			}
 			base.OnVisibleChanged(e);
 		}
