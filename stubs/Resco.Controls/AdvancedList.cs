@@ -810,17 +810,82 @@ namespace Resco.Controls
 			base.OnMouseWheel(e);
 		}
 
+		/// <summary>
+		/// The list's keys are its own: WinForms does not spend them on moving the focus (arrows)
+		/// or on the form's default button (Enter).
+		/// </summary>
 		protected override bool IsInputKey(Keys keyData)
 		{
 			switch(keyData & Keys.KeyCode)
 			{
 				case Keys.Up:
 				case Keys.Down:
+				case Keys.Left:
+				case Keys.Right:
 				case Keys.PageUp:
 				case Keys.PageDown:
+				case Keys.Home:
+				case Keys.End:
+				case Keys.Enter:
 					return true;
 			}
 			return base.IsInputKey(keyData);
+		}
+
+		// Key events of the list that nobody handles on the list itself go on to its form, as
+		// the device's list hands them: DayNotez's main form acts on the list's keys in its own
+		// KeyDown and KeyUp. A list with handlers of its own (the updater's, the options' colour
+		// lists) keeps its keys. A key released here that was pressed elsewhere (Enter in an
+		// entry box that closes on it) is not the list's and goes nowhere.
+		KeyEventHandler m_KeyDown, m_KeyUp;
+		ArrayList m_alKeysPressed = new ArrayList();
+
+		public new event KeyEventHandler KeyDown
+		{
+			add { m_KeyDown += value; base.KeyDown += value; }
+			remove { m_KeyDown -= value; base.KeyDown -= value; }
+		}
+
+		public new event KeyEventHandler KeyUp
+		{
+			add { m_KeyUp += value; base.KeyUp += value; }
+			remove { m_KeyUp -= value; base.KeyUp -= value; }
+		}
+
+		protected override void OnKeyDown(KeyEventArgs e)
+		{
+			if(!m_alKeysPressed.Contains(e.KeyCode))
+				m_alKeysPressed.Add(e.KeyCode);
+			base.OnKeyDown(e);
+			if(m_KeyDown == null && !e.Handled)
+				HandOnToForm("OnKeyDown", e);
+		}
+
+		protected override void OnKeyUp(KeyEventArgs e)
+		{
+			bool bPressedHere = m_alKeysPressed.Contains(e.KeyCode);
+			m_alKeysPressed.Remove(e.KeyCode);
+			base.OnKeyUp(e);
+			if(m_KeyUp == null && !e.Handled && bPressedHere)
+				HandOnToForm("OnKeyUp", e);
+		}
+
+		protected override void OnLostFocus(EventArgs e)
+		{
+			m_alKeysPressed.Clear();
+			base.OnLostFocus(e);
+		}
+
+		void HandOnToForm(string method, KeyEventArgs e)
+		{
+			Form form = FindForm();
+			if(form == null || !form.Enabled)
+				return;
+			// Form.OnKeyDown/OnKeyUp raise the form's KeyDown/KeyUp as for a key of its own.
+			System.Reflection.MethodInfo mi = typeof(Control).GetMethod(method,
+				System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic,
+				null, new Type[] { typeof(KeyEventArgs) }, null);
+			mi.Invoke(form, new object[] { e });
 		}
 
 		#endregion

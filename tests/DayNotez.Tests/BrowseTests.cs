@@ -143,19 +143,46 @@ namespace DayNotez.Tests
 
 		DateTime CalendarDate { get { return ((OpenNETCF.Windows.Forms.MonthCalendar)DayNotezApp.Get(m_Main, "monthCalendar1")).SelectionStart.Date; } }
 
+		/// <summary>Where date's day shows in the calendar (its client coordinates).</summary>
+		static System.Drawing.Point DatePoint(System.Windows.Forms.MonthCalendar calendar, DateTime date)
+		{
+			for (int y = 0; y < calendar.Height; y += 2)
+			{
+				for (int x = 0; x < calendar.Width; x += 2)
+				{
+					var hit = calendar.HitTest(x, y);
+					if (hit.HitArea == System.Windows.Forms.MonthCalendar.HitArea.Date && hit.Time.Date == date) return new System.Drawing.Point(x + 2, y + 2);
+				}
+			}
+			throw new Exception(date.ToShortDateString() + " is not shown in the calendar");
+		}
+
 		[Fact]
 		public void NavigateByDateWithTheCalendarTheArrowKeysAndTheSeparators()
 		{
 			AddThreeNotes();
 			var calendar = (OpenNETCF.Windows.Forms.MonthCalendar)DayNotezApp.Get(m_Main, "monthCalendar1");
 			var label = (Label)DayNotezApp.Get(m_Main, "labelDateDisplay");
-			Call("panel1_MouseUp", label.Parent, new MouseEventArgs(MouseButtons.Left, 1, label.Left + 2, label.Top + 2, 0));
+			// Tapping the header's date shows the calendar; tapping it again hides it.
+			calendar.SetDate(Day.Date);
+			TapAt(label, new System.Drawing.Point(2, 2));
 			Assert.True(calendar.Visible);
-			calendar.SetDate(Day.Date.AddDays(-1));
-			Assert.Equal(Day.Date.AddDays(-1), ((SeparatorRow)List.SelectedRow).SeparatorDate);
-			Call("panel1_MouseUp", label.Parent, new MouseEventArgs(MouseButtons.Left, 1, label.Left + 2, label.Top + 2, 0));
+			TapAt(label, new System.Drawing.Point(2, 2));
 			Assert.False(calendar.Visible);
+			// A date tapped in the calendar moves the header and the list there and hides it.
+			TapAt(label, new System.Drawing.Point(2, 2));
+			Assert.True(calendar.Visible);
+			TapAt(calendar, DatePoint(calendar, Day.Date.AddDays(-1)));
+			Assert.False(calendar.Visible);
+			Assert.Equal(Day.Date.AddDays(-1), CalendarDate);
+			Assert.Equal(Day.Date.AddDays(-1), ((SeparatorRow)List.SelectedRow).SeparatorDate);
+			Assert.Equal(Regional.FormatDate(Day.Date.AddDays(-1), Regional.MediumShortDatePattern), label.Text);
 
+			// The form holds the focus now; the arrows reach it, once each.
+			PressKey(Keys.Right);
+			Assert.Equal(Day.Date, CalendarDate);
+			PressKey(Keys.Left);
+			Assert.Equal(Day.Date.AddDays(-1), CalendarDate);
 			Key(Keys.Right);
 			Assert.Equal(Day.Date, CalendarDate);
 			// A day without notes moves on to the next day that has some.
@@ -178,6 +205,76 @@ namespace DayNotez.Tests
 			int sep = List.DataRows.IndexOf(List.DataRows[0]);
 			Call("advancedList1_CellClick", List, new CellEventArgs(List.DataRows[sep], null, sep, 1, 0));
 			Assert.Equal(Day.Date.AddDays(-8), CalendarDate);
+		}
+
+		/// <summary>A tap on a row of the list, on its left part.</summary>
+		void TapRow(Row row)
+		{
+			int ix = List.DataRows.IndexOf(row);
+			List.EnsureVisible(ix, true);
+			DayNotezApp.Pump();
+			TapAt(List, new System.Drawing.Point(5, ((DordenexAdvancedList)List).GetRowOffset(ix) + 2));
+		}
+
+		/// <summary>Runs an action and counts the note editors it opens, closing each.</summary>
+		static int EditorsOpened(Action action)
+		{
+			int count = 0;
+			var timer = new Timer { Interval = 50 };
+			timer.Tick += delegate
+			{
+				foreach (Form form in Application.OpenForms)
+				{
+					if (form is FormEditNote && form.Visible) { count++; form.Close(); break; }
+				}
+			};
+			timer.Start();
+			try { action(); DayNotezApp.Pump(); }
+			finally { timer.Stop(); timer.Dispose(); }
+			return count;
+		}
+
+		Row NoteRow(string text)
+		{
+			foreach (Row row in List.DataRows) if (text.Equals(row["NoteText"])) return row;
+			return null;
+		}
+
+		[Fact]
+		public void TheListsKeysReachTheFormOnceAndTheCategoryBoxKeepsItsOwn()
+		{
+			AddThreeNotes();
+			var calendar = (OpenNETCF.Windows.Forms.MonthCalendar)DayNotezApp.Get(m_Main, "monthCalendar1");
+
+			// The category box is the device's drop-down list: keys typed there stay there.
+			string category = Combo.Text;
+			Combo.Focus();
+			DayNotezApp.Pump();
+			Assert.Same(Combo, FocusedControl);
+			Assert.Empty(DayNotezApp.Answer(DialogResult.Cancel, () => PressKey(Keys.Delete)));
+			PressKey(Keys.Z);
+			Assert.Equal(category, Combo.Text);
+			Assert.Equal(m_Category, Combo.SelectedValue);
+			Assert.Equal(ComboBoxStyle.DropDownList, Combo.DropDownStyle);
+
+			// A tap on a note gives the list the focus; the list hands its keys on to the form.
+			TapRow(NoteRow("alpha one"));
+			Assert.Same(List, FocusedControl);
+			Assert.Equal("alpha one", List.SelectedRow["NoteText"]);
+			calendar.SetDate(Day.Date);
+			PressKey(Keys.Left);
+			Assert.Equal(Day.Date.AddDays(-1), CalendarDate);
+			PressKey(Keys.Right);
+			Assert.Equal(Day.Date, CalendarDate);
+			TapRow(NoteRow("alpha one"));
+			PressKey(Keys.Up);
+			Assert.Equal("beta two", List.SelectedRow["NoteText"]);
+			PressKey(Keys.Down);
+			Assert.Equal("alpha one", List.SelectedRow["NoteText"]);
+			Assert.Equal(1, EditorsOpened(() => PressKey(Keys.Enter)));
+			var texts = DayNotezApp.Answer(DialogResult.Cancel, () => PressKey(Keys.Delete));
+			Assert.Contains("Delete the selected note?", Assert.Single(texts));
+			Assert.NotNull(NoteRow("alpha one"));
 		}
 
 		[Fact]

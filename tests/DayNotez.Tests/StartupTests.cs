@@ -36,6 +36,8 @@ namespace DayNotez.Tests
 				if (row["NoteText"] is string text && text.StartsWith("Welcome to DayNotez")) found = true;
 			}
 			Assert.True(found);
+			// Nothing in the header holds the focus: the list has it, and hands its keys to the form.
+			Assert.Same(list, m_App.FocusedAtStart);
 		}
 	}
 }

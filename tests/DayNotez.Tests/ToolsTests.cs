@@ -299,10 +299,20 @@ namespace DayNotez.Tests
 				texts = Drive(() => Click(box, "cmdOK_Click"), DialogResult.OK);
 				Assert.Contains(DayNotezForm.DnzGetString("ErrPswdMismatch"), texts[0]);
 				Assert.True(box.Visible);
-				box.TboxText = "pw1";
-				Click(box, "cmdOK_Click");
+				// The password typed and Enter: the list shows, takes the focus, and opens no note.
+				box.TboxText = "";
+				((Resco.Controls.AdvancedList)list).ActiveRowIndex = ((Resco.Controls.AdvancedList)list).DataRows.Count - 1;
+				bool editor = false;
+				var watch = new Timer { Interval = 50 };
+				watch.Tick += delegate { foreach (Form f in Application.OpenForms) if (f is FormEditNote && f.Visible) { editor = true; f.Close(); break; } };
+				watch.Start();
+				try { foreach (Keys key in new[] { Keys.P, Keys.W, Keys.D1, Keys.Enter }) DayNotezApp.PressKey(key); }
+				finally { watch.Stop(); watch.Dispose(); }
 				Assert.False(box.Visible);
 				Assert.True((bool)list.Visible);
+				Assert.False(editor, "Enter in the password box opened the selected note");
+				Assert.NotNull(((Resco.Controls.AdvancedList)list).SelectedRow);
+				Assert.Same(list, DayNotezApp.FocusedControl);
 				var again = new DayNotezOptions();
 				Assert.True(again.Load());
 				Assert.Equal(DayNotezOptions.PrivateModeEnum.ShowPrivateEntries, again.PrivateMode);

@@ -532,6 +532,8 @@ namespace DayNotezPPC
 			// 
 			this.labelDateDisplay.Bounds = new System.Drawing.Rectangle(21, 3, 92, 16);
 			this.labelDateDisplay.Text = "<Date Here>";
+			// On the device a label lets taps through to the panel beneath it.
+			this.labelDateDisplay.MouseUp += new System.Windows.Forms.MouseEventHandler(this.labelDateDisplay_MouseUp);
 			// 
 			// panel1
 			// 
@@ -543,11 +545,17 @@ namespace DayNotezPPC
 			// 
 			this.comboCategory.Visible = false;
 			this.comboCategory.Bounds = new System.Drawing.Rectangle(160, 1, 78, 22);
+			// The device's combo box is a drop-down list, and nothing in the header holds the
+			// focus when the form shows: the list's keys go to the form.
+			this.comboCategory.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
+			this.comboCategory.TabStop = false;
 			// 
 			// comboCategory2
 			// 
 			this.comboCategory2.Visible = false;
 			this.comboCategory2.Bounds = new System.Drawing.Rectangle(160, 1, 78, 22);
+			this.comboCategory2.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
+			this.comboCategory2.TabStop = false;
 		
 			#region Initialize toolbar and context menus
 
@@ -605,8 +613,6 @@ namespace DayNotezPPC
 			StatusLog.LogElapsedTime("InitializeComponent: Main form initialization.");
 			this.Menu = this.mainMenu1;
 			this.Text = NAT_NOTEZ_PROD_REG_KEY;
-			// The list takes the focus when tapped; its keys (Del, Enter, Ctrl+N, arrows) are the form's.
-			this.KeyPreview = true;
 			this.KeyDown += new System.Windows.Forms.KeyEventHandler(this.DayNotezMain_KeyDown);
 			this.Resize += new System.EventHandler(this.DayNotezMain_Resize);
 			this.Load += new System.EventHandler(this.DayNotezMain_Load);
@@ -1007,6 +1013,7 @@ namespace DayNotezPPC
 			this.advancedList1.LoadedDataChunk += new EventHandler(advancedList1_LoadedDataChunk);
 
 			this.advancedList1.Parent = this;
+			this.advancedList1.VisibleChanged += new EventHandler(this.advancedList1_VisibleChanged);
 
 			this.advancedList1.CellClick += new Resco.Controls.CellEventHandler(this.advancedList1_CellClick);
 			this.advancedList1.FooterClick += new Resco.Controls.CellEventHandler(this.advancedList1_FooterClick);
@@ -1850,6 +1857,18 @@ namespace DayNotezPPC
 			return ret;
 		}
 
+		// Windows moves the focus off a control that is hidden; Mono leaves it there. An entry box
+		// (password, registration code) hides with the focus in its text box, where the list's
+		// keys would be lost: the list shown again takes it.
+		private void advancedList1_VisibleChanged(object sender, EventArgs e)
+		{
+			Control focused = this.ActiveControl;
+			if (this.advancedList1.Visible && focused != null && !focused.Visible && focused.Focused)
+			{
+				this.advancedList1.Focus();
+			}
+		}
+
 		private void advancedList1_RowSelect(object sender, RowEventArgs e)
 		{
 			if (!Focused)
@@ -2655,6 +2674,14 @@ namespace DayNotezPPC
 			}
 		}
 
+		// A device label passes taps on to its parent panel; a WinForms label keeps them, so they
+		// are handed on in the panel's coordinates.
+		private void labelDateDisplay_MouseUp(object sender, System.Windows.Forms.MouseEventArgs e)
+		{
+			Control label = (Control) sender;
+			panel1_MouseUp(this.panel1, new MouseEventArgs(e.Button, e.Clicks, e.X + label.Left, e.Y + label.Top, e.Delta));
+		}
+
 		private void panel1_MouseUp(object sender, System.Windows.Forms.MouseEventArgs e)
 		{ 
 			if (this.labelDateDisplay.Bounds.Contains(e.X, e.Y))
@@ -3000,6 +3027,23 @@ namespace DayNotezPPC
 			StatusLog.Trace("mitemToolsOptions_Click: advancedList1_Reload.");
 		}
 		#endregion
+
+		// On the device the form, when it holds the focus itself (after the calendar closes, after
+		// a row is selected), gets the list's keys in its KeyDown and KeyUp; WinForms would spend
+		// the arrows on moving the focus to a control instead.
+		protected override bool IsInputKey(Keys keyData)
+		{
+			switch (keyData & Keys.KeyCode)
+			{
+				case Keys.Up:
+				case Keys.Down:
+				case Keys.Left:
+				case Keys.Right:
+				case Keys.Enter:
+					return true;
+			}
+			return base.IsInputKey(keyData);
+		}
 
 		private void DayNotezMain_KeyUp(object sender, KeyEventArgs e)
 		{
