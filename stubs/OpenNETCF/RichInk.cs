@@ -188,15 +188,30 @@ namespace OpenNETCF.Windows.Forms
 		[System.Runtime.InteropServices.DllImport("coredll")] private static extern uint RegisterClipboardFormat(IntPtr name);
 		private const uint CF_UNICODETEXT = 13;
 
-		private static uint RtfFormat
+		private static uint ClipFormat(string formatName)
 		{
-			get
+			IntPtr name = System.Runtime.InteropServices.Marshal.StringToHGlobalUni(formatName);
+			uint format = RegisterClipboardFormat(name);
+			System.Runtime.InteropServices.Marshal.FreeHGlobal(name);
+			return format;
+		}
+
+		// The list's Copy puts a note's RTF there as 8-bit bytes with no end mark: they end where the outer group closes.
+		private static string RichInkRtf(IntPtr data)
+		{
+			StringBuilder rtf = new StringBuilder();
+			bool escaped = false;
+			for (int i = 0, depth = 0; ; i++)
 			{
-				IntPtr name = System.Runtime.InteropServices.Marshal.StringToHGlobalUni(DataFormats.Rtf);
-				uint format = RegisterClipboardFormat(name);
-				System.Runtime.InteropServices.Marshal.FreeHGlobal(name);
-				return format;
+				char c = (char)System.Runtime.InteropServices.Marshal.ReadByte(data, i);
+				if (c == 0) break;
+				rtf.Append(c);
+				if (escaped) escaped = false;
+				else if (c == '\\') escaped = true;
+				else if (c == '{') depth++;
+				else if (c == '}' && --depth <= 0) break;
 			}
+			return rtf.ToString();
 		}
 
 		/// <summary>The clipboard takes the selection as RTF written here and as text.</summary>
@@ -205,7 +220,7 @@ namespace OpenNETCF.Windows.Forms
 			if (SelLength > 0 && OpenClipboard(IntPtr.Zero))
 			{
 				EmptyClipboard();
-				SetClipboardData(RtfFormat, System.Runtime.InteropServices.Marshal.StringToHGlobalUni(SelectedRtf));
+				SetClipboardData(ClipFormat(DataFormats.Rtf), System.Runtime.InteropServices.Marshal.StringToHGlobalUni(SelectedRtf));
 				SetClipboardData(CF_UNICODETEXT, System.Runtime.InteropServices.Marshal.StringToHGlobalUni(base.SelectedText));
 				CloseClipboard();
 			}
@@ -221,13 +236,14 @@ namespace OpenNETCF.Windows.Forms
 		{
 			if (OpenClipboard(IntPtr.Zero))
 			{
-				IntPtr rtf = GetClipboardData(RtfFormat);
+				IntPtr rtf = GetClipboardData(ClipFormat(DataFormats.Rtf));
+				IntPtr ink = GetClipboardData(ClipFormat("Rich Ink Clipboard Format"));
 				IntPtr text = GetClipboardData(CF_UNICODETEXT);
-				if (rtf != IntPtr.Zero)
+				if (rtf != IntPtr.Zero || ink != IntPtr.Zero)
 				{
 					// The caret goes after the pasted text.
 					int start = SelectionStart, rest = TextLength - SelLength;
-					SetSelectedRtf(System.Runtime.InteropServices.Marshal.PtrToStringUni(rtf));
+					SetSelectedRtf(rtf != IntPtr.Zero ? System.Runtime.InteropServices.Marshal.PtrToStringUni(rtf) : RichInkRtf(ink));
 					Select(start + TextLength - rest, 0);
 				}
 				else if (text != IntPtr.Zero)
@@ -273,16 +289,19 @@ namespace OpenNETCF.Windows.Forms
 			set { SetSelectedRtf(value); }
 		}
 
-		// The keyboard's cut, copy and paste go the same way.
-		protected override bool ProcessCmdKey(ref Message msg, Keys keyData)
+		// The keyboard's cut, copy and paste go the same way; handled, they are not Mono's own (on the X clipboard).
+		protected override void OnKeyDown(KeyEventArgs e)
 		{
-			switch (keyData)
+			base.OnKeyDown(e);
+			if (e.Handled) return;
+			switch (e.KeyData)
 			{
-				case Keys.Control | Keys.C: Copy(); return true;
-				case Keys.Control | Keys.X: Cut(); return true;
-				case Keys.Control | Keys.V: Paste(); return true;
+				case Keys.Control | Keys.C: Copy(); break;
+				case Keys.Control | Keys.X: Cut(); break;
+				case Keys.Control | Keys.V: Paste(); break;
+				default: return;
 			}
-			return base.ProcessCmdKey(ref msg, keyData);
+			e.Handled = true;
 		}
 
 		public SelectionInfo Selection
@@ -417,14 +436,17 @@ namespace OpenNETCF.Windows.Forms
 			{
 				int first, last;
 				ParaRange(out first, out last);
+				// The note is changed only by a format that differs from what the paragraph has.
+				bool modified = Modified;
 				for (int i = first; i <= last; i++)
 				{
-					Para p = m_Paras[i];
+					Para p = m_Paras[i], was = p.Clone();
 					if (value.SetAlignment) p.Align = value.Alignment;
 					if (value.SetBullet) p.Bullet = value.Bullet;
 					if (value.SetIndentLeft) p.Left = (int)Math.Round(value.IndentLeft * TwipsPerUnit);
 					if (value.SetIndentRight) p.Right = (int)Math.Round(value.IndentRight * TwipsPerUnit);
 					if (value.SetIndentFirstLine) p.First = (int)Math.Round(value.IndentFirstLine * TwipsPerUnit);
+					modified |= p.Align != was.Align || p.Bullet != was.Bullet || p.Left != was.Left || p.Right != was.Right || p.First != was.First;
 				}
 				if (value.SetAlignment)
 				{
@@ -434,8 +456,7 @@ namespace OpenNETCF.Windows.Forms
 						: value.Alignment == RichInkParagraphAlignment.Right ? HorizontalAlignment.Right : HorizontalAlignment.Left;
 					EndCharWork(start, length);
 				}
-				if (value.SetAlignment || value.SetBullet || value.SetIndentLeft || value.SetIndentRight || value.SetIndentFirstLine)
-					Modified = true;
+				Modified = modified;
 			}
 		}
 
@@ -534,7 +555,7 @@ namespace OpenNETCF.Windows.Forms
 
 		private void SetRtf(string rtf)
 		{
-			base.Rtf = rtf;
+			base.Rtf = ZoomedRtf(rtf);
 			int view;
 			List<Para> paras = ParseParas(rtf, out view);
 			ResetParas();
@@ -555,7 +576,7 @@ namespace OpenNETCF.Windows.Forms
 				base.SelectedText = "\n";
 				Select(start, 0);
 			}
-			base.SelectedRtf = rtf;
+			base.SelectedRtf = ZoomedRtf(rtf);
 			SyncParas();
 			for (int i = 0; i < paras.Count - 1 && first + i < m_Paras.Count; i++) m_Paras[first + i] = paras[i];
 		}
@@ -746,14 +767,49 @@ namespace OpenNETCF.Windows.Forms
 		public RichInkPageStyle PageStyle { get; set; }
 		public RichInkPenMode PenMode { get; set; } = RichInkPenMode.Select;
 
+		// Mono keeps ZoomFactor but draws at 100 %, so the control holds the fonts at their sizes
+		// times the zoom; this class reads and writes them (and so the RTF) at their real sizes.
 		public RichInkZoomPercent ZoomPercent
 		{
 			get { return m_Zoom; }
 			set
 			{
+				if (value == m_Zoom) return;
+				string rtf = BuildRtf(false, 0, TextLength);
+				Font font = Font;
+				int start = SelectionStart, length = SelLength;
+				bool modified = Modified;
 				m_Zoom = value;
 				ZoomFactor = (int)value / 100f;
+				Font = font;
+				if (TextLength > 0) SetRtf(rtf);
+				Select(start, length);
+				Modified = modified;
 			}
+		}
+
+		private new Font Font
+		{
+			get { return Zoomed(base.Font, (int)m_Zoom, 100); }
+			set { base.Font = Zoomed(value, 100, (int)m_Zoom); }
+		}
+
+		private new Font SelectionFont
+		{
+			get { return Zoomed(base.SelectionFont, (int)m_Zoom, 100); }
+			set { base.SelectionFont = Zoomed(value, 100, (int)m_Zoom); }
+		}
+
+		private static Font Zoomed(Font f, float from, float to)
+		{
+			return f == null || from == to ? f : new Font(FontName(f), f.SizeInPoints * to / from, f.Style);
+		}
+
+		// RTF going into the control: its font sizes (\fs, not an escaped \\fs) at the zoom.
+		private string ZoomedRtf(string rtf)
+		{
+			return m_Zoom == RichInkZoomPercent.ZoomPercent100 ? rtf : System.Text.RegularExpressions.Regex.Replace(rtf, @"(?<!\\)((?:\\\\)*\\fs)(\d+)",
+				m => m.Groups[1].Value + Math.Round(int.Parse(m.Groups[2].Value) * (int)m_Zoom / 100.0));
 		}
 
 		// Only WrapToWindow wraps at the window; WrapToPage (the page is wider) lets lines run on.

@@ -76,6 +76,16 @@ namespace DayNotez.Tests
 			Send(filter, WM_KEYUP, Keys.ControlKey);
 		}
 
+		// Ctrl and a key as Mono's X11 driver gives them to the editor: Ctrl down in its keyboard state, the key's WM_KEYDOWN.
+		static void CtrlKeyDown(RichInk ink, Keys key)
+		{
+			object keyboard = typeof(Control).Assembly.GetType("System.Windows.Forms.XplatUIX11").GetField("Keyboard", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+			var state = (byte[])keyboard.GetType().GetField("key_state_table", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(keyboard);
+			state[(int)Keys.ControlKey] = 0x80;
+			try { WndProc(ink, WM_KEYDOWN, (IntPtr)(int)key, IntPtr.Zero); }
+			finally { state[(int)Keys.ControlKey] = 0; }
+		}
+
 		static void Send(EditNoteWinMsgFilter filter, int msg, Keys key)
 		{
 			var m = Microsoft.WindowsCE.Forms.Message.Create(IntPtr.Zero, msg, (IntPtr)(int)key, IntPtr.Zero);
@@ -121,14 +131,16 @@ namespace DayNotez.Tests
 				ink.Select(ink.TextLength, 0);
 				CtrlKey(form, Keys.D);
 				Assert.Equal("see http://www.example.com " + date + " ", ((RichTextBox)ink).Text);
-				// Copy and paste keep the format and add no line.
+				// The keys and the Edit menu share one clipboard; a paste keeps the format and adds no line.
 				ink.Select(0, 3);
-				Click(form, "mitemEditCopy_Click");
+				CtrlKeyDown(ink, Keys.C);
 				ink.Select(ink.TextLength, 0);
 				Click(form, "mitemEditPaste_Click");
 				ink.Select(0, 4);
 				Click(form, "mitemEditCut_Click");
-				Assert.Equal("http://www.example.com " + date + " see", ((RichTextBox)ink).Text);
+				ink.Select(ink.TextLength - 3, 0);
+				CtrlKeyDown(ink, Keys.V);
+				Assert.Equal("http://www.example.com " + date + " see see", ((RichTextBox)ink).Text);
 				Click(form, "mitemEditSelectAll_Click");
 				Assert.Equal(ink.TextLength, ((RichTextBox)ink).SelectedText.Length);
 				Click(form, "mitemViewVerticalScroll_Click");
@@ -136,7 +148,7 @@ namespace DayNotez.Tests
 				Click(form, "mitemViewVerticalScroll_Click");
 				Assert.True(ink.WordWrap);
 			});
-			Assert.Equal("http://www.example.com " + date + " see", Column(id, "NoteText"));
+			Assert.Equal("http://www.example.com " + date + " see see", Column(id, "NoteText"));
 			string rtf = Rtf(Column(id, "NoteRTF"));
 			Assert.Contains("\\ul\\cf1 http://www.example.com", rtf);
 			Assert.DoesNotContain("\\par\\pard", rtf);
@@ -185,6 +197,7 @@ namespace DayNotez.Tests
 		public void ViewsAreKeptInTheNoteAndTheOptions()
 		{
 			DayNotezOptions options = DayNotezOptions.Options;
+			float size = 0;
 			int id = InNewNote((form, ink) =>
 			{
 				Type(ink, "views");
@@ -192,13 +205,19 @@ namespace DayNotez.Tests
 				Assert.True(((Control)DayNotezApp.Get(form, "panelDetails")).Visible);
 				Click(form, "mitemViewNote_Click");
 				Assert.True(ink.Visible);
+				// The zoom draws the text larger: the control holds its font at three times the size.
+				ink.Select(0, 1);
+				size = ((RichTextBox)ink).SelectionFont.SizeInPoints;
 				Click(form, "mitemViewWriting_Click");
 				Click(form, "mitemViewZoom300_Click");
-				Assert.Equal(3f, ink.ZoomFactor);
+				ink.Select(0, 1);
+				Assert.Equal(size * 3, ((RichTextBox)ink).SelectionFont.SizeInPoints);
 				Click(form, "mitemViewDrawing_Click");
 				Click(form, "mitemViewToolbar_Click");
 				Assert.False(((Control)DayNotezApp.Get(form, "panelToolbar")).Visible);
 			});
+			// The note keeps its real size.
+			Assert.Contains("\\fs" + size * 2 + "\\cf1 views", Rtf(Column(id, "NoteRTF")));
 			Assert.False(options.CurrentNoteToolbarState);
 			options.Save();
 			string xml = System.IO.File.ReadAllText(System.IO.Path.Combine(m_App.Dir, "data", "Options.xml"));

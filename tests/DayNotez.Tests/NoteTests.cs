@@ -148,13 +148,26 @@ namespace DayNotez.Tests
 		public void ContextMenuCopyPutsTheNoteOnTheClipboardAndTheEditorPastesIt()
 		{
 			string text = "Copy me " + Guid.NewGuid().ToString("N");
-			TapForContextMenu(m_App.RowOf(NewNote(text)));
+			InEditor(() => Click(m_App.Main, "mitemNew_Click"), f =>
+			{
+				Type(f, text);
+				// Its first word bold.
+				Ink(f).Select(0, 4);
+				Ink(f).CharacterFormat = new RichInk.RichInkCharacterFormat { FontWeight = RichInk.RichInkFontWeight.Bold, SetFontWeight = true };
+				Key(f, Keys.Return | Keys.Control);
+			});
+			TapForContextMenu(m_App.RowOf(NoteId(text)));
 			Click(m_App.Main, "mitemCMAdvancedListCopy_Click");
 			Assert.StartsWith(text, ClipboardEx.GetClipboardText());
 			Assert.NotNull(ClipboardEx.GetClipboardAsByteArray(ClipboardEx.GetClipboardFormat("Rich Ink Clipboard Format")));
 			InEditor(() => Click(m_App.Main, "mitemNew_Click"), f =>
 			{
 				Click(f, "mitemEditPaste_Click");
+				// The note comes with its format.
+				Ink(f).Select(0, 1);
+				Assert.Equal(RichInk.RichInkFontWeight.Bold, Ink(f).CharacterFormat.FontWeight);
+				Ink(f).Select(5, 1);
+				Assert.Equal(RichInk.RichInkFontWeight.Normal, Ink(f).CharacterFormat.FontWeight);
 				Ink(f).Format = RichInk.RichInkFormat.UText;
 				Assert.Contains(text, Ink(f).Text);
 				Ink(f).Modified = false;
@@ -298,6 +311,20 @@ namespace DayNotez.Tests
 				Key(f, Keys.Return | Keys.Control);
 			});
 			Assert.True(NoteId("Own text " + name + " Template body " + name) > 0);
+
+			// Enter in another control (as in the template manager's name box) reaches the editor's
+			// message filter: the untouched note stays untouched and takes the whole template.
+			InEditor(() => Click(m_App.Main, "mitemNew_Click"), f =>
+			{
+				var enter = Microsoft.WindowsCE.Forms.Message.Create(IntPtr.Zero, 0x101, (IntPtr)(int)Keys.Return, IntPtr.Zero);
+				((EditNoteWinMsgFilter)Get(f, "m_WinMsgFilter")).PreFilterMessage(ref enter);
+				Assert.False(Ink(f).Modified);
+				Call(f, "mitemTemplateList_Click", new MenuItem(name), EventArgs.Empty);
+				Assert.Equal(name, ((TextBox)Get(f, "tboxKeyword")).Text);
+				Assert.True(((CheckBox)Get(f, "chkPrivate")).Checked);
+				Ink(f).Modified = false;
+				f.Close();
+			});
 		}
 	}
 }
