@@ -128,21 +128,32 @@ namespace OpenNETCF.Windows.Forms
 			form.DialogResult = DialogResult.None;
 			s_ClosedModals.Remove(form);
 			// The title bar's close button is the device's "ok" button: it ends the loop and
-			// leaves the form to its owner, instead of closing and disposing it.
+			// leaves the form to its owner, instead of closing and disposing it. A close that the
+			// form's Closing handler cancelled (Mono raises Closing first and hands its Cancel on
+			// here) leaves the form open and the loop running, as on the device.
 			FormClosingEventHandler ok = delegate(object sender, FormClosingEventArgs e)
 			{
+				if (!e.Cancel)
+				{
+					ModalForm_Closed(form, e);
+				}
 				e.Cancel = true;
-				ModalForm_Closed(form, e);
 			};
 			form.FormClosing += ok;
-			while (!s_Exiting && !s_ClosedModals.Contains(form) && !form.IsDisposed && form.Visible
-				&& form.DialogResult == DialogResult.None)
+			try
 			{
-				Application.DoEvents();
-				Thread.Sleep(10);
+				while (!s_Exiting && !s_ClosedModals.Contains(form) && !form.IsDisposed && form.Visible
+					&& form.DialogResult == DialogResult.None)
+				{
+					Application.DoEvents();
+					Thread.Sleep(10);
+				}
 			}
-			form.FormClosing -= ok;
-			s_ClosedModals.Remove(form);
+			finally
+			{
+				form.FormClosing -= ok;
+				s_ClosedModals.Remove(form);
+			}
 		}
 
 		public static void ModalForm_Closed(object sender, EventArgs e)

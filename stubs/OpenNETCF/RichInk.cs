@@ -329,8 +329,11 @@ namespace OpenNETCF.Windows.Forms
 			get
 			{
 				RichInkCharacterFormat format = new RichInkCharacterFormat();
-				Font f = SelectionFont;
-				Color color = SelectionColor;
+				// An empty note's format is the control's own, as the setter keeps it; Mono's
+				// RichTextBox has none there (its SelectionFont throws).
+				bool empty = TextLength == 0;
+				Font f = empty ? Font : SelectionFont;
+				Color color = empty ? ForeColor : SelectionColor;
 				if (f == null || color.IsEmpty)
 				{
 					// Mixed selection: the first character speaks for it.

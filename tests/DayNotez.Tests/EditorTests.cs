@@ -106,6 +106,88 @@ namespace DayNotez.Tests
 			typeof(Control).GetMethod("WndProc", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(c, args);
 		}
 
+		// The control that has the keyboard focus in the form, or null.
+		static Control FocusIn(Control c)
+		{
+			if (c.Focused) return c;
+			foreach (Control child in c.Controls)
+			{
+				Control focused = FocusIn(child);
+				if (focused != null) return focused;
+			}
+			return null;
+		}
+
+		int Count(string sql, params object[] args) { return Convert.ToInt32(m_App.Scalar(sql, args)); }
+
+		[Fact]
+		public void OkOnTheDetailsGoesBackToTheNoteAndTheNotesOkThenSavesIt()
+		{
+			string text = "Details ok " + Guid.NewGuid().ToString("N");
+			InEditor(() => Click(m_App.Main, "mitemNew_Click"),
+				form =>
+				{
+					Type(Ink(form), text);
+					// A tap on the date header opens the details; the title bar's ok (WM_CLOSE).
+					Tap((Control)DayNotezApp.Get(form, "labelNoteDate"));
+					Assert.True(((Control)DayNotezApp.Get(form, "panelDetails")).Visible);
+					form.Close();
+				},
+				form =>
+				{
+					// Still in the editor's modal loop, back on the note.
+					Assert.True(Ink(form).Visible);
+					Assert.False(((Control)DayNotezApp.Get(form, "panelDetails")).Visible);
+					Assert.False(m_App.Main.Visible);
+					form.Close();
+				});
+			Assert.Equal(1, Count("SELECT COUNT(*) FROM Notes WHERE NoteText = @p0", text));
+			Assert.True(m_App.Main.Visible);
+		}
+
+		[Fact]
+		public void CutOfAllTheTextLeavesAnEmptyWorkingEditorWhoseOkSavesNothing()
+		{
+			int before = Count("SELECT COUNT(*) FROM Notes");
+			InEditor(() => Click(m_App.Main, "mitemNew_Click"),
+				form =>
+				{
+					var ink = Ink(form);
+					Type(ink, "cut all of me");
+					Click(form, "mitemEditSelectAll_Click");
+					Click(form, "mitemEditCut_Click");
+					// The format toolbar reads the format at the caret, as on its timer's tick.
+					if (!((Control)DayNotezApp.Get(form, "panelToolbar")).Visible) Click(form, "mitemViewToolbar_Click");
+					DayNotezApp.Call(form, "OnTimerTick", null, EventArgs.Empty);
+					Assert.Equal("", ((RichTextBox)ink).Text);
+					Assert.Equal("cut all of me", ClipboardEx.GetClipboardText());
+				},
+				form =>
+				{
+					Assert.True(Ink(form).Visible);
+					form.Close();
+				});
+			Assert.Equal(before, Count("SELECT COUNT(*) FROM Notes"));
+			Assert.True(m_App.Main.Visible);
+		}
+
+		[Fact]
+		public void TypingAfterATapOnBoldGoesIntoTheNoteInBold()
+		{
+			int id = InNewNote((form, ink) =>
+			{
+				Type(ink, "abc");
+				ink.Select(0, 3);
+				Tap((Control)DayNotezApp.Get(form, "icmdBold"));
+				// The keys go where the focus is, as a user's do.
+				Control focused = FocusIn(form);
+				Assert.Same(ink, focused);
+				foreach (char c in "QQ") WndProc(focused, 0x102, (IntPtr)c, (IntPtr)1);
+			});
+			Assert.Equal("QQ", Column(id, "NoteText"));
+			Assert.Contains("\\b\\cf1 QQ", Rtf(Column(id, "NoteRTF")));
+		}
+
 		[Fact]
 		public void EditMenuAndKeysEditTheText()
 		{

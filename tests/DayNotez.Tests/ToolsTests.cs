@@ -234,6 +234,35 @@ namespace DayNotez.Tests
 			Assert.Null(m_App.Scalar("SELECT Name FROM Templates WHERE UniqueId = @p0", row[2]));
 		}
 
+		[Fact]
+		public void TemplatesOkOnATypedNameAddsItAndKeepsTheManagerOpen()
+		{
+			string name = "TplOk" + Environment.TickCount % 100000;
+			Drive(() => Click(m_App.Main, "mitemToolsTemplates_Click"),
+				(Action<Form>)(f =>
+				{
+					Click(f, "mitem2_Click");
+					Name(f, name);
+					// The title bar's ok (WM_CLOSE) while the name is typed: it adds the template.
+					f.Close();
+				}),
+				(Action<Form>)(editor =>
+				{
+					var ink = Ink(editor);
+					ink.Format = OpenNETCF.Windows.Forms.RichInk.RichInkFormat.UText;
+					ink.Text = "Body of " + name;
+					ink.Modified = true;
+					editor.Close();
+				}),
+				(Action<Form>)(f =>
+				{
+					// Back in the manager, still open, the new name listed.
+					Assert.True(((ListBox)DayNotezApp.Get(f, "lboxNameList")).FindStringExact(name) >= 0);
+					f.Close();
+				}));
+			Assert.NotNull(m_App.Scalar("SELECT UniqueId FROM Templates WHERE Name = @p0", name));
+		}
+
 		static T Ctl<T>(object form, string name) { return (T)DayNotezApp.Get(form, name); }
 
 		[Fact]

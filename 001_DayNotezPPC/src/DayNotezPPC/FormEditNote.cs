@@ -279,6 +279,8 @@ namespace DayNotezPPC
 					// Initialize the toolbar.
 					//
 					this.toolBar1.Parent = this;
+					// Placed at the bottom by AdjustControlSize, where the device's menu bar shows it.
+					this.toolBar1.Dock = DockStyle.None;
 					// The first three tips are blank, and the remaining tips follow the button
 					// order below.
 					String[] tips = new string[] { String.Empty,
@@ -1874,6 +1876,15 @@ namespace DayNotezPPC
 					int clientHeight = this.ClientSize.Height;
 					int clientWidth = this.ClientSize.Width;
 
+					// The device shows the toolbar in the menu bar below the form; here it keeps the
+					// bottom of the form. It is placed, not docked: Mono docks at passing client sizes
+					// while the menu bar changes, and does not dock again afterwards.
+					if (this.toolBar1.Parent == this)
+					{
+						clientHeight -= this.toolBar1.Height;
+						this.toolBar1.Bounds = new Rectangle(0, clientHeight, clientWidth, this.toolBar1.Height);
+					}
+
 					// The ink area shrinks by the height of the input panel while that panel is
 					// shown.
 					if (this.inputPanel1.Enabled) clientHeight -= this.inputPanel1.Bounds.Height;
@@ -2795,6 +2806,10 @@ namespace DayNotezPPC
 			this.richInk1.VoiceBarEnable = m_Options.CurrentNoteVoicebarState;
 			if (this.panelToolbar.Visible) SetToolbarButtonStates();
 			SetToolbarVisiblity(m_bIsPanelToolbarVisible);
+			// The device gives the form the whole screen, and so a Resize that lays it out; here it
+			// keeps its size, and Mono settles its client area (less the menu bar) only once it
+			// shows: it is laid out then.
+			this.BeginInvoke(new MethodInvoker(AdjustControlSize));
 
 			if (m_EnableWM5Menu && m_DisplayDetailsOnly)
 			{

@@ -15,6 +15,8 @@ namespace DayNotezPPC
 		public ImageButton()
 		{
 			bPushed = false;
+			// On the device a tap leaves the focus where it was (in the note); WinForms would move it here.
+			SetStyle(ControlStyles.Selectable, false);
 		}
 
 		public bool Pushed
