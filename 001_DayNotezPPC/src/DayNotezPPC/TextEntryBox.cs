@@ -153,13 +153,13 @@ namespace DayNotezPPC
 
 		protected override void OnVisibleChanged(EventArgs e)
 		{
-			if (!this.Visible && m_ToolBar != null)
-			{
-				m_ToolBar.Enabled = true;
-				m_ToolBar = null;
-			}
 			if (!this.Visible)
 			{
+				if (m_ToolBar != null)
+				{
+					m_ToolBar.Enabled = true;
+					m_ToolBar = null;
+				}
 				foreach (MenuItem item in m_MenuItems)
 				{
 					item.Enabled = true;
