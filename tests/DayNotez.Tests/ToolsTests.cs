@@ -94,6 +94,15 @@ namespace DayNotez.Tests
 			list.SelectedIndex = list.FindStringExact(name);
 		}
 
+		/// <summary>Rename in a list manager: the item selected, Rename, the new name typed, the Rename button.</summary>
+		static void Rename(Form form, string name, string newName)
+		{
+			Select(form, name);
+			Click(form, "mitem4_Click");
+			Name(form, newName);
+			Click(form, "cmdRename_Click");
+		}
+
 		[Fact]
 		public void CategoriesNewRenameMergeAndDeleteMoveNotesAndFollowInTheHeader()
 		{
@@ -120,10 +129,7 @@ namespace DayNotez.Tests
 			var texts = Drive(() => Click(main, "mitemToolsCategories_Click"),
 				(Action<Form>)(f =>
 				{
-					Select(f, a);
-					Click(f, "mitem4_Click");
-					Name(f, b);
-					Click(f, "cmdRename_Click");
+					Rename(f, a, b);
 					f.DialogResult = DialogResult.OK;
 				}),
 				DialogResult.Yes);
@@ -135,10 +141,7 @@ namespace DayNotez.Tests
 			texts = Drive(() => Click(main, "mitemToolsCategories_Click"),
 				(Action<Form>)(f =>
 				{
-					Select(f, b);
-					Click(f, "mitem4_Click");
-					Name(f, c);
-					Click(f, "cmdRename_Click");
+					Rename(f, b, c);
 					Select(f, c);
 					Click(f, "mitem5_Click");
 					f.DialogResult = DialogResult.OK;
@@ -178,10 +181,7 @@ namespace DayNotez.Tests
 				}),
 				(Action<Form>)(f =>
 				{
-					Select(f, name);
-					Click(f, "mitem4_Click");
-					Name(f, renamed);
-					Click(f, "cmdRename_Click");
+					Rename(f, name, renamed);
 					f.DialogResult = DialogResult.OK;
 				}));
 			object[] row;
