@@ -280,6 +280,10 @@ namespace DayNotez.Tests
 						Ctl<CheckBox>(f, "chkHidePrivate").Checked = true;
 						Ctl<ComboBox>(f, "comboFirstDayOfWeek").SelectedIndex = 1;
 						Ctl<ComboBox>(f, "comboNewRoundBy").SelectedIndex = 2;
+						// The New tab shown, then General again: its read-only boxes don't keep ok from closing.
+						Ctl<TabControl>(f, "tabControl1").SelectedIndex = 1;
+						DayNotezApp.Pump();
+						Ctl<TabControl>(f, "tabControl1").SelectedIndex = 0;
 						Ctl<Resco.Controls.AdvancedList>(f, "advlistColors").Templates[2].CellTemplates[0].BackColor = color;
 						Ctl<TextBox>(f, "tboxNewPasword").Text = "pw1";
 						Click(f, "cmdSavePassword_Click");

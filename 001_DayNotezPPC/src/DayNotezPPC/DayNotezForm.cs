@@ -90,6 +90,14 @@ public class DayNotezForm : System.Windows.Forms.Form {
     return bShouldDispose;
   }
 
+  // Mono validates a form's controls when it closes, which hands their values on to their bindings,
+  // and keeps the form open when one fails (a read-only box whose bound column can't parse what it
+  // shows); the device's close is never refused.
+  public override bool ValidateChildren() {
+    base.ValidateChildren();
+    return true;
+  }
+
   protected override void Dispose(bool disposing) {
     base.Dispose(disposing);
     // The flag is set only after the base class has finished disposing.
