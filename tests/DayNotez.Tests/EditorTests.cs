@@ -156,6 +156,25 @@ namespace DayNotez.Tests
 		}
 
 		[Fact]
+		public void LettersTypedIntoTheCategoryBoxPickAnItemAndOkSavesTheNoteWithIt()
+		{
+			string text = "Typed category " + Guid.NewGuid().ToString("N");
+			int category = -1;
+			var messages = Answer(DialogResult.OK, () => InNewNote((form, ink) =>
+			{
+				Type(ink, text);
+				var combo = (ComboBox)DayNotezApp.Get(form, "comboCategory");
+				combo.Focus();
+				foreach (Keys key in new[] { Keys.Z, Keys.Z, Keys.B }) PressKey(key);
+				// The box holds only its items: a typed letter picks one.
+				Assert.Equal(combo.GetItemText(combo.SelectedItem), combo.Text);
+				category = (int)combo.SelectedValue;
+			}));
+			Assert.Empty(messages);
+			Assert.Equal(category, Count("SELECT Category FROM Notes WHERE NoteText = @p0", text));
+		}
+
+		[Fact]
 		public void CutOfAllTheTextLeavesAnEmptyWorkingEditorWhoseOkSavesNothing()
 		{
 			int before = Count("SELECT COUNT(*) FROM Notes");

@@ -82,6 +82,8 @@ namespace DayNotezPPC
 			// 
 			this.comboFontName.Location = new System.Drawing.Point(8, 48);
 			this.comboFontName.Size = new System.Drawing.Size(224, 22);
+			// The device's combo box is a drop-down list: it holds only its items.
+			this.comboFontName.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
 			// 
 			// label2
 			// 
@@ -95,6 +97,7 @@ namespace DayNotezPPC
 			this.comboFontSize.Items.AddRange(new object[] {8, 9, 10, 11, 12, 14, 16, 18, 20, 24, 28, 36, 48, 72});
 			this.comboFontSize.Location = new System.Drawing.Point(8, 96);
 			this.comboFontSize.Size = new System.Drawing.Size(107, 22);
+			this.comboFontSize.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
 			// 
 			// label3
 			// 
@@ -107,6 +110,7 @@ namespace DayNotezPPC
 			// 
 			this.comboColor.Location = new System.Drawing.Point(125, 96);
 			this.comboColor.Size = new System.Drawing.Size(107, 22);
+			this.comboColor.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
 			// 
 			// chkBold
 			// 

@@ -211,6 +211,8 @@ namespace DayNotezPPC
             this.comboFollowup.Items.Add("On");
             this.comboFollowup.Items.Add("Off");
             this.comboFollowup.Location = new System.Drawing.Point(8, 132);
+            // The device's combo box is a drop-down list: it holds only its items.
+            this.comboFollowup.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
             // 
             // label5
             // 
@@ -225,6 +227,7 @@ namespace DayNotezPPC
             this.comboPrivate.Items.Add("On");
             this.comboPrivate.Items.Add("Off");
             this.comboPrivate.Location = new System.Drawing.Point(132, 132);
+            this.comboPrivate.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
             // 
             // cmdClearFilter
             // 

@@ -304,6 +304,8 @@ namespace DayNotezPPC
 				comboCategory = new ComboBox();
 				this.comboCategory.Parent = this.panelDetails;
 				this.comboCategory.Bounds = new Rectangle(96, 36, 136, 22);
+				// The device's combo box is a drop-down list: it holds only its items.
+				this.comboCategory.DropDownStyle = ComboBoxStyle.DropDownList;
 
 				// Bind the category list.
 				m_dviewCategories = new DataView(m_Db.DtabCategories, "CategoryId<> " + FormListMgr.CategoryIdAllCategories, "CategoryName", System.Data.DataViewRowState.CurrentRows);

@@ -76,6 +76,8 @@ namespace DayNotezPPC
 			this.comboAlignment.Items.Add("Center");
 			this.comboAlignment.Location = new System.Drawing.Point(72, 35);
 			this.comboAlignment.Size = new System.Drawing.Size(74, 22);
+			// The device's combo box is a drop-down list: it holds only its items.
+			this.comboAlignment.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
 			// 
 			// chkBullet
 			// 
@@ -138,6 +140,7 @@ namespace DayNotezPPC
 			this.comboSpecial.Items.Add("Hanging");
 			this.comboSpecial.Location = new System.Drawing.Point(61, 137);
 			this.comboSpecial.Size = new System.Drawing.Size(171, 22);
+			this.comboSpecial.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
 			this.comboSpecial.SelectedValueChanged += new System.EventHandler(this.comboSpecial_SelectedValueChanged);
 			// 
 			// label6

@@ -149,11 +149,14 @@ namespace DayNotezPPC
 			this.comboWeight.Items.Add("Thick");
 			this.comboWeight.Location = new System.Drawing.Point(8, 96);
 			this.comboWeight.Size = new System.Drawing.Size(107, 22);
+			// The device's combo box is a drop-down list: it holds only its items.
+			this.comboWeight.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
 			// 
 			// comboPenColor
 			// 
 			this.comboPenColor.Location = new System.Drawing.Point(8, 48);
 			this.comboPenColor.Size = new System.Drawing.Size(107, 22);
+			this.comboPenColor.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
 			// 
 			// label4
 			// 
@@ -166,6 +169,7 @@ namespace DayNotezPPC
 			// 
 			this.comboFillColor.Location = new System.Drawing.Point(125, 48);
 			this.comboFillColor.Size = new System.Drawing.Size(107, 22);
+			this.comboFillColor.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
 			// 
 			// label1
 			// 

@@ -190,12 +190,15 @@ namespace DayNotezPPC
             this.comboFirstDayOfWeek.Items.Add("Sunday");
             this.comboFirstDayOfWeek.Items.Add("Monday");
             this.comboFirstDayOfWeek.Bounds = new Rectangle(8, 107, 218, 22);
+            // The device's combo box is a drop-down list: it holds only its items.
+            this.comboFirstDayOfWeek.DropDownStyle = ComboBoxStyle.DropDownList;
             this.label6.Parent = this.General;
             this.label6.Font = new Font("Tahoma", 8.25F, FontStyle.Regular);
             this.label6.Bounds = new Rectangle(8, 93, 112, 13);
             this.label6.Text = "First day of week:";
             this.comboDbLocation.Parent = this.General;
             this.comboDbLocation.Bounds = new Rectangle(8, 144, 218, 22);
+            this.comboDbLocation.DropDownStyle = ComboBoxStyle.DropDownList;
             this.label1.Parent = this.General;
             this.label1.Font = new Font("Tahoma", 8.25F, FontStyle.Regular);
             this.label1.Bounds = new Rectangle(8, 130, 112, 13);
@@ -226,6 +229,7 @@ namespace DayNotezPPC
             this.chkNewUseTodaysDate.Text = "Use todays date";
             this.comboTemplateList.Parent = this.New;
             this.comboTemplateList.Bounds = new Rectangle(8, 107, 218, 22);
+            this.comboTemplateList.DropDownStyle = ComboBoxStyle.DropDownList;
             this.label2.Parent = this.New;
             this.label2.Font = new Font("Tahoma", 8.25F, FontStyle.Regular);
             this.label2.Bounds = new Rectangle(8, 54, 136, 12);
@@ -236,6 +240,7 @@ namespace DayNotezPPC
             this.comboNewRoundBy.Items.Add("Half Hour");
             this.comboNewRoundBy.Items.Add("Hour");
             this.comboNewRoundBy.Bounds = new Rectangle(8, 68, 218, 22);
+            this.comboNewRoundBy.DropDownStyle = ComboBoxStyle.DropDownList;
             this.label3.Parent = this.New;
             this.label3.Font = new Font("Tahoma", 8.25F, FontStyle.Regular);
             this.label3.Bounds = new Rectangle(8, 93, 136, 14);
