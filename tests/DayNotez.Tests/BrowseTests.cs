@@ -262,6 +262,9 @@ namespace DayNotez.Tests
 			Assert.Same(List, FocusedControl);
 			Assert.Equal("alpha one", List.SelectedRow["NoteText"]);
 			calendar.SetDate(Day.Date);
+			// A tap on the toolbar's bare part, in the device's menu bar, leaves the keys with the list.
+			var toolBar = (Control)DayNotezApp.Get(m_Main, "toolBar1");
+			TapAt(toolBar, new System.Drawing.Point(toolBar.Width - 5, toolBar.Height / 2));
 			PressKey(Keys.Left);
 			Assert.Equal(Day.Date.AddDays(-1), CalendarDate);
 			PressKey(Keys.Right);

@@ -479,7 +479,7 @@ namespace DayNotezPPC
 			this.panel1 = new System.Windows.Forms.Panel();
 			this.comboCategory = new System.Windows.Forms.ComboBox();
 			this.comboCategory2 = new System.Windows.Forms.ComboBox();
-			this.toolBar1 = new System.Windows.Forms.ToolBar();
+			this.toolBar1 = new MenuBarToolBar();
 			this.toolBarButton1 = new System.Windows.Forms.ToolBarButton();
 
 			this.cmFilter = new System.Windows.Forms.ContextMenu();

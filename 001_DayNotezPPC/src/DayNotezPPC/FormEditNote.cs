@@ -395,7 +395,7 @@ namespace DayNotezPPC
 			this.mitemToolsTemplates = new System.Windows.Forms.MenuItem();
 			this.mitemToolsTemplatesConfigure = new System.Windows.Forms.MenuItem();
 			this.mitemToolsTemplatesSep = new System.Windows.Forms.MenuItem();
-			this.toolBar1 = new System.Windows.Forms.ToolBar();
+			this.toolBar1 = new MenuBarToolBar();
 			this.tbbDetails = new System.Windows.Forms.ToolBarButton();
 			this.tbbUndo = new System.Windows.Forms.ToolBarButton();
 			this.tbbToolbar = new System.Windows.Forms.ToolBarButton();
