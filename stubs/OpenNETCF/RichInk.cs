@@ -582,6 +582,8 @@ namespace OpenNETCF.Windows.Forms
 			base.SelectedRtf = ZoomedRtf(rtf);
 			SyncParas();
 			for (int i = 0; i < paras.Count - 1 && first + i < m_Paras.Count; i++) m_Paras[first + i] = paras[i];
+			// What replaces the selection changes the note, as typing does; Mono's SelectedRtf leaves Modified as it was.
+			Modified = true;
 		}
 
 		// Reads the paragraph format of each paragraph, and the view PocketWordInk data carries.

@@ -156,6 +156,20 @@ namespace DayNotez.Tests
 		}
 
 		[Fact]
+		public void APasteAloneChangesTheNoteAndOkSavesIt()
+		{
+			int id = InNewNote((form, ink) => Type(ink, "Paste target"));
+			InEditedNote(id, (form, ink) =>
+			{
+				Click(form, "mitemEditSelectAll_Click");
+				Click(form, "mitemEditCopy_Click");
+				ink.Select(ink.TextLength, 0);
+				Click(form, "mitemEditPaste_Click");
+			});
+			Assert.Equal("Paste targetPaste target", Column(id, "NoteText"));
+		}
+
+		[Fact]
 		public void LettersTypedIntoTheCategoryBoxPickAnItemAndOkSavesTheNoteWithIt()
 		{
 			string text = "Typed category " + Guid.NewGuid().ToString("N");

@@ -170,9 +170,12 @@ namespace DayNotez.Tests
 				Assert.Equal(RichInk.RichInkFontWeight.Normal, Ink(f).CharacterFormat.FontWeight);
 				Ink(f).Format = RichInk.RichInkFormat.UText;
 				Assert.Contains(text, Ink(f).Text);
-				Ink(f).Modified = false;
 				f.Close();
 			});
+			// The paste alone is a change: ok saves it as a second note, its word still bold.
+			Assert.Equal(2, Convert.ToInt32(m_App.Scalar("SELECT COUNT(*) FROM Notes WHERE NoteText LIKE @p0", text + "%")));
+			var rtf = (byte[])m_App.Scalar("SELECT NoteRTF FROM Notes WHERE NoteText LIKE @p0 ORDER BY UniqueId DESC", text + "%");
+			Assert.Contains("\\b\\cf1 Copy", System.Text.Encoding.ASCII.GetString(rtf));
 		}
 
 		[Fact]
