@@ -572,14 +572,22 @@ namespace OpenNETCF.Windows.Forms
 			int first, last, view;
 			List<Para> paras = ParseParas(rtf, out view);
 			ParaRange(out first, out last);
+			int start = SelectionStart, after = TextLength - start - SelectionLength;
 			if (paras.Count > 1)
 			{
-				// Mono puts the second paragraph at the start of the next line, so split the line first.
-				int start = SelectionStart;
-				base.SelectedText = "\n";
+				// Mono puts the second paragraph at the start of the next line, so split the line first;
+				// at the end a space keeps that line from being empty, where Mono fails to place the caret.
+				base.SelectedText = after > 0 ? "\n" : "\n ";
 				Select(start, 0);
 			}
 			base.SelectedRtf = ZoomedRtf(rtf);
+			if (paras.Count > 1 && after == 0)
+			{
+				Select(TextLength - 1, 1);
+				base.SelectedText = "";
+			}
+			// The caret goes after the inserted text; Mono's falls one short at the end.
+			Select(TextLength - after, 0);
 			SyncParas();
 			for (int i = 0; i < paras.Count - 1 && first + i < m_Paras.Count; i++) m_Paras[first + i] = paras[i];
 			// What replaces the selection changes the note, as typing does; Mono's SelectedRtf leaves Modified as it was.

@@ -170,6 +170,23 @@ namespace DayNotez.Tests
 		}
 
 		[Fact]
+		public void ALineCopiedWithItsEndAndPastedAtTheEndLeavesTheCaretAfterItAndOkSavesIt()
+		{
+			int id = InNewNote((form, ink) =>
+			{
+				Type(ink, "one\rtwo");
+				ink.Select(0, 4);
+				CtrlKeyDown(ink, Keys.C);
+				ink.Select(ink.TextLength, 0);
+				CtrlKeyDown(ink, Keys.V);
+				Type(ink, "three");
+				// "three" shows on a line of its own.
+				Assert.Equal(2, ((RichTextBox)ink).GetLineFromCharIndex(ink.TextLength));
+			});
+			Assert.Equal("one\ntwoone\nthree", Column(id, "NoteText"));
+		}
+
+		[Fact]
 		public void LettersTypedIntoTheCategoryBoxPickAnItemAndOkSavesTheNoteWithIt()
 		{
 			string text = "Typed category " + Guid.NewGuid().ToString("N");
