@@ -299,6 +299,7 @@ namespace OpenNETCF.Windows.Forms
 				case Keys.Control | Keys.C: Copy(); break;
 				case Keys.Control | Keys.X: Cut(); break;
 				case Keys.Control | Keys.V: Paste(); break;
+				case Keys.Control | Keys.A: SelectAll(); break;
 				default: return;
 			}
 			e.Handled = true;
@@ -324,6 +325,13 @@ namespace OpenNETCF.Windows.Forms
 		{
 			base.Clear();
 			ResetParas();
+		}
+
+		/// <summary>Mono's SelectAll selects nothing while the caret is at the start of an empty last line, so it starts from the top.</summary>
+		public new void SelectAll()
+		{
+			Select(0, 0);
+			base.SelectAll();
 		}
 
 		/// <summary>Inserts the text at the selection and shows it as a link (blue, underlined).</summary>

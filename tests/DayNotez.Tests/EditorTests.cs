@@ -187,6 +187,18 @@ namespace DayNotez.Tests
 		}
 
 		[Fact]
+		public void SelectAllInANoteOpenedWithATrailingLineEndCopiesAllOfIt()
+		{
+			int id = InNewNote((form, ink) => Type(ink, "line one\r"));
+			InEditedNote(id, (form, ink) =>
+			{
+				Click(form, "mitemEditSelectAll_Click");
+				Click(form, "mitemEditCopy_Click");
+			});
+			Assert.Equal("line one\n", ClipboardEx.GetClipboardText());
+		}
+
+		[Fact]
 		public void LettersTypedIntoTheCategoryBoxPickAnItemAndOkSavesTheNoteWithIt()
 		{
 			string text = "Typed category " + Guid.NewGuid().ToString("N");
