@@ -1,6 +1,6 @@
 // Stand-in for OpenNETCF's RichInk control (OpenNETCF.Windows.Forms.RichInk), the Pocket PC
 // rich-ink note editor, built on the WinForms RichTextBox. Text, selection, RTF in and out,
-// character and paragraph format, undo, clipboard (the device's one in stubs/coredll, as ClipboardEx uses), word wrap and zoom do the real work.
+// character and paragraph format, undo (an insert of RTF is taken back and put back here), clipboard (the device's one in stubs/coredll, as ClipboardEx uses), word wrap and zoom do the real work.
 // The ink part (writing and drawing views, pen format, handwriting recognition, the voice bar
 // and recording) needs a pen and a microphone this machine lacks: it is a plain stand-in that
 // keeps what the callers set and reads it back.
@@ -109,6 +109,13 @@ namespace OpenNETCF.Windows.Forms
 			}
 		}
 
+		// An insert of RTF: the note's RTF before and after it, the selection it replaced and the caret after it.
+		private class Insert
+		{
+			public string Before, After;
+			public int Start, Length, End;
+		}
+
 		#endregion
 
 		private const decimal TwipsPerUnit = 144m;
@@ -120,6 +127,8 @@ namespace OpenNETCF.Windows.Forms
 		private bool m_Wrap;
 		private List<Para> m_Paras = new List<Para>();
 		private string[] m_ParaTexts;
+		private Stack<Insert> m_Inserts = new Stack<Insert>(), m_UndoneInserts = new Stack<Insert>();
+		private const string InsertAction = "Insert";
 
 		public RichInk()
 		{
@@ -299,6 +308,7 @@ namespace OpenNETCF.Windows.Forms
 				case Keys.Control | Keys.C: Copy(); break;
 				case Keys.Control | Keys.X: Cut(); break;
 				case Keys.Control | Keys.V: Paste(); break;
+				case Keys.Control | Keys.Z: Undo(); break;
 				case Keys.Control | Keys.A: SelectAll(); break;
 				default: return;
 			}
@@ -333,6 +343,57 @@ namespace OpenNETCF.Windows.Forms
 			Select(0, 0);
 			base.SelectAll();
 		}
+
+		#region Undo
+
+		// Mono records no undo step for RTF it inserts: each insert is kept here, and marked in
+		// Mono's undo manager by an empty user action, which its Undo and Redo pass as one step.
+		public new void Undo()
+		{
+			bool can = CanUndo;
+			base.Undo();
+			if (can && RedoActionName == InsertAction)
+			{
+				Insert insert = m_Inserts.Pop();
+				insert.After = BuildRtf(false, 0, TextLength);
+				SetRtf(insert.Before);
+				Select(insert.Start, insert.Length);
+				m_UndoneInserts.Push(insert);
+			}
+		}
+
+		public new void Redo()
+		{
+			bool can = CanRedo;
+			base.Redo();
+			if (can && UndoActionName == InsertAction)
+			{
+				Insert insert = m_UndoneInserts.Pop();
+				SetRtf(insert.After);
+				Select(insert.End, 0);
+				Modified = true;
+				m_Inserts.Push(insert);
+			}
+		}
+
+		public new void ClearUndo()
+		{
+			base.ClearUndo();
+			m_Inserts.Clear();
+			m_UndoneInserts.Clear();
+		}
+
+		// Mono's undo manager (internal): while locked it records nothing.
+		private object MonoUndo(bool locked)
+		{
+			const System.Reflection.BindingFlags flags = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic;
+			object document = typeof(TextBoxBase).GetField("document", flags).GetValue(this);
+			object undo = document.GetType().GetField("undo", flags).GetValue(document);
+			undo.GetType().GetField("locked", flags).SetValue(undo, locked);
+			return undo;
+		}
+
+		#endregion
 
 		/// <summary>Inserts the text at the selection and shows it as a link (blue, underlined).</summary>
 		public void InsertLinks(string text)
@@ -581,21 +642,35 @@ namespace OpenNETCF.Windows.Forms
 			List<Para> paras = ParseParas(rtf, out view);
 			ParaRange(out first, out last);
 			int start = SelectionStart, after = TextLength - start - SelectionLength;
-			if (paras.Count > 1)
+			Insert insert = new Insert { Before = BuildRtf(false, 0, TextLength), Start = start, Length = SelLength };
+			object undo = MonoUndo(true);
+			try
 			{
-				// Mono puts the second paragraph at the start of the next line, so split the line first;
-				// at the end a space keeps that line from being empty, where Mono fails to place the caret.
-				base.SelectedText = after > 0 ? "\n" : "\n ";
-				Select(start, 0);
+				if (paras.Count > 1)
+				{
+					// Mono puts the second paragraph at the start of the next line, so split the line first;
+					// at the end a space keeps that line from being empty, where Mono fails to place the caret.
+					base.SelectedText = after > 0 ? "\n" : "\n ";
+					Select(start, 0);
+				}
+				base.SelectedRtf = ZoomedRtf(rtf);
+				if (paras.Count > 1 && after == 0)
+				{
+					Select(TextLength - 1, 1);
+					base.SelectedText = "";
+				}
 			}
-			base.SelectedRtf = ZoomedRtf(rtf);
-			if (paras.Count > 1 && after == 0)
+			finally
 			{
-				Select(TextLength - 1, 1);
-				base.SelectedText = "";
+				MonoUndo(false);
 			}
+			undo.GetType().GetMethod("BeginUserAction").Invoke(undo, new object[] { InsertAction });
+			undo.GetType().GetMethod("EndUserAction").Invoke(undo, null);
 			// The caret goes after the inserted text; Mono's falls one short at the end.
 			Select(TextLength - after, 0);
+			insert.End = SelectionStart;
+			m_Inserts.Push(insert);
+			m_UndoneInserts.Clear();
 			SyncParas();
 			for (int i = 0; i < paras.Count - 1 && first + i < m_Paras.Count; i++) m_Paras[first + i] = paras[i];
 			// What replaces the selection changes the note, as typing does; Mono's SelectedRtf leaves Modified as it was.

@@ -86,6 +86,16 @@ namespace DayNotez.Tests
 			finally { state[(int)Keys.ControlKey] = 0; }
 		}
 
+		// "one", a line end and "two" typed; the first line copied with its end and pasted at the end, by the keys.
+		static void PasteALineWithItsEndAtTheEnd(RichInk ink)
+		{
+			Type(ink, "one\rtwo");
+			ink.Select(0, 4);
+			CtrlKeyDown(ink, Keys.C);
+			ink.Select(ink.TextLength, 0);
+			CtrlKeyDown(ink, Keys.V);
+		}
+
 		static void Send(EditNoteWinMsgFilter filter, int msg, Keys key)
 		{
 			var m = Microsoft.WindowsCE.Forms.Message.Create(IntPtr.Zero, msg, (IntPtr)(int)key, IntPtr.Zero);
@@ -174,16 +184,26 @@ namespace DayNotez.Tests
 		{
 			int id = InNewNote((form, ink) =>
 			{
-				Type(ink, "one\rtwo");
-				ink.Select(0, 4);
-				CtrlKeyDown(ink, Keys.C);
-				ink.Select(ink.TextLength, 0);
-				CtrlKeyDown(ink, Keys.V);
+				PasteALineWithItsEndAtTheEnd(ink);
 				Type(ink, "three");
 				// "three" shows on a line of its own.
 				Assert.Equal(2, ((RichTextBox)ink).GetLineFromCharIndex(ink.TextLength));
 			});
 			Assert.Equal("one\ntwoone\nthree", Column(id, "NoteText"));
+		}
+
+		[Fact]
+		public void UndoTakesBackAPasteOfALineWithItsEndAndRedoPutsItBack()
+		{
+			int id = InNewNote((form, ink) =>
+			{
+				PasteALineWithItsEndAtTheEnd(ink);
+				CtrlKeyDown(ink, Keys.Z);
+				Assert.Equal("one\ntwo", ((RichTextBox)ink).Text);
+				Assert.Equal(7, ink.SelectionStart);
+				CtrlKey(form, Keys.Y);
+			});
+			Assert.Equal("one\ntwoone\n", Column(id, "NoteText"));
 		}
 
 		[Fact]
