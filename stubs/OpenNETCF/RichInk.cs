@@ -383,8 +383,8 @@ namespace OpenNETCF.Windows.Forms
 			m_UndoneInserts.Clear();
 		}
 
-		// Mono's undo manager (internal): while locked it records nothing.
-		private object MonoUndo(bool locked)
+		// Locks or unlocks Mono's undo manager (internal), which records nothing while locked, and gives it back.
+		private object LockMonoUndo(bool locked)
 		{
 			const System.Reflection.BindingFlags flags = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic;
 			object document = typeof(TextBoxBase).GetField("document", flags).GetValue(this);
@@ -643,7 +643,7 @@ namespace OpenNETCF.Windows.Forms
 			ParaRange(out first, out last);
 			int start = SelectionStart, after = TextLength - start - SelectionLength;
 			Insert insert = new Insert { Before = BuildRtf(false, 0, TextLength), Start = start, Length = SelLength };
-			object undo = MonoUndo(true);
+			object undo = LockMonoUndo(true);
 			try
 			{
 				if (paras.Count > 1)
@@ -662,7 +662,7 @@ namespace OpenNETCF.Windows.Forms
 			}
 			finally
 			{
-				MonoUndo(false);
+				LockMonoUndo(false);
 			}
 			undo.GetType().GetMethod("BeginUserAction").Invoke(undo, new object[] { InsertAction });
 			undo.GetType().GetMethod("EndUserAction").Invoke(undo, null);
