@@ -333,6 +333,9 @@ namespace OpenNETCF.Windows.Forms
 
 		public void ClearAll()
 		{
+			// An empty note's format is the control's own (see CharacterFormat): it starts plain.
+			Font = new Font(FontName(Font), Font.SizeInPoints);
+			ForeColor = SystemColors.WindowText;
 			base.Clear();
 			ResetParas();
 		}

@@ -207,6 +207,20 @@ namespace DayNotez.Tests
 		}
 
 		[Fact]
+		public void ANewNoteAfterOneBegunWithCtrlBTypesPlain()
+		{
+			int bold = InNewNote((form, ink) =>
+			{
+				ink.Focus();
+				CtrlKey(form, Keys.B);
+				Type(ink, "Bold");
+			});
+			int plain = InNewNote((form, ink) => Type(ink, "plain"));
+			Assert.Contains("\\b\\cf1 Bold", Rtf(Column(bold, "NoteRTF")));
+			Assert.DoesNotContain("\\b\\", Rtf(Column(plain, "NoteRTF")));
+		}
+
+		[Fact]
 		public void SelectAllInANoteOpenedWithATrailingLineEndCopiesAllOfIt()
 		{
 			int id = InNewNote((form, ink) => Type(ink, "line one\r"));
