@@ -1,6 +1,6 @@
 // Stand-in for OpenNETCF's RichInk control (OpenNETCF.Windows.Forms.RichInk), the Pocket PC
 // rich-ink note editor, built on the WinForms RichTextBox. Text, selection, RTF in and out,
-// character and paragraph format, undo (an insert of RTF is taken back and put back here), clipboard (the device's one in stubs/coredll, as ClipboardEx uses), word wrap and zoom do the real work.
+// character and paragraph format, undo (an insert or a replaced selection is taken back and put back here), clipboard (the device's one in stubs/coredll, as ClipboardEx uses), word wrap and zoom do the real work.
 // The ink part (writing and drawing views, pen format, handwriting recognition, the voice bar
 // and recording) needs a pen and a microphone this machine lacks: it is a plain stand-in that
 // keeps what the callers set and reads it back.
@@ -109,7 +109,7 @@ namespace OpenNETCF.Windows.Forms
 			}
 		}
 
-		// An insert of RTF: the note's RTF before and after it, the selection it replaced and the caret after it.
+		// An edit kept for undo: the note's RTF before and after it, the selection it replaced and the caret after it.
 		private class Insert
 		{
 			public string Before, After;
@@ -238,7 +238,7 @@ namespace OpenNETCF.Windows.Forms
 		public new void Cut()
 		{
 			Copy();
-			base.SelectedText = string.Empty;
+			ReplaceSelection(string.Empty);
 		}
 
 		public new void Paste()
@@ -256,7 +256,7 @@ namespace OpenNETCF.Windows.Forms
 					Select(start + TextLength - rest, 0);
 				}
 				else if (text != IntPtr.Zero)
-					base.SelectedText = System.Runtime.InteropServices.Marshal.PtrToStringUni(text);
+					ReplaceSelection(System.Runtime.InteropServices.Marshal.PtrToStringUni(text));
 				CloseClipboard();
 			}
 		}
@@ -286,7 +286,7 @@ namespace OpenNETCF.Windows.Forms
 			set
 			{
 				if (Format == RichInkFormat.UText)
-					base.SelectedText = value;
+					ReplaceSelection(value);
 				else
 					SetSelectedRtf(value);
 			}
@@ -328,7 +328,7 @@ namespace OpenNETCF.Windows.Forms
 		/// <summary>Deletes the selection (Edit > Clear); ClearAll empties the note.</summary>
 		public new void Clear()
 		{
-			base.SelectedText = "";
+			ReplaceSelection("");
 		}
 
 		public void ClearAll()
@@ -349,8 +349,8 @@ namespace OpenNETCF.Windows.Forms
 
 		#region Undo
 
-		// Mono records no undo step for RTF it inserts: each insert is kept here, and marked in
-		// Mono's undo manager by an empty user action, which its Undo and Redo pass as one step.
+		// Mono records no undo step for RTF it inserts, and its undo of a replaced selection takes
+		// the typing before it too: each such edit is kept here (see AsOneUndoStep).
 		public new void Undo()
 		{
 			bool can = CanUndo;
@@ -386,6 +386,38 @@ namespace OpenNETCF.Windows.Forms
 			m_UndoneInserts.Clear();
 		}
 
+		// An edit as one undo step: the note before it is kept here, Mono's undo manager records none of
+		// its own steps and marks it by an empty user action, which its Undo and Redo pass as one step.
+		// An edit that joins the step just marked (a link in place of the selection cleared) keeps that one.
+		private void AsOneUndoStep(bool join, Action edit)
+		{
+			bool joined = join && UndoActionName == InsertAction;
+			Insert insert = joined ? m_Inserts.Peek() : new Insert { Before = BuildRtf(false, 0, TextLength), Start = SelectionStart, Length = SelLength };
+			object undo = LockMonoUndo(true);
+			try
+			{
+				edit();
+			}
+			finally
+			{
+				LockMonoUndo(false);
+			}
+			if (!joined)
+			{
+				undo.GetType().GetMethod("BeginUserAction").Invoke(undo, new object[] { InsertAction });
+				undo.GetType().GetMethod("EndUserAction").Invoke(undo, null);
+				m_Inserts.Push(insert);
+			}
+			insert.End = SelectionStart;
+			m_UndoneInserts.Clear();
+		}
+
+		// Mono's own SelectedText, as one undo step when it changes the note.
+		private void ReplaceSelection(string text)
+		{
+			if (text.Length > 0 || SelLength > 0) AsOneUndoStep(false, () => base.SelectedText = text);
+		}
+
 		// Locks or unlocks Mono's undo manager (internal), which records nothing while locked, and gives it back.
 		private object LockMonoUndo(bool locked)
 		{
@@ -401,14 +433,17 @@ namespace OpenNETCF.Windows.Forms
 		/// <summary>Inserts the text at the selection and shows it as a link (blue, underlined).</summary>
 		public void InsertLinks(string text)
 		{
-			int start = SelectionStart;
-			base.SelectedText = text;
-			BeginCharWork();
-			Select(start, text.Length);
-			Font f = SelectionFont ?? Font;
-			SelectionFont = new Font(FontName(f), f.SizeInPoints, f.Style | FontStyle.Underline);
-			SelectionColor = System.Drawing.Color.Blue;
-			EndCharWork(start + text.Length, 0);
+			AsOneUndoStep(true, () =>
+			{
+				int start = SelectionStart;
+				base.SelectedText = text;
+				BeginCharWork();
+				Select(start, text.Length);
+				Font f = SelectionFont ?? Font;
+				SelectionFont = new Font(FontName(f), f.SizeInPoints, f.Style | FontStyle.Underline);
+				SelectionColor = System.Drawing.Color.Blue;
+				EndCharWork(start + text.Length, 0);
+			});
 		}
 
 		#endregion
@@ -645,9 +680,7 @@ namespace OpenNETCF.Windows.Forms
 			List<Para> paras = ParseParas(rtf, out view);
 			ParaRange(out first, out last);
 			int start = SelectionStart, after = TextLength - start - SelectionLength;
-			Insert insert = new Insert { Before = BuildRtf(false, 0, TextLength), Start = start, Length = SelLength };
-			object undo = LockMonoUndo(true);
-			try
+			AsOneUndoStep(false, () =>
 			{
 				if (paras.Count > 1)
 				{
@@ -662,18 +695,9 @@ namespace OpenNETCF.Windows.Forms
 					Select(TextLength - 1, 1);
 					base.SelectedText = "";
 				}
-			}
-			finally
-			{
-				LockMonoUndo(false);
-			}
-			undo.GetType().GetMethod("BeginUserAction").Invoke(undo, new object[] { InsertAction });
-			undo.GetType().GetMethod("EndUserAction").Invoke(undo, null);
-			// The caret goes after the inserted text; Mono's falls one short at the end.
-			Select(TextLength - after, 0);
-			insert.End = SelectionStart;
-			m_Inserts.Push(insert);
-			m_UndoneInserts.Clear();
+				// The caret goes after the inserted text; Mono's falls one short at the end.
+				Select(TextLength - after, 0);
+			});
 			SyncParas();
 			for (int i = 0; i < paras.Count - 1 && first + i < m_Paras.Count; i++) m_Paras[first + i] = paras[i];
 			// What replaces the selection changes the note, as typing does; Mono's SelectedRtf leaves Modified as it was.

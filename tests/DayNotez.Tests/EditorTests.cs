@@ -207,6 +207,26 @@ namespace DayNotez.Tests
 		}
 
 		[Fact]
+		public void UndoTakesBackALinkOrADateAloneAndRedoPutsItBack()
+		{
+			string date = DateTime.Now.ToShortDateString();
+			int id = InNewNote((form, ink) =>
+			{
+				Type(ink, "see www.x.com");
+				ink.Select(4, 9);
+				Click(form, "mitemToolsInsertLink_Click");
+				CtrlKeyDown(ink, Keys.Z);
+				Assert.Equal("see www.x.com", ((RichTextBox)ink).Text);
+				ink.Select(ink.TextLength, 0);
+				CtrlKey(form, Keys.D);
+				CtrlKeyDown(ink, Keys.Z);
+				Assert.Equal("see www.x.com", ((RichTextBox)ink).Text);
+				CtrlKey(form, Keys.Y);
+			});
+			Assert.Equal("see www.x.com" + date + " ", Column(id, "NoteText"));
+		}
+
+		[Fact]
 		public void ANewNoteAfterOneBegunWithCtrlBTypesPlain()
 		{
 			int bold = InNewNote((form, ink) =>
