@@ -458,6 +458,10 @@ namespace DayNotez.Tests
 			AddThreeNotes();
 			string name = "F" + m_Category;
 			AddFilter(name, keyword: "kw2");
+			// A quick filter saved under another name takes on the menu's, which sorts it after this filter.
+			Db.DtabFilters.Rows.Find(FormListMgr.FilterIdQuickFilter)["Name"] = "A quick";
+			Db.UpdateFilters();
+			Db.Close();
 			// The user types into a box and leaves it, which validates the box's bindings.
 			Action<Form> type(string box, string text) => f =>
 			{

@@ -299,6 +299,8 @@ namespace DayNotezPPC
                     {
                         // Take on the name specified by the user -
                         dviewFilters[iRecPos]["Name"] = filterName;
+                        // The new name re-sorts the view, so the row is found again under it.
+                        iRecPos = dviewFilters.Find(filterName);
                         break;
                     }
                 }
@@ -326,11 +328,14 @@ namespace DayNotezPPC
             }
             else
             {
+                // No row of an earlier load is edited or saved in its place.
+                m_CurrencyManager = null;
+                m_drvRow = null;
                 StatusLog.Log("LoadFilter: Cannot find filter to load. ID=<{0}> Name=<{1}>", uniqueId, filterName);
             }            
             
             // Controls are bound even when no row was found; they then show whichever row the
-            // manager is on.
+            // manager is on, and SaveFilter writes none of them back.
             BindControls(dviewFilters);
 
             m_DialogTitle = GetString("DlgTitleEditFilter") + ": " + filterName;
@@ -409,9 +414,8 @@ namespace DayNotezPPC
         /// </summary>
         public Int32 SaveFilter()
         {
-            // Read before EndEdit and unbinding; if LoadFilter found no row, m_drvRow is still
-            // null here and this line throws.
-            Int32 iUniqueId = (Int32)m_drvRow["UniqueId"];
+            // Read before EndEdit and unbinding; if LoadFilter found no row, there is no filter.
+            Int32 iUniqueId = m_drvRow != null ? (Int32)m_drvRow["UniqueId"] : FormListMgr.FilterIdNoFilter;
 
             if (m_CurrencyManager != null)
             {
@@ -420,7 +424,7 @@ namespace DayNotezPPC
                 foreach (Control c in Controls) foreach (Binding b in c.DataBindings) b.WriteValue();
                 m_CurrencyManager.EndCurrentEdit();	 
             }           
-            m_drvRow.EndEdit();
+            m_drvRow?.EndEdit();
 			
             // Bindings are cleared so the next LoadFilter or NewFilter can bind again without
             // adding a second binding to the same property.
@@ -539,6 +543,7 @@ namespace DayNotezPPC
 
             // Each row column is set as well as its control, so the cleared values reach the row
             // even if the binding doesn't push them.
+            if (this.m_drvRow == null) return;
             this.m_drvRow["SearchText"] = String.Empty;
             this.m_drvRow["Keyword"] = String.Empty;
             this.m_drvRow["ContactName"] = String.Empty;
@@ -551,7 +556,7 @@ namespace DayNotezPPC
         
         private void cmdCancel_Click(object sender, System.EventArgs e)
         {
-            this.m_drvRow.CancelEdit();
+            this.m_drvRow?.CancelEdit();
             this.UnbindControls();
             this.DialogResult = DialogResult.Cancel;
         }
