@@ -521,7 +521,11 @@ namespace DayNotez.Tests
 			Assert.Equal("alpha one", List.SelectedRow["NoteText"]);
 			Assert.Contains(DayNotezForm.DnzGetString("FindStringNotFound"), Modal(() => Menu("mitemToolsFindNext")));
 			var empty = new List<string>();
-			Modal(() => Key(Keys.F | Keys.Control), f => { Set(f, "tboxFindText", ""); empty = DayNotezApp.Answer(DialogResult.OK, () => Click(f, "cmdOk_Click")); Click(f, "cmdCancel_Click"); });
+			Modal(() => Key(Keys.F | Keys.Control), f => { Set(f, "tboxFindText", "");
+				// Enter in the empty box doesn't close the dialog; OK says why.
+				DayNotezApp.Call(f, "tboxFindText_KeyUp", f, new KeyEventArgs(Keys.Enter));
+				Assert.Equal(DialogResult.None, f.DialogResult);
+				empty = DayNotezApp.Answer(DialogResult.OK, () => Click(f, "cmdOk_Click")); Click(f, "cmdCancel_Click"); });
 			Assert.Contains(empty, t => t.Contains(DayNotezForm.DnzGetString("ErrEmptyFindString")));
 			Assert.Contains(DayNotezForm.DnzGetString("FindStringNotFound"), Modal(() => Menu("mitemToolsFind"), find("nowhere")));
 			Assert.Equal(3, List.DataRows.Count);	// the days opened by the search are closed again

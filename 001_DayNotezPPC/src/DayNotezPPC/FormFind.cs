@@ -132,7 +132,9 @@ namespace DayNotezPPC
 
 		private void tboxFindText_KeyUp(object sender, KeyEventArgs e)
 		{
-			if (e.KeyCode == Keys.Enter)
+			// As with the OK button, an empty term doesn't close the dialog; no message here, since
+			// the Enter that closes a message box comes back up here.
+			if (e.KeyCode == Keys.Enter && tboxFindText.Text.Length > 0)
 			{
 				DialogResult = DialogResult.OK;
 				Close();
