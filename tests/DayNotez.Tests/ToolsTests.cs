@@ -106,12 +106,12 @@ namespace DayNotez.Tests
 		[Fact]
 		public void CategoriesNewRenameMergeAndDeleteMoveNotesAndFollowInTheHeader()
 		{
-			string a = "CatA" + Environment.TickCount % 100000, b = "CatB" + Environment.TickCount % 100000, c = b + "c";
+			string a = "CatA" + Environment.TickCount % 100000, b = "CatB" + Environment.TickCount % 100000, c = b + "c", d = a + "d", e = a + "e";
 			var main = m_App.Main;
 			Drive(() => Click(main, "mitemToolsCategories_Click"),
 				(Action<Form>)(f =>
 				{
-					foreach (string n in new[] { a, b })
+					foreach (string n in new[] { a, b, d, e })
 					{
 						Click(f, "mitem2_Click");
 						Name(f, n);
@@ -152,6 +152,20 @@ namespace DayNotez.Tests
 			Assert.Equal(-1, CategoryId(c));
 			Assert.Equal(0, Convert.ToInt32(m_App.Scalar("SELECT Category FROM Notes WHERE UniqueId = @p0", noteB)));
 			Assert.True(combo.FindStringExact(c) < 0);
+
+			// An empty category with a template merged into e, then e deleted: the template goes to Unfiled.
+			m_App.Scalar("INSERT INTO Templates (Category, Created, LastModified, Name) VALUES (@p0, @p1, @p1, @p2)", CategoryId(d), DateTime.Now, d);
+			texts = Drive(() => Click(main, "mitemToolsCategories_Click"),
+				(Action<Form>)(f =>
+				{
+					Rename(f, d, e);
+					Select(f, e);
+					Click(f, "mitem5_Click");
+					f.DialogResult = DialogResult.OK;
+				}),
+				DialogResult.Yes, DialogResult.Yes);
+			Assert.Contains(DayNotezForm.DnzGetString("CategoryDeleteWarningWithNotes"), texts[2]);
+			Assert.Equal(0, Convert.ToInt32(m_App.Scalar("SELECT Category FROM Templates WHERE Name = @p0", d)));
 		}
 
 		[Fact]

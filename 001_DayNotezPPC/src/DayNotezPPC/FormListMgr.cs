@@ -492,11 +492,12 @@ namespace DayNotezPPC
 						{
 							bCategIsTarget = false;
 							
-							// Check to see if another category will merge with this cateogry
+							// Check to see if another category will merge with this cateogry, its
+							// target stored as it is or complemented
 							for (int i = 0; i < m_DeletedIdList.Count; i++)
 							{
 								ItemDeleteInfo	item = (ItemDeleteInfo) m_DeletedIdList[i];
-								if ((itemToDelete.m_DeleteId == item.m_MergeToId))
+								if ((itemToDelete.m_DeleteId == item.m_MergeToId) || (itemToDelete.m_DeleteId == ~item.m_MergeToId))
 								{
 									bCategIsTarget = true;
 									break;
@@ -548,7 +549,7 @@ namespace DayNotezPPC
 							
 							// Any earlier delete that merged into the category now being removed
 							// is redirected to this delete's target, so no batched merge points at
-							// a deleted id.
+							// a deleted id; a complemented target stays complemented.
 							for (int i = 0; i < m_DeletedIdList.Count; i++)
 							{
 								ItemDeleteInfo	item = (ItemDeleteInfo) m_DeletedIdList[i];
@@ -556,6 +557,10 @@ namespace DayNotezPPC
 								if (itemToDelete.m_DeleteId == item.m_MergeToId)
 								{
 									item.m_MergeToId = mergedCategoryId;
+								}
+								else if (itemToDelete.m_DeleteId == ~item.m_MergeToId)
+								{
+									item.m_MergeToId = ~mergedCategoryId;
 								}
 							}
 						}
