@@ -411,6 +411,11 @@ namespace DayNotez.Tests
 				ink.Select(0, 1);
 				Assert.Equal(size * 3, ((RichTextBox)ink).SelectionFont.SizeInPoints);
 				Click(form, "mitemViewDrawing_Click");
+				// An unfilled pen (shown Transparent) whose fill colour is Red, given Red: it fills.
+				ink.PenFormat = new RichInk.RichInkPenFormat { FillColor = RichInk.RichInkFontColor.Red, Filled = 0, SetFillColor = true, SetFilled = true };
+				WithDialog(FormPenFormat.Form, d => ((ComboBox)DayNotezApp.Get(d, "comboFillColor")).SelectedValue = RichInk.RichInkFontColor.Red,
+					() => Click(form, "mitemEditCharacter_Click"));
+				Assert.Equal(1, ink.PenFormat.Filled);
 				Click(form, "mitemViewToolbar_Click");
 				Assert.False(((Control)DayNotezApp.Get(form, "panelToolbar")).Visible);
 			});

@@ -235,9 +235,10 @@ namespace DayNotezPPC
 		}
 
 		/// <summary>
-		/// A blank combo leaves that property untouched. A value is written when it differs or when
-		/// the selection was mixed, so picking one colour applies it to every stroke. Returns true
-		/// only if this call changed something.
+		/// A blank combo leaves that property untouched. A value is written when it differs from
+		/// the one shown (an unfilled stroke shows Transparent) or when the selection was mixed, so
+		/// picking one colour applies it to every stroke. Returns true only if this call changed
+		/// something.
 		/// </summary>
 		public bool SaveSettings(OpenNETCF.Windows.Forms.RichInk.RichInkPenFormat format)
 		{
@@ -254,7 +255,7 @@ namespace DayNotezPPC
 			}
 			if (comboFillColor.SelectedIndex != -1)
 			{
-				if (format.FillColor != (RichInkFontColor)comboFillColor.SelectedValue
+				if ((format.Filled != 0 ? format.FillColor : RichInkFontColor.Transparent) != (RichInkFontColor)comboFillColor.SelectedValue
 					|| format.MultipleFillColor == true)
 				{
 					format.FillColor = (RichInkFontColor)comboFillColor.SelectedValue;
