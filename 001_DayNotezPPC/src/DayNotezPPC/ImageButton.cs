@@ -165,6 +165,7 @@ namespace DayNotezPPC
 				// The image's top-left pixel colour is drawn as transparent.
 				attr.SetColorKey(BackgroundImageColor(image), BackgroundImageColor(image));
 				g.DrawImage(image, rect, 0,0, image.Width, image.Height, GraphicsUnit.Pixel, attr);
+				attr.Dispose();
 			}
 
 			if(bPushed == true)
@@ -176,6 +177,7 @@ namespace DayNotezPPC
 				rect.Height -=1;
 				Pen pen = new Pen(Color.Black);
 				g.DrawRectangle(pen, rect);
+				pen.Dispose();
 			}
 
 			brush.Dispose();

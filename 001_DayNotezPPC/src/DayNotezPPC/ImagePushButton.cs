@@ -64,8 +64,10 @@ namespace DayNotezPPC
 			
 			g.Clear(BackColor);
 			g.FillRectangle(brush, this.ClientRectangle);
-			int width  = (this.Width - image.Width)/2;
-			int height = (this.Height - image.Height)/2;
+			// With no image the bevel closes in on the centre.
+			Size imageSize = (image != null) ? image.Size : Size.Empty;
+			int width  = (this.Width - imageSize.Width)/2;
+			int height = (this.Height - imageSize.Height)/2;
 
 			// Offsets the image by one pixel while the button is held down or latched.
 			if(bPushed || m_bButtonState)
@@ -73,12 +75,13 @@ namespace DayNotezPPC
 				width++;
 				height++;
 			}
-			Rectangle rect = new Rectangle(width, height, image.Width, image.Height);
+			Rectangle rect = new Rectangle(width, height, imageSize.Width, imageSize.Height);
 			if(image != null)
 			{
 				ImageAttributes attr = new ImageAttributes();
 				attr.SetColorKey(BackgroundImageColor(image), BackgroundImageColor(image));
 				g.DrawImage(image, rect, 0,0, image.Width, image.Height, GraphicsUnit.Pixel, attr); 
+				attr.Dispose();
 			}
 
 
@@ -132,6 +135,7 @@ namespace DayNotezPPC
 				rect.Height -=1;
 				Pen penFocus = new Pen(Color.Black);
 				g.DrawRectangle(penFocus, rect);
+				penFocus.Dispose();
 			}
 
 			penBlack.Dispose();
