@@ -151,6 +151,7 @@ namespace DayNotezPPC
 			g.DrawRectangle(pen, rect);
 			g.DrawLine(pen, 0, panelHeader.Bounds.X + panelHeader.Bounds.Height, 
 						Bounds.X + Bounds.Width, panelHeader.Bounds.X + panelHeader.Bounds.Height);
+			pen.Dispose();
 		}
 
 		private void CenterDialog()

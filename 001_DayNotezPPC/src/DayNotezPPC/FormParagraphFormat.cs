@@ -344,6 +344,7 @@ namespace DayNotezPPC
 			System.Drawing.Pen pen = new System.Drawing.Pen(System.Drawing.Color.Gray);
 			g.DrawLine(pen, ScaleX(8), ScaleY(76), 
 				System.Windows.Forms.Screen.PrimaryScreen.Bounds.Width - ScaleX(8), ScaleY(76));
+			pen.Dispose();
 		}
 	}
 }
