@@ -1,6 +1,7 @@
 // Stands in for OpenNETCF's EnvironmentEx (Windows CE's folders and the device owner),
 // OpenNETCF.Threading (named events, in-process only: one program here uses them) and
-// OpenNETCF.Runtime.InteropServices.MarshalEx (on System.Runtime.InteropServices.Marshal).
+// OpenNETCF.Runtime.InteropServices.MarshalEx (on System.Runtime.InteropServices.Marshal, and
+// the device's LocalAlloc in stubs/coredll).
 using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
@@ -133,11 +134,15 @@ namespace OpenNETCF.Windows.Threading
 namespace OpenNETCF.Runtime.InteropServices
 {
 	/// <summary>
-	/// Local and global memory are both the process heap here, so either is freed with
-	/// Marshal.FreeHGlobal.
+	/// Local memory and strings are the process heap here, freed with Marshal.FreeHGlobal.
+	/// Global memory, which the programs hand to the clipboard, comes from the device's LocalAlloc
+	/// as on the device, so LocalSize tells its size; the clipboard frees it.
 	/// </summary>
 	public static class MarshalEx
 	{
+		[DllImport("coredll")]
+		private static extern IntPtr LocalAlloc(int uFlags, int uBytes);
+
 		public static IntPtr AllocHLocal(int cb)
 		{
 			return Marshal.AllocHGlobal(cb);
@@ -145,7 +150,7 @@ namespace OpenNETCF.Runtime.InteropServices
 
 		public static IntPtr AllocHGlobal(int cb)
 		{
-			return Marshal.AllocHGlobal(cb);
+			return LocalAlloc(0, cb);
 		}
 
 		public static void FreeHGlobal(IntPtr hglobal)
@@ -166,11 +171,6 @@ namespace OpenNETCF.Runtime.InteropServices
 		public static void WriteByteArray(IntPtr ptr, int ofs, byte[] val)
 		{
 			Marshal.Copy(val, 0, new IntPtr(ptr.ToInt64() + ofs), val.Length);
-		}
-
-		public static byte ReadByte(IntPtr ptr, int ofs)
-		{
-			return Marshal.ReadByte(ptr, ofs);
 		}
 
 		public static byte[] ReadByteArray(IntPtr ptr, int ofs, int length)

@@ -614,6 +614,19 @@ static void free_block(LocalBlock **link)
 	munmap(block, block->mapped);
 }
 
+/* The size of a LocalAlloc block; memory from elsewhere (malloc) gives what malloc can tell. */
+EXPORT unsigned LocalSize(void *mem)
+{
+	LocalBlock **link;
+	size_t size;
+
+	pthread_mutex_lock(&s_Lock);
+	link = find_block(mem);
+	size = link ? (*link)->size : malloc_usable_size(mem);
+	pthread_mutex_unlock(&s_Lock);
+	return (unsigned)size;
+}
+
 EXPORT void *LocalFree(void *mem)
 {
 	LocalBlock **link;
@@ -752,17 +765,13 @@ EXPORT void *GetClipboardData(unsigned format)
 /* A LocalAlloc copy of the format's data, which the caller frees with LocalFree. */
 EXPORT void *GetClipboardDataAlloc(unsigned format)
 {
-	LocalBlock **link;
-	size_t size;
+	unsigned size;
 	void *data = GetClipboardData(format), *copy;
 
 	if (data == NULL)
 		return NULL;
-	pthread_mutex_lock(&s_Lock);
-	link = find_block(data);
-	size = link ? (*link)->size : malloc_usable_size(data);
-	pthread_mutex_unlock(&s_Lock);
-	if ((copy = LocalAlloc(0, (unsigned)size)) != NULL)
+	size = LocalSize(data);
+	if ((copy = LocalAlloc(0, size)) != NULL)
 		memcpy(copy, data, size);
 	return copy;
 }

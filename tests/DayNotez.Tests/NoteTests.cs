@@ -159,7 +159,9 @@ namespace DayNotez.Tests
 			TapForContextMenu(m_App.RowOf(NoteId(text)));
 			Click(m_App.Main, "mitemCMAdvancedListCopy_Click");
 			Assert.StartsWith(text, ClipboardEx.GetClipboardText());
-			Assert.NotNull(ClipboardEx.GetClipboardAsByteArray(ClipboardEx.GetClipboardFormat("Rich Ink Clipboard Format")));
+			// The note's RTF reads back as it was stored, no more and no less.
+			Assert.Equal((byte[])m_App.Scalar("SELECT NoteRTF FROM Notes WHERE UniqueId = @p0", NoteId(text)),
+				ClipboardEx.GetClipboardAsByteArray(ClipboardEx.GetClipboardFormat("Rich Ink Clipboard Format")));
 			InEditor(() => Click(m_App.Main, "mitemNew_Click"), f =>
 			{
 				Click(f, "mitemEditPaste_Click");
@@ -176,6 +178,10 @@ namespace DayNotez.Tests
 			Assert.Equal(2, Convert.ToInt32(m_App.Scalar("SELECT COUNT(*) FROM Notes WHERE NoteText LIKE @p0", text + "%")));
 			var rtf = (byte[])m_App.Scalar("SELECT NoteRTF FROM Notes WHERE NoteText LIKE @p0 ORDER BY UniqueId DESC", text + "%");
 			Assert.Contains("\\b\\cf1 Copy", System.Text.Encoding.ASCII.GetString(rtf));
+			// Text set in a format of its own reads back in that format.
+			var format = ClipboardEx.GetClipboardFormat("DayNotez test text");
+			ClipboardEx.SetClipboardText(text, format, true);
+			Assert.Equal(text, ClipboardEx.GetClipboardText(format));
 		}
 
 		[Fact]

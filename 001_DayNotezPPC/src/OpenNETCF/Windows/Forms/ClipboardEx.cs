@@ -51,6 +51,9 @@ namespace OpenNETCF.Windows.Forms
 
 		[DllImport("coredll.dll", SetLastError=true)]
 		private static extern int GetClipboardFormatName(ClipboardFormats uFormat, IntPtr lpszFormatName, int cchMaxCount);
+
+		[DllImport("coredll.dll", SetLastError=true)]
+		private static extern int LocalSize(IntPtr hMem);
 		#endregion //Interop
 
 		/// <summary>
@@ -86,7 +89,6 @@ namespace OpenNETCF.Windows.Forms
 				throw new Win32Exception(Marshal.GetLastWin32Error(), "Unable to open Clipboard");
 			}
 
-			handle = MarshalEx.AllocHLocal((text.Length + 1) * Marshal.SystemDefaultCharSize);
 			// Copies the text as UTF-16 with a terminating null. Once SetClipboardData succeeds,
 			// the system owns this memory.
 			handle = MarshalEx.StringToHGlobalUni(text);
@@ -136,9 +138,9 @@ namespace OpenNETCF.Windows.Forms
 		/// <returns>A string containing the clipboard text contents</returns>
 		public static string GetClipboardText(ClipboardFormats format)
 		{
-			if(!IsClipboardFormatAvailable(ClipboardFormats.UnicodeText))
+			if(!IsClipboardFormatAvailable(format))
 			{
-				throw new WinAPIException("Unicode Clipboard format not available");
+				throw new WinAPIException("Specified Clipboard format not available");
 			}
 
 			if(!OpenClipboard(IntPtr.Zero))
@@ -149,6 +151,7 @@ namespace OpenNETCF.Windows.Forms
 			IntPtr handle;
 			if((handle = GetClipboardData(format)) == IntPtr.Zero)
 			{
+				CloseClipboard();
 				throw new WinAPIException("Unable to get Clipboard data");
 			}
 
@@ -221,14 +224,13 @@ namespace OpenNETCF.Windows.Forms
 			IntPtr handle;
 			if((handle = GetClipboardData(format)) == IntPtr.Zero)
 			{
+				CloseClipboard();
 				throw new WinAPIException("Unable to get Clipboard data");
 			}
 
-			// Finds the length by scanning up to the first zero byte, including that byte. For
-			// example, 41 42 00 gives i = 3 and a 3-byte array. Data that contains a zero byte is
-			// cut short at that point.
-			int i = 0;
-			while(MarshalEx.ReadByte(handle, i++) != 0) {}
+			// The length is the size of the data's memory block, so data with zero bytes, or with
+			// no terminator (as SetClipboardAsByteArray stores it), reads back whole.
+			int i = LocalSize(handle);
 			byte[] retVal = MarshalEx.ReadByteArray(handle, 0, i);
 
 			if(!CloseClipboard())

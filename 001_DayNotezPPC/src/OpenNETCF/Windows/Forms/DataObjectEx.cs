@@ -22,7 +22,8 @@ namespace OpenNETCF.Windows.Forms
 
 		public DataObjectEx(int id, object data): this()
 		{
-			m_id.Add(id);
+			// Kept as a format, so GetData and GetDataPresent find it.
+			m_id.Add((ClipboardFormats)id);
 			m_data.Add(data);
 		}
 
