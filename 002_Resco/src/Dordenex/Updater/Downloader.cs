@@ -437,6 +437,7 @@ namespace Dordenex.Updater
 		{
 			StatusLog.Trace("ThreadCleanup: Entered method");
 			EventHandler saveThreadExitNotify = null;
+			bool bRetry = false;
 
 			// Protect against concurrent access from other threads.
 			// The other thread (received on the UI thread) is Cancel. These two threads
@@ -482,13 +483,19 @@ namespace Dordenex.Updater
 				else
 				{
 					StatusLog.Trace("ThreadCleanup: Attempting to recovering from connection error.");
-					// Pause before each retry so a server that keeps dropping the connection does
-					// not cause a tight loop of requests.
-					Thread.Sleep(250);		// Sanity check to prevent rapid explosion of retries
-					// Retries by starting a new request on the current thread while the lock is
-					// still held; the next response resumes into the same file stream.
-					ThreadDownload();
+					bRetry = true;
 				}
+			}
+
+			if (bRetry)
+			{
+				// Pause before each retry so a server that keeps dropping the connection does
+				// not cause a tight loop of requests.
+				Thread.Sleep(250);		// Sanity check to prevent rapid explosion of retries
+				// Retries by starting a new request on the current thread, outside the lock, as a
+				// failed request notifies the UI thread; the next response resumes into the same
+				// file stream.
+				ThreadDownload();
 			}
 
 			StatusLog.Trace("ThreadCleanup: Checking m_ThreadExitNotify value");
