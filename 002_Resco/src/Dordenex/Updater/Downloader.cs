@@ -128,11 +128,8 @@ namespace Dordenex.Updater
 					m_ThreadExitNotify = threadExitNotify;
 					m_bAbortDownload = true;
 				}
+				return (null == m_ThreadExitNotify);
 			}
-
-			// This reads the field outside the lock, so the download thread may already have taken
-			// and cleared the handler, which also gives true.
-			return (null == m_ThreadExitNotify);
 		}
 
 		/// <summary>
