@@ -39,8 +39,6 @@ namespace Dordenex.Updater
             // The handle must be zero, and fCreate 0 means a missing folder is not created.
             if (!SHGetSpecialFolderPath(IntPtr.Zero, sb, (int)folder, 0))
             {
-                // GetLastWin32Error gives a meaningful value only if the import sets SetLastError,
-                // which this declaration does not do.
                 throw new Exception("Error retrieving folder path. LastErr=" + Marshal.GetLastWin32Error());
             }
             return sb.ToString();
@@ -88,7 +86,7 @@ namespace Dordenex.Updater
         //
         // Returns:
         //     Returns TRUE on success or FALSE on failure.
-        [DllImport("coredll.dll")]
+        [DllImport("coredll.dll", SetLastError = true)]
         internal static extern bool SHGetSpecialFolderPath(
             IntPtr hwndOwner, 
             StringBuilder lpszPath, 
