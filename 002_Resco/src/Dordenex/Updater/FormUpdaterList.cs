@@ -1129,7 +1129,7 @@ namespace Dordenex.Updater
 					{
 						if (curVersion >= newVersion)
 						{
-							if (curVersion.Minor == newVersion.Minor)
+							if (curVersion.Minor >= newVersion.Minor)
 							{
 								state = AppInstallState.UpToDate;
 							}
