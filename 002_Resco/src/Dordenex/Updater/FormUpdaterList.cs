@@ -524,7 +524,7 @@ namespace Dordenex.Updater
 			}
 			else if (IsHighResDisplay()) // Use slower floating-point scaling
 			{
-				rect = new Rectangle((int)(rect.X * s_ScaleX + 0.5), (int)(rect.Y * s_ScaleX + 0.5), (int)(rect.Width * s_ScaleX + 0.5), (int)(rect.Height * s_ScaleX + 0.5));
+				rect = new Rectangle((int)(rect.X * s_ScaleX + 0.5), (int)(rect.Y * s_ScaleY + 0.5), (int)(rect.Width * s_ScaleX + 0.5), (int)(rect.Height * s_ScaleY + 0.5));
 			}
 			return rect;
 		}
