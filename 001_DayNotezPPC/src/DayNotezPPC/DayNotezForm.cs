@@ -185,9 +185,9 @@ public class DayNotezForm : System.Windows.Forms.Form {
     } else if (IsHighResDisplay()) {
       rect = new System.Drawing.Rectangle(
         (int) (rect.X * s_ScaleX + 0.5), 
-        (int) (rect.Y * s_ScaleX + 0.5), 
+        (int) (rect.Y * s_ScaleY + 0.5), 
         (int) (rect.Width * s_ScaleX + 0.5), 
-        (int) (rect.Height * s_ScaleX + 0.5));
+        (int) (rect.Height * s_ScaleY + 0.5));
     }
 
     return rect;
