@@ -1633,7 +1633,7 @@ namespace DayNotezPPC
 			}
 			catch (Exception exc)
 			{
-				m_dtabFilters.GetErrors();
+				m_dtabFilters?.GetErrors();
 				bool bGotDbEx = false;
 
 				StringBuilder sberr = new StringBuilder();
@@ -1913,14 +1913,18 @@ namespace DayNotezPPC
 				StatusLog.Trace("Saved original file size.");
 
                 // Compact the database info
-				SqlCeEngine conv = new SqlCeEngine();
-				conv.LocalConnectionString = GetConnectionString(dbName) + ";encrypt database=" +
-						(bEncrypt ? "TRUE" : "FALSE");
+				// The engine, and below the streams, are closed however the work ends, so the
+				// cleanup can delete the files.
+				using (SqlCeEngine conv = new SqlCeEngine())
+				{
+					conv.LocalConnectionString = GetConnectionString(dbName) + ";encrypt database=" +
+							(bEncrypt ? "TRUE" : "FALSE");
 
-				// Compact to the tmp db
-				conv.Compact(GetConnectionString(tmpDBName)+ ";encrypt database=" + 
-						(bEncrypt ? "TRUE" : "FALSE"));
-				conv.Dispose();
+					// Compact to the tmp db
+					conv.Compact(GetConnectionString(tmpDBName)+ ";encrypt database=" + 
+							(bEncrypt ? "TRUE" : "FALSE"));
+					conv.Dispose();
+				}
 				StatusLog.Trace("Compacted db.");
 
 				File.Move(dbName, origDBName);
@@ -1930,24 +1934,26 @@ namespace DayNotezPPC
 
 				// Using file streams because the deleted file was appearing in the file system
 				// for a while after being deleted !?!
-				FileStream inStr = new FileStream(dbName, FileMode.Open);
-				FileStream outStr = new FileStream(origDBName, FileMode.Create);
-				BinaryReader br = new BinaryReader(inStr);
-				BinaryWriter bw = new BinaryWriter(outStr);
-				int size = 4096;
-				StatusLog.Trace("Created file streams.");
-
-				byte[] data;
-				// ReadBytes returns an empty array at end of file, which ends the loop.
-				while ((data = br.ReadBytes(size)) != null && data.Length > 0)
+				using (FileStream inStr = new FileStream(dbName, FileMode.Open))
+				using (FileStream outStr = new FileStream(origDBName, FileMode.Create))
 				{
-					bw.Write(data);
+					BinaryReader br = new BinaryReader(inStr);
+					BinaryWriter bw = new BinaryWriter(outStr);
+					int size = 4096;
+					StatusLog.Trace("Created file streams.");
+
+					byte[] data;
+					// ReadBytes returns an empty array at end of file, which ends the loop.
+					while ((data = br.ReadBytes(size)) != null && data.Length > 0)
+					{
+						bw.Write(data);
+					}
+					StatusLog.Trace("Copied compacted db.");
+					br.Close();
+					inStr.Close();
+					bw.Close();
+					outStr.Close();
 				}
-				StatusLog.Trace("Copied compacted db.");
-				br.Close();
-				inStr.Close();
-				bw.Close();
-				outStr.Close();
 
 				StatusLog.Trace("Closed file streams.");
 

@@ -267,6 +267,7 @@ namespace DayNotezPPC
                 if (rkyDayNotez != null)
                 {
                     object objPath = rkyDayNotez.GetValue(DataPathRegValue);
+                    rkyDayNotez.Close();
                     if (objPath is string)
                     {
                         m_AppDocsDirectory  = Path.GetDirectoryName(objPath as string);
@@ -1751,6 +1752,7 @@ namespace DayNotezPPC
             set
             {
                 m_ColorPickerCustomColors[0] = value;
+                m_IsModified = true;
             }
         }
 
@@ -1764,6 +1766,7 @@ namespace DayNotezPPC
             set
             {
                 m_ColorPickerCustomColors[1] = value;
+                m_IsModified = true;
             }
         }
 
@@ -1777,6 +1780,7 @@ namespace DayNotezPPC
             set
             {
                 m_ColorPickerCustomColors[2] = value;
+                m_IsModified = true;
             }
         }
 
@@ -1790,6 +1794,7 @@ namespace DayNotezPPC
             set
             {
                 m_ColorPickerCustomColors[3] = value;
+                m_IsModified = true;
             }
         }
 
@@ -1803,6 +1808,7 @@ namespace DayNotezPPC
             set
             {
                 m_ColorPickerCustomColors[4] = value;
+                m_IsModified = true;
             }
         }
 
@@ -1816,6 +1822,7 @@ namespace DayNotezPPC
             set
             {
                 m_ColorPickerCustomColors[5] = value;
+                m_IsModified = true;
             }
         }
 
@@ -1829,6 +1836,7 @@ namespace DayNotezPPC
             set
             {
                 m_ColorPickerCustomColors[6] = value;
+                m_IsModified = true;
             }
         }
         
@@ -1842,6 +1850,7 @@ namespace DayNotezPPC
             set
             {
                 m_ColorPickerCustomColors[7] = value;
+                m_IsModified = true;
             }
         }
 
@@ -1855,6 +1864,7 @@ namespace DayNotezPPC
             set
             {
                 m_ColorPickerCustomColors[8] = value;
+                m_IsModified = true;
             }
         }
 
@@ -1868,6 +1878,7 @@ namespace DayNotezPPC
             set
             {
                 m_ColorPickerCustomColors[9] = value;
+                m_IsModified = true;
             }
         }
 
@@ -1881,6 +1892,7 @@ namespace DayNotezPPC
             set
             {
                 m_ColorPickerCustomColors[10] = value;
+                m_IsModified = true;
             }
         }
 
@@ -1894,6 +1906,7 @@ namespace DayNotezPPC
             set
             {
                 m_ColorPickerCustomColors[11] = value;
+                m_IsModified = true;
             }
         }
 
@@ -1907,6 +1920,7 @@ namespace DayNotezPPC
             set
             {
                 m_ColorPickerCustomColors[12] = value;
+                m_IsModified = true;
             }
         }
 
@@ -1920,6 +1934,7 @@ namespace DayNotezPPC
             set
             {
                 m_ColorPickerCustomColors[13] = value;
+                m_IsModified = true;
             }
         }
 
@@ -1933,6 +1948,7 @@ namespace DayNotezPPC
             set
             {
                 m_ColorPickerCustomColors[14] = value;
+                m_IsModified = true;
             }
         }
 
@@ -1946,6 +1962,7 @@ namespace DayNotezPPC
             set
             {
                 m_ColorPickerCustomColors[15] = value;
+                m_IsModified = true;
             }
         }
 

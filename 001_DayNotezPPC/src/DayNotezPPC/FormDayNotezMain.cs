@@ -2403,7 +2403,8 @@ namespace DayNotezPPC
 						if (key != null)
 						{
 							// The registry value is removed once the database opens successfully.
-							key.DeleteValue("InstallState");
+							try { key.DeleteValue("InstallState"); }
+							finally { key.Close(); }
 						}
 					}
 					catch {}
@@ -3301,8 +3302,11 @@ namespace DayNotezPPC
 					}
 				}
 				bool keepDelay = advancedList1.LoadingData;
+				IDbCommand prevCommand = advancedList1.DbConnector.Command;
 				advancedList1.DbConnector.Command = this.m_Db.Command(
 					this.m_NotesQueryBuilder.BuildSqlQuery(noteId));
+				// The connector has closed the previous command's reader, so the command can go.
+				if (prevCommand != null) prevCommand.Dispose();
 				advancedList1.LoadData();
 				advancedList1.LoadingData = keepDelay;
 				// -1 is the value ValidateData leaves when the row was appended at the end.
@@ -3516,6 +3520,7 @@ namespace DayNotezPPC
 						if (mod.m_bIsDeleted == false)
 						{
 							bool preserveAdvDelayLoad = advancedList1.LoadingData;
+							IDbCommand prevCommand = advancedList1.DbConnector.Command;
 
 							// While delay loading is pending, the query is bounded by the oldest
 							// loaded note, so a changed note older than the loaded range is not
@@ -3531,6 +3536,7 @@ namespace DayNotezPPC
 								advancedList1.DbConnector.Command = m_Db.Command(
 									this.m_NotesQueryBuilder.BuildSqlQuery(mod.m_Id));
 							}
+							if (prevCommand != null) prevCommand.Dispose();
 
 							StatusLog.Trace("ReloadData: Reloading note via query {0}.", 
 								advancedList1.DbConnector.Command.CommandText.ToString());
@@ -3696,6 +3702,7 @@ namespace DayNotezPPC
 							noteIdObj.ToString() + "'";
 						System.Data.SqlServerCe.SqlCeCommand scc = this.m_Db.Command(strDelQuery);
 						scc.ExecuteNonQuery();
+						scc.Dispose();
 						// The delete is recorded as a sync change so the next sync can send it on.
 						this.m_Db.UpdateSyncObjectTable(DayNotezDb.SyncObjectTypes.Note, 
 							(int) noteIdObj, false, true);
@@ -5104,6 +5111,7 @@ namespace DayNotezPPC
 		{
 			FormSplashScreen ss = new FormSplashScreen();
 			ss.ShowDialog();
+			ss.Dispose();
 		}
 
 		#endregion
@@ -5296,10 +5304,11 @@ namespace DayNotezPPC
 			{
 				DateTime dtResult = this.advancedList1_DisplayDateSeparator(date, true, bSkipForward, 0);
 				// The date snaps to the shown separator only when the date lies inside the loaded
-				// range and the caller did not ask to keep it.
+				// range (the list's oldest day is its last when the newest is shown first) and the
+				// caller did not ask to keep it.
 				if (dtResult != date && bKeepDate == false && date > ((SeparatorRow) 
-					m_SeparatorList[0]).SeparatorDate &&
-					date < ((SeparatorRow) m_SeparatorList[m_SeparatorList.Count-1]).SeparatorDate)
+					m_SeparatorList[m_Options.ShowNewestFirst ? m_SeparatorList.Count-1 : 0]).SeparatorDate &&
+					date < ((SeparatorRow) m_SeparatorList[m_Options.ShowNewestFirst ? 0 : m_SeparatorList.Count-1]).SeparatorDate)
 				{
 					date = dtResult;
 				}

@@ -2480,11 +2480,11 @@ namespace DayNotezPPC
 						int startOffset = this.richInk1.Selection.StartOffset;
 						this.richInk1.Format = RichInk.RichInkFormat.RTF;
 						this.richInk1.SelectedData = (byte[])dreader[8];
-						// After insertion the caret moves to the template's cursor offset, counted
+						// After insertion the caret moves to this template's cursor offset, counted
 						// from where the insertion started. Example: caret at 40 with a stored
 						// offset of 5 puts the caret at 45.
 						this.richInk1.Selection = new RichInk.SelectionInfo(
-							startOffset + m_TemplateCursorLoc, 0);
+							startOffset + (int)dreader[5], 0);
 					}
 				}
 				else

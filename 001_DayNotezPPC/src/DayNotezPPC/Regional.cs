@@ -195,12 +195,14 @@ namespace DayNotezPPC
 			{
 				if (s_Enabled)
 				{
-					// The full path is rebuilt only when the documents folder setting changes.
-					if (s_LogFullName == string.Empty || s_LogDirPath != DayNotezOptions.Options.AppDocsDirectory)
+					// The full path is rebuilt only when the documents folder setting changes. Options
+					// may not be readable yet during early startup: the folder then stays as it is.
+					string docsDir = s_LogDirPath;
+					try { docsDir = DayNotezOptions.Options.AppDocsDirectory; }
+					catch {}
+					if (s_LogFullName == string.Empty || s_LogDirPath != docsDir)
 					{
-						// Options may not be readable yet during early startup.
-						try { s_LogDirPath = DayNotezOptions.Options.AppDocsDirectory; }
-						catch {}
+						s_LogDirPath = docsDir;
 						// if Options not available, default to the program dir
 						if (s_LogDirPath == string.Empty)
 						{
