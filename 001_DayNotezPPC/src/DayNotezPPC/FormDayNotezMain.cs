@@ -31,15 +31,15 @@ namespace DayNotezPPC
 		public const string NAT_NOTEZ_EVAL_REG_VALUE = "Size9";
 		public const string NAT_NOTEZ_APP_COMPANY_NAME = "Dordenex Software";
 
+		/// <summary>
+		/// These values are indexes into advancedList1.Templates and must follow the order in
+		/// which the templates are added.
+		/// </summary>
 		protected enum ALRowTemplateIdsEnum 
 		{ 
 			Summary = 0, 
 			Detailed = 1,
 			Selected = 2,
-			/// <summary>
-			/// These values are indexes into advancedList1.Templates and must follow the order in
-			/// which the templates are added.
-			/// </summary>
 			Separator = 3,
 			Footer = 4
 		};
@@ -88,12 +88,12 @@ namespace DayNotezPPC
 			Close = 1,
 			FilterName = 2
 		};
+		/// <summary>
+		/// These values are indexes into ilistALImages and must follow the order in which the
+		/// bitmaps are added.
+		/// </summary>
 		protected enum ALImageListEnum 
 		{
-			/// <summary>
-			/// These values are indexes into ilistALImages and must follow the order in which the
-			/// bitmaps are added.
-			/// </summary>
 			CollapseList = 0,
 			ExpandList = 1,
 			ContactIcon = 2,
