@@ -270,7 +270,7 @@ namespace DayNotezPPC
 		}
 		#endregion
 
-		#region Windows Form Designer generated code (part 1)
+		#region Windows Form Designer generated code
 		private void InitializeComponent()
 		{
 			StatusLog.LogElapsedTime("InitializeComponent: Entered method.");
