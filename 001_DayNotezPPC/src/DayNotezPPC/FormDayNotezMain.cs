@@ -694,7 +694,7 @@ namespace DayNotezPPC
 
 			// Footer cell 0 holds the filter text, which the footer template reads through column
 			// index 0.
-			this.advancedList1.FooterRow = new Resco.Controls.HeaderRow(4, new string[] {""});
+			this.advancedList1.FooterRow = new Resco.Controls.HeaderRow((int) ALRowTemplateIdsEnum.Footer, new string[] {""});
 
 			#region Row Template 1 - Summary
 
@@ -1359,7 +1359,7 @@ namespace DayNotezPPC
 				// separator is a note of this day. Each one is moved out of the visible list into
 				// the separator's child list.
 				while (rowIndex < this.advancedList1.DataRows.Count && 
-					(0 <= this.advancedList1.DataRows[rowIndex].CurrentTemplateIndex && 
+					((int) ALRowTemplateIdsEnum.Summary <= this.advancedList1.DataRows[rowIndex].CurrentTemplateIndex && 
 					this.advancedList1.DataRows[rowIndex].CurrentTemplateIndex <= 
 					(int) ALRowTemplateIdsEnum.Selected))
 				{
@@ -1468,9 +1468,9 @@ namespace DayNotezPPC
 		{
 			try  
 			{
-				RowTemplate rowTemplSum = this.advancedList1.Templates[0];
-				RowTemplate rowTemplDetailed = this.advancedList1.Templates[1];
-				RowTemplate rowTemplSel = this.advancedList1.Templates[2];
+				RowTemplate rowTemplSum = this.advancedList1.Templates[(int) ALRowTemplateIdsEnum.Summary];
+				RowTemplate rowTemplDetailed = this.advancedList1.Templates[(int) ALRowTemplateIdsEnum.Detailed];
+				RowTemplate rowTemplSel = this.advancedList1.Templates[(int) ALRowTemplateIdsEnum.Selected];
 
 				DordenexTextCell cellTemplSumDate = (DordenexTextCell) rowTemplSum.CellTemplates[(int) ALSummaryRowCellTemplateIdsEnum.Date];
 				DordenexTextCell cellTemplDetailedDate = (DordenexTextCell) rowTemplDetailed.CellTemplates[(int) ALDetailedRowCellTemplateIdsEnum.Date];
@@ -1884,7 +1884,7 @@ namespace DayNotezPPC
 					// The width argument is 0 here. Cell 0 of a separator row is the
 					// expand/collapse icon.
 					int ii = rt.GetCellClick(ptCell.X, nColumnWidth, e.DataRow);
-					if (ii == 0)	// the expand/collapse icon was tapped
+					if (ii == (int) ALSeparatorRowCellTemplateIdsEnum.Icon)	// the expand/collapse icon was tapped
 					{
 						this.advancedList1_ToggleSeparatorRowState(e.RowIndex);
 					}
@@ -2054,7 +2054,7 @@ namespace DayNotezPPC
 				// in the list.
 				if (!m_IsFormLoading || !m_bIsReloadingList || dt.Date.CompareTo(m_LastInsertedRowDate) != 0)
 				{
-					SeparatorRow sr = new SeparatorRow(dt.Date, 3, 3, 2);
+					SeparatorRow sr = new SeparatorRow(dt.Date, (int) ALRowTemplateIdsEnum.Separator, (int) ALRowTemplateIdsEnum.Separator, 2);
 					// This preset index is only used when the binary search below is skipped. Its
 					// complement points at the end of the list when newest notes are shown first,
 					// and at the front otherwise.
@@ -3053,7 +3053,7 @@ namespace DayNotezPPC
 				if (this.advancedList1.SelectedRow != null)
 				{
 					// Template 3 is Separator: Enter toggles a day instead of editing.
-					if (this.advancedList1.SelectedRow.TemplateIndex == 3)
+					if (this.advancedList1.SelectedRow.TemplateIndex == (int) ALRowTemplateIdsEnum.Separator)
 					{
 						this.advancedList1_ToggleSeparatorRowState(this.advancedList1.ActiveRowIndex);
 					}
@@ -3276,7 +3276,7 @@ namespace DayNotezPPC
 				// -2 marks "not inserted". If ValidateData does not overwrite it, the note was
 				// filtered out or hidden.
 				this.m_MostRecentRowInserted = -2;
-				SeparatorRow rowDateSep = new SeparatorRow(noteDate.Date, 3, 3, 2);
+				SeparatorRow rowDateSep = new SeparatorRow(noteDate.Date, (int) ALRowTemplateIdsEnum.Separator, (int) ALRowTemplateIdsEnum.Separator, 2);
 
 				int ix = this.m_SeparatorList.BinarySearch(0, this.m_SeparatorList.Count, 
 					rowDateSep, rowDateSep);
@@ -4245,8 +4245,8 @@ namespace DayNotezPPC
 						int rowFontHeight = ntc.GetFontHeight();
 						int rowOffsetY = ntc.Bounds.Top;
 						int offsetHeight = (this.m_FindCurrentPixelOffset == 
-							m_FindRowGridAdjustment && r2.TemplateIndex == 3) ? 
-							advancedList1.Templates[3].Height + 1: 0;
+							m_FindRowGridAdjustment && r2.TemplateIndex == (int) ALRowTemplateIdsEnum.Separator) ? 
+							advancedList1.Templates[(int) ALRowTemplateIdsEnum.Separator].Height + 1: 0;
 					
 						ntc.HighlightColor = Color.FromArgb(m_Options.ListColorFindHighlight);
 						ntc.HighlightRange = new DordenexTextCell.CharacterRange(m_FindCurrentRowOffset, m_FindSearchText.Length);
