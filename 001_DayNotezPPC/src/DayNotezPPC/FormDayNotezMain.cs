@@ -799,7 +799,7 @@ namespace DayNotezPPC
 			// The icon index is set both as constant data and as ImageIndex. AlignFirstRow later
 			// changes ImageIndex between folder (3) and contact (2).
 			alCellTemplateDetailedIcon.CellSource.ConstantData= "3";
-			alCellTemplateDetailedIcon.ImageIndex			= 3;
+			alCellTemplateDetailedIcon.ImageIndex			= (int) ALImageListEnum.CategoryIcon;
 			alCellTemplateDetailedIcon.ImageList			= this.ilistALImages;
 
 			alCellTemplateDetailedKeyword					= new Resco.Controls.DordenexTextCell();
@@ -894,7 +894,7 @@ namespace DayNotezPPC
 			alCellTemplateSelectedIcon.AutoTransparent		= true;
 			alCellTemplateSelectedIcon.Bounds				= new Rectangle(112, 0, 16, 16);
 			alCellTemplateSelectedIcon.CellSource.ConstantData= "3";
-			alCellTemplateSelectedIcon.ImageIndex			= 3;
+			alCellTemplateSelectedIcon.ImageIndex			= (int) ALImageListEnum.CategoryIcon;
 			alCellTemplateSelectedIcon.ImageList			= this.ilistALImages;
 
 			alCellTemplateSelectedKeyword					= new Resco.Controls.DordenexTextCell();
@@ -974,7 +974,7 @@ namespace DayNotezPPC
 			alCellTemplateFooterClose.Alignment				= Alignment.MiddleCenter;
 			alCellTemplateFooterClose.AutoTransparent		= true;
 			alCellTemplateFooterClose.Bounds				= new Rectangle( 2, 1, 16, 16);
-			alCellTemplateFooterClose.ImageIndex			= 5;
+			alCellTemplateFooterClose.ImageIndex			= (int) ALImageListEnum.CloseIcon;
 			alCellTemplateFooterClose.ImageList				= this.ilistALImages;
 		
 			alCellTemplateFooterFilterName					= new Resco.Controls.DordenexTextCell();
@@ -1519,14 +1519,14 @@ namespace DayNotezPPC
 				if (currentCategoryFilter == FormListMgr.CategoryIdAllCategories)
 				{
 					cellTemplDetailedIcon.ImageIndex =
-						cellTemplSelIcon.ImageIndex = 3; // folder
+						cellTemplSelIcon.ImageIndex = (int) ALImageListEnum.CategoryIcon; // folder
 
 					cellTemplDetailedKeyword.CellSource.ColumnName = cellTemplSelKeyword.CellSource.ColumnName = "CategoryName";
 				}
 				else
 				{
 					cellTemplDetailedIcon.ImageIndex =
-						cellTemplSelIcon.ImageIndex = 2; // contact
+						cellTemplSelIcon.ImageIndex = (int) ALImageListEnum.ContactIcon; // contact
 
 					cellTemplDetailedKeyword.CellSource.ColumnName = cellTemplSelKeyword.CellSource.ColumnName = "ContactName";
 				}
@@ -2024,17 +2024,16 @@ namespace DayNotezPPC
 				e.DataRow["NoteText"] = this.GetString("NullNoteTextStr");
 			if (followupBmp is Boolean && (Boolean) followupBmp == true)
 			{
-				// The values 6, 7 and 8 are indexes into ilistALImages and must follow
-				// ALImageListEnum (FollowupIcon, PrivateIcon, VoiceIcon).
-				e.DataRow["ImageFollowup"] =  (int) 6;
+				// The image columns hold indexes into ilistALImages.
+				e.DataRow["ImageFollowup"] =  (int) ALImageListEnum.FollowupIcon;
 			}
 			if (privateBmp is Boolean && (Boolean) privateBmp == true)
 			{
-				e.DataRow["ImagePrivate"] = (int) 7;
+				e.DataRow["ImagePrivate"] = (int) ALImageListEnum.PrivateIcon;
 			}
 			if (hasVoiceBmp is Boolean && (Boolean) hasVoiceBmp == true)
 			{
-				e.DataRow["ImageImageVoice"] = (int) 8;
+				e.DataRow["ImageImageVoice"] = (int) ALImageListEnum.VoiceIcon;
 			}
 			// for delay loads, skip notes already in list
 			if (obj is DateTime) 
