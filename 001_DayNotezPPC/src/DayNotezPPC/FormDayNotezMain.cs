@@ -2454,19 +2454,19 @@ namespace DayNotezPPC
 					{
 						foreach (System.Data.DataRow dr in this.m_Db.DtabFilters.Rows)
 						{
-							if (m_Options.CurrentFilter == (int) dr[0])
+							if (m_Options.CurrentFilter == (int) dr[DayNotezDb.tabNameFilters.FldIdIndex])
 							{
-								m_CurrentFilter = (int) dr[0];
+								m_CurrentFilter = (int) dr[DayNotezDb.tabNameFilters.FldIdIndex];
 								this.ApplyFilter(dr);
 								// The quick filter's menu text carries "..." so it matches the
 								// menu item.
 								if (this.m_CurrentFilter != FormListMgr.FilterIdQuickFilter)
 								{
-									UpdateFilterMenuCheckMarks((string)dr[1]);
+									UpdateFilterMenuCheckMarks((string)dr[DayNotezDb.tabNameFilters.FldNameIndex]);
 								}
 								else
 								{
-									UpdateFilterMenuCheckMarks((string)dr[1] + "...");
+									UpdateFilterMenuCheckMarks((string)dr[DayNotezDb.tabNameFilters.FldNameIndex] + "...");
 								}
 								break;
 							}
@@ -2899,7 +2899,7 @@ namespace DayNotezPPC
 									// Switching away from hiding private notes requires the
 									// password when one is set. The list stays hidden until it is
 									// entered.
-									if (bAskUserPassword && (int)m_Options.PrivateMode == 0 && m_Options.GetUserPassword() != string.Empty)
+									if (bAskUserPassword && m_Options.PrivateMode == DayNotezOptions.PrivateModeEnum.PrivateModeShow && m_Options.GetUserPassword() != string.Empty)
 									{
 										this.advancedList1.Hide();
 										this.DisplayPasswordDialog(PasswordTaskEnum.PswdShowPrivate);
@@ -4325,7 +4325,7 @@ namespace DayNotezPPC
 					System.Data.DataRow dr = m_Db.DtabFilters.Rows.Find(FormListMgr.FilterIdQuickFilter);
 					if (dr != null)
 					{
-						m_CurrentFilter = (int) dr[0];
+						m_CurrentFilter = (int) dr[DayNotezDb.tabNameFilters.FldIdIndex];
 						this.ApplyFilter(dr);
 					}
 				}
@@ -4418,9 +4418,9 @@ namespace DayNotezPPC
 
 				foreach (System.Data.DataRow row in this.m_Db.DtabFilters.Rows)
 				{		
-					if (mitem.Text == (string) row[1])
+					if (mitem.Text == (string) row[DayNotezDb.tabNameFilters.FldNameIndex])
 					{
-						this.m_CurrentFilter = (int) row[0];
+						this.m_CurrentFilter = (int) row[DayNotezDb.tabNameFilters.FldIdIndex];
 						this.ApplyFilter(row);
 						break;
 					}
@@ -4764,7 +4764,7 @@ namespace DayNotezPPC
 					System.Data.DataRow dr = this.m_Db.DtabFilters.Rows.Find(form.UseFilter);
 					if (dr != null)
 					{
-						UpdateFilterMenuCheckMarks((string)dr[1]);
+						UpdateFilterMenuCheckMarks((string)dr[DayNotezDb.tabNameFilters.FldNameIndex]);
 						m_CurrentFilter = form.UseFilter;				
 						this.ApplyFilter(dr);
 					}
