@@ -2615,7 +2615,7 @@ namespace DayNotezPPC
 					// a shortcut means we are running as an installation process (from ActiveSync)
 					if (arg.IndexOf("Shortcut") != -1)
 					{
-						StringBuilder windowsStartMenuDir = new StringBuilder((int) FormDayNotezMain.MAX_PATH);
+						StringBuilder windowsStartMenuDir = new StringBuilder(FormDayNotezMain.MAX_PATH);
 						if (!FormDayNotezMain.SHGetSpecialFolderPath(
 							IntPtr.Zero, 
 							windowsStartMenuDir, 
@@ -3068,7 +3068,7 @@ namespace DayNotezPPC
 		{
 			Resco.Controls.Row selRow;
 
-			switch((Keys) e.KeyCode)
+			switch(e.KeyCode)
 			{
 				case Keys.PageUp:
 					this.advancedList1.PageUp();
@@ -3906,7 +3906,7 @@ namespace DayNotezPPC
 				SeparatorRow sepRow = row as DayNotezPPC.SeparatorRow;
 				if (sepRow != null)
 				{
-					noteDateForStart = (DateTime) sepRow.SeparatorDate;
+					noteDateForStart = sepRow.SeparatorDate;
 					bUseCurrentViewDay = true;
 				}
 				else
