@@ -62,8 +62,7 @@ namespace DayNotezPPC
                         // are ignored.
                         if (m.WParam.ToInt32() == SPI_SETSIPINFO)
                         {
-                            InputPanelEx2 skpanel = InputPanelEx2.GetPanel;
-                            skpanel.OnInputMethodChanged();
+                            InputPanelEx2.GetPanel.OnInputMethodChanged();
                         }
                         break;
                     }

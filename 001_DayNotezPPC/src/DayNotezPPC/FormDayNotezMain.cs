@@ -1575,8 +1575,7 @@ namespace DayNotezPPC
 					sb.Append(DayNotezForm.DnzGetString("ALHeaderTimeView"));
 				}
 
-				string filterString = sb.ToString();
-				this.advancedList1.FooterRow[0] = filterString;
+				this.advancedList1.FooterRow[0] = sb.ToString();
 				this.advancedList1.ShowFooter = true;
 			}
 			else
