@@ -1503,9 +1503,9 @@ namespace DayNotezPPC
 						cellTemplSelDate.FormatString = "{0:" + Regional.ShortTimePattern(true) + "}";
 					// A sample time is measured to size the time column for the locale's short
 					// time pattern. A two-digit hour with minutes gives the widest typical text.
-					DateTime strTime = new DateTime(2006, 1, 1, 12, 36, 55);
+					DateTime sampleTime = new DateTime(2006, 1, 1, 12, 36, 55);
 					string strFormat = Regional.ShortTimePattern(true);
-					int maxWidth = cellTemplSumDate.GetTextSize(Regional.FormatDate(strTime, strFormat)).
+					int maxWidth = cellTemplSumDate.GetTextSize(Regional.FormatDate(sampleTime, strFormat)).
 						Width + imageBorder;
 
 					cellTemplSumDate.Width = maxWidth;
@@ -1882,8 +1882,8 @@ namespace DayNotezPPC
 				{
 					// The width argument is 0 here. Cell 0 of a separator row is the
 					// expand/collapse icon.
-					int ii = rt.GetCellClick(ptCell.X, nColumnWidth, e.DataRow);
-					if (ii == (int) ALSeparatorRowCellTemplateIdsEnum.Icon)	// the expand/collapse icon was tapped
+					int cellIndex = rt.GetCellClick(ptCell.X, nColumnWidth, e.DataRow);
+					if (cellIndex == (int) ALSeparatorRowCellTemplateIdsEnum.Icon)	// the expand/collapse icon was tapped
 					{
 						this.advancedList1_ToggleSeparatorRowState(e.RowIndex);
 					}
