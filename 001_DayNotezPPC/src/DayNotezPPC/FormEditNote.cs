@@ -234,8 +234,8 @@ namespace DayNotezPPC
 			//
 			// These fields have a maximum size.
 			//
-			this.tboxKeyword.MaxLength = DayNotezDb.tabNameNotes.Sizes[8];
-			this.tboxContact.MaxLength = DayNotezDb.tabNameNotes.Sizes[9];
+			this.tboxKeyword.MaxLength = DayNotezDb.tabNameNotes.Sizes[DayNotezDb.tabNameNotes.FldKeywordIndex];
+			this.tboxContact.MaxLength = DayNotezDb.tabNameNotes.Sizes[DayNotezDb.tabNameNotes.FldContactIndex];
 
 			//
 			// Initialize timers used for sizing toolbar buttons and saving data.
@@ -2263,7 +2263,7 @@ namespace DayNotezPPC
 				{
 					// Ink bytes take priority. The plain-text column is used only when the ink
 					// column is null.
-					byte[] inkdata = dreader[7] as byte[];
+					byte[] inkdata = dreader[DayNotezDb.tabNameNotes.FldNoteRTFIndex] as byte[];
 					if(inkdata != null) 
 					{
 						this.richInk1.Format = RichInk.RichInkFormat.PocketWordInk;
@@ -2272,21 +2272,21 @@ namespace DayNotezPPC
 					else 
 					{
 						this.richInk1.Format = RichInk.RichInkFormat.UText;
-						this.richInk1.Text = (string)dreader[6];
+						this.richInk1.Text = (string)dreader[DayNotezDb.tabNameNotes.FldNoteTextIndex];
 					}
 
-					dtpickNoteDate.Value    = (DateTime)dreader[4];
-					dtpickNoteTime.Value    = (DateTime)dreader[4];
-					m_CreateTimestamp       = (DateTime)dreader[2];
-					this.comboCategory.SelectedValue = (int)dreader[1];
-					this.tboxContact.Text   = (string)dreader[9];
-					this.tboxKeyword.Text   = (string)dreader[8];
+					dtpickNoteDate.Value    = (DateTime)dreader[DayNotezDb.tabNameNotes.FldNoteDateIndex];
+					dtpickNoteTime.Value    = (DateTime)dreader[DayNotezDb.tabNameNotes.FldNoteDateIndex];
+					m_CreateTimestamp       = (DateTime)dreader[DayNotezDb.tabNameNotes.FldCreatedIndex];
+					this.comboCategory.SelectedValue = (int)dreader[DayNotezDb.tabNameNotes.FldCategoryIndex];
+					this.tboxContact.Text   = (string)dreader[DayNotezDb.tabNameNotes.FldContactIndex];
+					this.tboxKeyword.Text   = (string)dreader[DayNotezDb.tabNameNotes.FldKeywordIndex];
 
-					object theValue = dreader[10];
+					object theValue = dreader[DayNotezDb.tabNameNotes.FldFollowupIndex];
 					// A null boolean column is read as false.
 					this.chkFollowup.Checked = theValue is bool ? (bool)theValue : false;
 
-					theValue = dreader[5];
+					theValue = dreader[DayNotezDb.tabNameNotes.FldPrivateIndex];
 					this.chkPrivate.Checked = theValue is bool ? (bool)theValue : false;
 
 					// The view-setting helper runs again for whatever view the loaded data
@@ -2308,7 +2308,7 @@ namespace DayNotezPPC
 					this.tboxKeyword.Modified = false;
 
 					m_OrigCategory = (int)this.comboCategory.SelectedValue;
-					m_OrigNoteTime = (DateTime)dreader[4];
+					m_OrigNoteTime = (DateTime)dreader[DayNotezDb.tabNameNotes.FldNoteDateIndex];
 					m_OrigPrivate = this.chkPrivate.Checked;
 					m_OrigFollowup = this.chkFollowup.Checked;
 					m_DisplayDetailsOnly = false;
@@ -2390,14 +2390,14 @@ namespace DayNotezPPC
 					{
 						if (isEditingTemplate)
 						{
-							m_TemplateName = (string)dreader[7];
-							m_CreateTimestamp = (DateTime)dreader[3];
+							m_TemplateName = (string)dreader[DayNotezDb.tabNameTemplates.FldNameIndex];
+							m_CreateTimestamp = (DateTime)dreader[DayNotezDb.tabNameTemplates.FldCreatedIndex];
 						}
 						m_TemplateModFields = 0;
-						this.comboCategory.SelectedValue = (int)dreader[1];
-						this.tboxKeyword.Text = (string)dreader[9];
-						this.tboxContact.Text = (string)dreader[10];
-						DateTime theTime = (DateTime)dreader[6];
+						this.comboCategory.SelectedValue = (int)dreader[DayNotezDb.tabNameTemplates.FldCategoryIndex];
+						this.tboxKeyword.Text = (string)dreader[DayNotezDb.tabNameTemplates.FldKeywordIndex];
+						this.tboxContact.Text = (string)dreader[DayNotezDb.tabNameTemplates.FldContactIndex];
+						DateTime theTime = (DateTime)dreader[DayNotezDb.tabNameTemplates.FldTimeIndex];
 						// A stored time equal to MinDate means "use current time". A note applying
 						// the template keeps its own rounded time in that case.
 						this.chkUseCurrentTime.Checked = theTime == this.dtpickNoteTime.MinDate;
@@ -2406,14 +2406,14 @@ namespace DayNotezPPC
 							this.dtpickNoteTime.Value = theTime;
 						}
 
-						object theValue = dreader[2];
+						object theValue = dreader[DayNotezDb.tabNameTemplates.FldPrivateIndex];
 						this.chkPrivate.Checked = theValue is bool ? (bool)theValue : false;
 
-						theValue = dreader[11];
+						theValue = dreader[DayNotezDb.tabNameTemplates.FldFollowupIndex];
 						this.chkFollowup.Checked = theValue is bool ? (bool)theValue : false;
 						this.richInk1.Format = RichInk.RichInkFormat.RTF;
-						this.richInk1.Data = (byte[])dreader[8];
-						m_TemplateCursorLoc = (int)dreader[5];
+						this.richInk1.Data = (byte[])dreader[DayNotezDb.tabNameTemplates.FldTextIndex];
+						m_TemplateCursorLoc = (int)dreader[DayNotezDb.tabNameTemplates.FldCursorLocIndex];
 						this.richInk1.Selection = new RichInk.SelectionInfo(m_TemplateCursorLoc, 0);
 
 						RichInk.RichInkParagraphFormat parFormat = this.richInk1.ParagraphFormat;
@@ -2426,7 +2426,7 @@ namespace DayNotezPPC
 							this.richInk1.ParagraphFormat = parFormat;
 						}
 
-						theValue = dreader[12];
+						theValue = dreader[DayNotezDb.tabNameTemplates.FldViewModeIndex];
 						// A missing or unknown view mode falls back to Typing, and the ink view is
 						// left unchanged in that case.
 						if (theValue is int)
@@ -2479,12 +2479,12 @@ namespace DayNotezPPC
 					{
 						int startOffset = this.richInk1.Selection.StartOffset;
 						this.richInk1.Format = RichInk.RichInkFormat.RTF;
-						this.richInk1.SelectedData = (byte[])dreader[8];
+						this.richInk1.SelectedData = (byte[])dreader[DayNotezDb.tabNameTemplates.FldTextIndex];
 						// After insertion the caret moves to this template's cursor offset, counted
 						// from where the insertion started. Example: caret at 40 with a stored
 						// offset of 5 puts the caret at 45.
 						this.richInk1.Selection = new RichInk.SelectionInfo(
-							startOffset + (int)dreader[5], 0);
+							startOffset + (int)dreader[DayNotezDb.tabNameTemplates.FldCursorLocIndex], 0);
 					}
 				}
 				else
