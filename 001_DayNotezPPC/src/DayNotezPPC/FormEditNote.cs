@@ -1337,21 +1337,21 @@ namespace DayNotezPPC
 			this.mitemViewZoom200.Checked = false;
 			this.mitemViewZoom300.Checked = false;
 
-			switch ((int)this.richInk1.ZoomPercent)
+			switch (this.richInk1.ZoomPercent)
 			{
-				case 75:
+				case RichInk.RichInkZoomPercent.ZoomPercent75:
 					this.mitemViewZoom75.Checked = true;
 					break;
-				case 100:
+				case RichInk.RichInkZoomPercent.ZoomPercent100:
 					this.mitemViewZoom100.Checked = true;
 					break;
-				case 150:
+				case RichInk.RichInkZoomPercent.ZoomPercent150:
 					this.mitemViewZoom150.Checked = true;
 					break;
-				case 200:
+				case RichInk.RichInkZoomPercent.ZoomPercent200:
 					this.mitemViewZoom200.Checked = true;
 					break;
-				case 300:
+				case RichInk.RichInkZoomPercent.ZoomPercent300:
 					this.mitemViewZoom300.Checked = true;
 					break;
 			}
