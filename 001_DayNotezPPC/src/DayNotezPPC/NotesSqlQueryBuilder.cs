@@ -43,8 +43,8 @@ namespace DayNotezPPC
 		public string BuildSqlQuery(DateTime endingDate)
 		{
 			// Save current date range filters.
-			DateTime saveBeginDateFilter = m_EndDateFilter;
-			bool hasSaveBeginDateFilter = m_HasEndDateFilter;
+			DateTime saveEndDateFilter = m_EndDateFilter;
+			bool hasSaveEndDateFilter = m_HasEndDateFilter;
 
 			// Set ending date range filter.
 			m_HasEndDateFilter = true;
@@ -52,8 +52,8 @@ namespace DayNotezPPC
 			string sqlQuery = BuildSqlQuery(0);
 
 			// Restore date range filters.
-			m_EndDateFilter = saveBeginDateFilter;
-			m_HasEndDateFilter = hasSaveBeginDateFilter;
+			m_EndDateFilter = saveEndDateFilter;
+			m_HasEndDateFilter = hasSaveEndDateFilter;
 			return sqlQuery;
 		}
 
