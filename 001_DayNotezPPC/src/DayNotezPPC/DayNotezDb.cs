@@ -830,14 +830,14 @@ namespace DayNotezPPC
 		/// </summary>
 		public bool CreateNotezDatabase(string dbName, bool bEncrypt)
 		{
-			string dbName2 = Path.ChangeExtension(dbName, "tmp.sdf");
+			string tmpDBName = Path.ChangeExtension(dbName, "tmp.sdf");
 
 			bool bRetVal = true;
 			try
 			{
 				// Removes a leftover file from an earlier failed run; CreateDatabase fails if the
 				// file exists.
-				File.Delete(dbName2);
+				File.Delete(tmpDBName);
 			}
 			catch
 			{
@@ -845,14 +845,14 @@ namespace DayNotezPPC
 
 			StatusLog.Trace("CreateNotezDatabase: Creating db.");
 			SqlCeEngine ceEngine = new SqlCeEngine();
-			ceEngine.LocalConnectionString = GetConnectionString(dbName2) + ";encrypt database=" + 
+			ceEngine.LocalConnectionString = GetConnectionString(tmpDBName) + ";encrypt database=" + 
 				(bEncrypt ? "TRUE" : "FALSE");
 			ceEngine.CreateDatabase();
 			ceEngine.Dispose();
 
 			// The encrypt setting is needed only by CreateDatabase; opening uses the data source
 			// and password alone.
-			m_DbConn.ConnectionString = GetConnectionString(dbName2);
+			m_DbConn.ConnectionString = GetConnectionString(tmpDBName);
 
 			StatusLog.Trace("CreateNotezDatabase: Openning db.");
 			m_DbConn.Open();
@@ -1085,7 +1085,7 @@ namespace DayNotezPPC
 				if (bRetVal)
 				{
 					StatusLog.Trace("CreateNotezDatabase: Renaming db.");
-					File.Move(dbName2, dbName);
+					File.Move(tmpDBName, dbName);
 
 					// Pushes the first compaction two days out, so the DoDbMaintenance call inside
 					// Open does not compact the new file.
@@ -1100,7 +1100,7 @@ namespace DayNotezPPC
 					StatusLog.Trace("CreateNotezDatabase: Deleting db due to error during creation.");
 					try
 					{
-						File.Delete(dbName2);
+						File.Delete(tmpDBName);
 					}
 					catch
 					{
