@@ -325,7 +325,7 @@ namespace DayNotezPPC
         {
             string docsDir      = string.Empty;
             string retDir;
-            const string benchmarkDir = "\\My Documents";
+            const string fallbackDocsDir = "\\My Documents";
 
             try
             {
@@ -341,7 +341,7 @@ namespace DayNotezPPC
                 }
                 else
                 {
-                    retDir = benchmarkDir;
+                    retDir = fallbackDocsDir;
                 }
                 
                 if (companyDir != string.Empty)
@@ -357,7 +357,7 @@ namespace DayNotezPPC
                 }
                 else
                 {
-                    retDir = benchmarkDir;
+                    retDir = fallbackDocsDir;
                 }
             }
 
