@@ -258,19 +258,19 @@ namespace DayNotezPPC
 				{
 					if (s_PerformanceFrequency != 0)
 					{
-						long nAtLunch = OpenNETCF.Win32.Core.QueryPerformanceCounter();
-						if (nAtLunch != 0)
+						long nCounterNow = OpenNETCF.Win32.Core.QueryPerformanceCounter();
+						if (nCounterNow != 0)
 						{
 							// Multiplying before dividing keeps millisecond precision, e.g.
 							// 7,372,800 ticks at 3,686,400 per second gives 2000 ms.
-							long nTotalElapsedTime = (nAtLunch - s_PerformanceCounterAtStartup) * 1000 / s_PerformanceFrequency;
-							long nSplitTime = (nAtLunch - s_PerformanceCounterLast) * 1000 / s_PerformanceFrequency;
+							long nTotalElapsedTime = (nCounterNow - s_PerformanceCounterAtStartup) * 1000 / s_PerformanceFrequency;
+							long nSplitTime = (nCounterNow - s_PerformanceCounterLast) * 1000 / s_PerformanceFrequency;
 
 							string formatMsg = "Elapsed {0} ms: SplitTime {1} ms: {2}";
 							object[] argMsg = new object[3] { nTotalElapsedTime.ToString("N", s_NumFormatInfo).PadLeft(7), nSplitTime.ToString("N", s_NumFormatInfo).PadLeft(6), description };
 							Log(formatMsg, argMsg);
 							// The next split is measured from this logged point.
-							s_PerformanceCounterLast = nAtLunch;
+							s_PerformanceCounterLast = nCounterNow;
 							bDone = true;
 						}
 					}
