@@ -249,10 +249,10 @@ namespace DayNotezPPC
             m_CurrentZoom               = 1.0f;
 
             // Current Note Drawing Settings.
-            m_CurrentPenColor           = 0;
-            m_CurrentPenFillColor       = 16;
+            m_CurrentPenColor           = (int)RichInkFontColor.Black;
+            m_CurrentPenFillColor       = (int)RichInkFontColor.Transparent;
             m_CurrentPenFilled          = 0;
-            m_CurrentPenWeight          = 4;
+            m_CurrentPenWeight          = (int)RichInkPenWeight.Normal;
 
             // Save the database compact date-time
             m_NextDbCompact             = DateTime.MinValue;
@@ -656,11 +656,11 @@ namespace DayNotezPPC
                                             }
                                             else if (elementName == TextCurrentPenColor)
                                             {
-						                        CurrentPenColor = (RichInkFontColor)Parse(reader.Value, 0);
+						                        CurrentPenColor = (RichInkFontColor)Parse(reader.Value, (int)RichInkFontColor.Black);
                                             }
                                             else if (elementName == TextCurrentPenFillColor)
                                             {
-						                        CurrentPenFillColor = (RichInkFontColor)Parse(reader.Value, 16);
+						                        CurrentPenFillColor = (RichInkFontColor)Parse(reader.Value, (int)RichInkFontColor.Transparent);
                                             }
                                             else if (elementName == TextCurrentPenFilled)
                                             {
@@ -668,7 +668,7 @@ namespace DayNotezPPC
                                             }
                                             else if (elementName == TextCurrentPenWeight)
                                             {
-						                        CurrentPenWeight = (RichInkPenWeight)Parse(reader.Value, 4);
+						                        CurrentPenWeight = (RichInkPenWeight)Parse(reader.Value, (int)RichInkPenWeight.Normal);
                                             }
                                             else if (elementName == TextCurrentSelectedNoteId)
                                             {
