@@ -1046,7 +1046,7 @@ namespace DayNotezPPC
 					    m_Command2.Parameters[2].Value = DateTime.Now;
 				    m_Command2.Parameters[3].Value = noteTextText;
 				    m_Command2.Parameters[4].Value = noteRichInkBytes;
-				    m_Command2.Parameters[5].Value = 0;    // unfiled
+				    m_Command2.Parameters[5].Value = FormListMgr.CategoryIdUnfiled;    // unfiled
                     m_Command2.Parameters[8].Value = false;
                     m_Command2.Parameters[9].Value = false;
 				    m_Command2.ExecuteNonQuery();
