@@ -1143,7 +1143,7 @@ namespace DayNotezPPC
             }
             set
             {
-                if ((object)m_CurrentCollapseExceptions != (object)value)
+                if (m_CurrentCollapseExceptions != value)
                 {
                     m_CurrentCollapseExceptions = value;
                     m_IsModified = true;
