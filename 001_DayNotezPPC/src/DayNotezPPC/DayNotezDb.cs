@@ -434,8 +434,8 @@ namespace DayNotezPPC
             public const int FldParamValueIndex = 1;
 
             /// <summary>
-            /// Written as the Version row when a database is created; nothing shown here reads it
-            /// back.
+            /// Written as the Version row when a database is created; nothing in this program reads
+            /// it back.
             /// </summary>
             public const int DbCurrentVersion = 4;
         }
