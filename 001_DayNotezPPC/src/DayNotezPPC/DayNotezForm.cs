@@ -262,7 +262,7 @@ public class DayNotezForm : System.Windows.Forms.Form {
     }
 
     System.Windows.Forms.DialogResult result;
-    System.Windows.Forms.Form lastForm = ((System.Windows.Forms.Control) parent).TopLevelControl as System.Windows.Forms.Form;
+    System.Windows.Forms.Form lastForm = parent.TopLevelControl as System.Windows.Forms.Form;
     System.IntPtr lastWnd = OpenNETCF.Win32.Win32Window.GetActiveWindow();
     string strParentTitle = lastForm.Text;
     bool bShouldDispose = false;
@@ -381,7 +381,7 @@ public class DayNotezForm : System.Windows.Forms.Form {
   private static void form_Activated(System.Object sender, System.EventArgs e) {
     // Brings s_Top back to the front whenever a different form is activated while a dialog is
     // open.
-    if ((s_Top != null) && (sender != (object) s_Top)) {
+    if ((s_Top != null) && (sender != s_Top)) {
       DayNotezForm.Activate(s_Top);
     }
   }
@@ -400,7 +400,7 @@ public class DayNotezForm : System.Windows.Forms.Form {
   public void AddToolTips(string[] tooltips) {
     System.IntPtr hwnd = DayNotezForm.SHFindMenuBar(OpenNETCF.Win32.Win32Window.FromControl(this));
     // Adds the tooltip style bit to the menu bar's current style rather than replacing the style.
-    OpenNETCF.Win32.Win32Window.SendMessage(hwnd, TB_SETSTYLE, 0, ((System.IntPtr) OpenNETCF.Win32.Win32Window.SendMessage(hwnd, TB_GETSTYLE, 0, 0)).ToInt32() | TBSTYLE_TOOLTIPS);
+    OpenNETCF.Win32.Win32Window.SendMessage(hwnd, TB_SETSTYLE, 0, OpenNETCF.Win32.Win32Window.SendMessage(hwnd, TB_GETSTYLE, 0, 0).ToInt32() | TBSTYLE_TOOLTIPS);
     OpenNETCF.Win32.Win32Window.SendMessage(hwnd, TB_GETSTYLE, 0, 0);
     System.IntPtr stringArray = this.AllocateStringArray(tooltips);
     // The toolbar keeps using this pointer, so the block is held in m_ToolTipMemory until Dispose

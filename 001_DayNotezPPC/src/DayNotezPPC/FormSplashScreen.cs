@@ -185,7 +185,7 @@ namespace DayNotezPPC
 				labelSupportEmail.Text = "support@partner.example";
 			}
 
-            labelCFVersion.Text = String.Format( (string)DayNotezForm.DnzGetString( "NetCFVersion" ),
+            labelCFVersion.Text = String.Format( DayNotezForm.DnzGetString( "NetCFVersion" ),
                 System.Environment.Version.ToString() );
 
 			// initialize the product license object and see if this license is valid
