@@ -278,7 +278,7 @@ namespace OpenNETCF.Windows.Forms
 
 			if(formatCount > 0)
 			{
-				ClipboardFormats cbf = (ClipboardFormats)0;
+				ClipboardFormats cbf = ClipboardFormats.Undefined;
 				for(int i = 0; i < formatCount; i++)
 				{
 					cbf = EnumClipboardFormats(cbf);
