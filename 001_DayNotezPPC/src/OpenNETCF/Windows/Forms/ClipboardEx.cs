@@ -230,8 +230,8 @@ namespace OpenNETCF.Windows.Forms
 
 			// The length is the size of the data's memory block, so data with zero bytes, or with
 			// no terminator (as SetClipboardAsByteArray stores it), reads back whole.
-			int i = LocalSize(handle);
-			byte[] retVal = MarshalEx.ReadByteArray(handle, 0, i);
+			int size = LocalSize(handle);
+			byte[] retVal = MarshalEx.ReadByteArray(handle, 0, size);
 
 			if(!CloseClipboard())
 			{
