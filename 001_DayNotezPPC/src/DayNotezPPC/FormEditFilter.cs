@@ -538,8 +538,8 @@ namespace DayNotezPPC
             this.tboxContact.Text = String.Empty;
             this.chkCaseSensitive.Checked = false;
             this.chkMatchWholeWord.Checked = false;
-            this.comboFollowup.SelectedIndex = 0;
-            this.comboPrivate.SelectedIndex = 0;
+            this.comboFollowup.SelectedIndex = (int)FilterTypes.Any;
+            this.comboPrivate.SelectedIndex = (int)FilterTypes.Any;
 
             // Each row column is set as well as its control, so the cleared values reach the row
             // even if the binding doesn't push them.
@@ -550,8 +550,8 @@ namespace DayNotezPPC
             this.m_drvRow["CaseSensitive"] = false;
             this.m_drvRow["MatchWord"] = false;
             // Index 0 is <Any>, matching the SelectedIndex binding.
-            this.m_drvRow["Followup"] = (Int32)0;
-            this.m_drvRow["Private"] = (Int32)0;
+            this.m_drvRow["Followup"] = (Int32)FilterTypes.Any;
+            this.m_drvRow["Private"] = (Int32)FilterTypes.Any;
         }
         
         private void cmdCancel_Click(object sender, System.EventArgs e)
