@@ -953,15 +953,15 @@ namespace DayNotezPPC
             if (e.Value != null && !(e.Value is DBNull))
                 switch ((int)e.Value)
                 {
-                case 0:
+                case (int)RichInk.RichInkView.Typing:
                     e.Value = "Typing"; 
                     break;
                 case 1:
                     break;
-                case 2:
+                case (int)RichInk.RichInkView.Writing:
                     e.Value = "Writing"; 
                     break;
-                case 3:
+                case (int)RichInk.RichInkView.Drawing:
                     e.Value = "Drawing"; 
                     break;
                 }
