@@ -150,16 +150,16 @@ namespace DayNotezPPC
 			{
 				// Centers the image. When pushed, it is shifted one pixel down and right to give a
 				// pressed look.
-				int width  = (this.Width - image.Width)/2;
-				int height = (this.Height - image.Height)/2;
+				int left   = (this.Width - image.Width)/2;
+				int top    = (this.Height - image.Height)/2;
 				Rectangle rect;
 				if(bPushed)
 				{
-					rect = new Rectangle(width + 1, height + 1, image.Width, image.Height);
+					rect = new Rectangle(left + 1, top + 1, image.Width, image.Height);
 				}
 				else
 				{
-					rect = new Rectangle(width, height, image.Width, image.Height);
+					rect = new Rectangle(left, top, image.Width, image.Height);
 				}
 				ImageAttributes attr = new ImageAttributes();
 				// The image's top-left pixel colour is drawn as transparent.

@@ -66,16 +66,16 @@ namespace DayNotezPPC
 			g.FillRectangle(brush, this.ClientRectangle);
 			// With no image the bevel closes in on the centre.
 			Size imageSize = (image != null) ? image.Size : Size.Empty;
-			int width  = (this.Width - imageSize.Width)/2;
-			int height = (this.Height - imageSize.Height)/2;
+			int left   = (this.Width - imageSize.Width)/2;
+			int top    = (this.Height - imageSize.Height)/2;
 
 			// Offsets the image by one pixel while the button is held down or latched.
 			if(bPushed || m_bButtonState)
 			{
-				width++;
-				height++;
+				left++;
+				top++;
 			}
-			Rectangle rect = new Rectangle(width, height, imageSize.Width, imageSize.Height);
+			Rectangle rect = new Rectangle(left, top, imageSize.Width, imageSize.Height);
 			if(image != null)
 			{
 				ImageAttributes attr = new ImageAttributes();
