@@ -47,12 +47,10 @@ namespace Dordenex.Updater
         //
         // Summary:
         //     Specifies enumerated constants used to retrieve directory paths to special folders.
+        //     The values are CSIDL constants passed straight to the native call, so they must not
+        //     be renumbered.
         public enum SpecialFolder : int
         {
-            /// <summary>
-            /// The values are CSIDL constants passed straight to the native call, so they must not
-            /// be renumbered.
-            /// </summary>
             Programs = 0x0002,  // e.g. \windows\Start Menu\Programs
             Personal = 0x0005,     // e.g. \My Documents
             Favorites = 0x0006,	    //e.g. \windows\Favorites
