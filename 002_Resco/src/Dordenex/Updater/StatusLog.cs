@@ -6,16 +6,14 @@ namespace Dordenex.Updater
 {
 	/// <summary>
 	/// Starts a log file of activity.
+	/// Each call opens the file in append mode and closes it again, so every line written so
+	/// far is on disk even if the program ends abruptly.
 	/// </summary>
 	public class StatusLog
 	{
 
 		#region static fields
 
-		/// <summary>
-		/// Each call opens the file in append mode and closes it again, so every line written so
-		/// far is on disk even if the program ends abruptly.
-		/// </summary>
 		private static bool			s_Enabled				= true;
 		private static bool			s_TraceEnabled			= false;
 		private static bool			s_PerformanceEnabled	= false;
