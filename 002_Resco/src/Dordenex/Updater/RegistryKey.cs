@@ -8,10 +8,10 @@ namespace Dordenex.Updater
     /// </summary>
     internal enum RootKeys : uint
     {
-		ClassesRoot=(uint)0x80000000,
-		CurrentUser=(uint)0x80000001,
-		LocalMachine=(uint)0x80000002,
-		Users=(uint)0x80000003
+		ClassesRoot=0x80000000,
+		CurrentUser=0x80000001,
+		LocalMachine=0x80000002,
+		Users=0x80000003
     }
 
 	/// <summary>
