@@ -364,8 +364,8 @@ namespace Dordenex.Updater
 
 		private void InitializeAdvancedListTemplates()
 		{
-			System.Drawing.Font normalFont = new System.Drawing.Font("Tahoma", (float)10, System.Drawing.FontStyle.Regular);
-			System.Drawing.Font boldFont = new System.Drawing.Font("Tahoma", (float)10, System.Drawing.FontStyle.Bold);
+			System.Drawing.Font normalFont = new System.Drawing.Font("Tahoma", 10, System.Drawing.FontStyle.Regular);
+			System.Drawing.Font boldFont = new System.Drawing.Font("Tahoma", 10, System.Drawing.FontStyle.Bold);
 			System.Drawing.Font fixedFont = new System.Drawing.Font("Courier New", 10, System.Drawing.FontStyle.Regular);
 
 			RowTemplate itemRT = new RowTemplate();
@@ -503,12 +503,12 @@ namespace Dordenex.Updater
 
 		public static int ScaleX(int x)
 		{
-			return (int)(((double)x) * s_ScaleX + 0.5);
+			return (int)(x * s_ScaleX + 0.5);
 		}
 
 		public static int ScaleY(int y)
 		{
-			return (int)(((double)y) * s_ScaleY + 0.5);
+			return (int)(y * s_ScaleY + 0.5);
 		}
 
 		public static bool IsHighResDisplay()
@@ -669,7 +669,7 @@ namespace Dordenex.Updater
 			if (objChecked is Boolean)
 			{
 				bool bChecked = (bool) objChecked;
-				bChecked = (bool) !bChecked;
+				bChecked = !bChecked;
 				row[sourceColumn] = bChecked;
 			}
 			else if (objChecked is CheckBoxCell.CheckState)
