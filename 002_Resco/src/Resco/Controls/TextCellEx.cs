@@ -421,8 +421,7 @@ namespace Resco.Controls
         // with the current culture.
         if(DTFI != null && data is DateTime)
         {
-          DateTimeFormatInfo dfi = (DateTimeFormatInfo)DTFI;
-          return String.Format(dfi, m_format, (DateTime)data);
+          return String.Format(DTFI, m_format, (DateTime)data);
         }
         else
           return String.Format(m_format, data);
