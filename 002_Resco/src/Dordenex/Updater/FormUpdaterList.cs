@@ -376,15 +376,15 @@ namespace Dordenex.Updater
 
 			// Bounds rectangle is relative to its parent (row, parent)
 			itemCheckBox.Bounds = new System.Drawing.Rectangle(0,3,16,16);
-			itemCheckBox.Name = UpdaterItem.Mapping[3];
-			itemCheckBox.CellSource.ColumnName = UpdaterItem.Mapping[3];
+			itemCheckBox.Name = UpdaterItem.Mapping[(int)UpdaterItem.ColIndices.Enabled];
+			itemCheckBox.CellSource.ColumnName = UpdaterItem.Mapping[(int)UpdaterItem.ColIndices.Enabled];
 			itemRT.CellTemplates.Add(itemCheckBox);
 
 			itemName.Alignment = Alignment.MiddleLeft;
 			itemName.Bounds = new System.Drawing.Rectangle(16,3,-1,16);
-			itemName.Name = UpdaterItem.Mapping[1];
+			itemName.Name = UpdaterItem.Mapping[(int)UpdaterItem.ColIndices.DisplayName];
 			itemName.TextFont = boldFont;
-			itemName.CellSource.ColumnName = UpdaterItem.Mapping[1];
+			itemName.CellSource.ColumnName = UpdaterItem.Mapping[(int)UpdaterItem.ColIndices.DisplayName];
 			itemRT.CellTemplates.Add(itemName);
 
 			string strPath = "Dordenex.Updater.Graphics." + (IsHighResDisplay()?@"VGA.":"Standard.");
@@ -404,17 +404,17 @@ namespace Dordenex.Updater
 
 			itemVersion.Alignment = Alignment.MiddleLeft;
 			itemVersion.Bounds = new System.Drawing.Rectangle(35,19,-1,16);
-			itemVersion.Name = UpdaterItem.Mapping[2];
+			itemVersion.Name = UpdaterItem.Mapping[(int)UpdaterItem.ColIndices.Version];
 			itemVersion.FormatString = "v{0}";
 			itemVersion.TextFont = fixedFont;
-			itemVersion.CellSource.ColumnName = UpdaterItem.Mapping[2];
+			itemVersion.CellSource.ColumnName = UpdaterItem.Mapping[(int)UpdaterItem.ColIndices.Version];
 			itemRT.CellTemplates.Add(itemVersion);
 
 			itemStatus.Alignment = Alignment.MiddleRight;
 			itemStatus.Bounds = new System.Drawing.Rectangle(53,19,-1,16);
 			itemStatus.ForeColor = Color.Maroon;
-			itemStatus.Name = UpdaterItem.Mapping[9];
-			itemStatus.CellSource.ColumnName = UpdaterItem.Mapping[9];
+			itemStatus.Name = UpdaterItem.Mapping[(int)UpdaterItem.ColIndices.StatusText];
+			itemStatus.CellSource.ColumnName = UpdaterItem.Mapping[(int)UpdaterItem.ColIndices.StatusText];
 			itemRT.CellTemplates.Add(itemStatus);
 			
 			itemRT.Height = 38;
@@ -580,7 +580,7 @@ namespace Dordenex.Updater
 		
 		private void updaterList_CellClick(object sender, CellEventArgs e)
 		{
-			if (UpdaterItem.Mapping[3] == e.Cell.Name)
+			if (UpdaterItem.Mapping[(int)UpdaterItem.ColIndices.Enabled] == e.Cell.Name)
 			{
 				SwitchCheck (e.DataRow, e.Cell.CellSource.ColumnName);
 			}
@@ -656,7 +656,7 @@ namespace Dordenex.Updater
 			case Keys.Enter:
 				if (m_UpdaterList.ActiveRowIndex >= 0)
 				{
-					SwitchCheck (m_UpdaterList.DataRows[m_UpdaterList.ActiveRowIndex], UpdaterItem.Mapping[3]);
+					SwitchCheck (m_UpdaterList.DataRows[m_UpdaterList.ActiveRowIndex], UpdaterItem.Mapping[(int)UpdaterItem.ColIndices.Enabled]);
 				}
 				break;
 			}
