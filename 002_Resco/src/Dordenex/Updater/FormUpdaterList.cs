@@ -588,7 +588,7 @@ namespace Dordenex.Updater
 			{
 				string strURL = e.DataRow[(int)UpdaterItem.ColIndices.ProductInfoUrl] as string;
 				string strURL2 = e.DataRow[(int)UpdaterItem.ColIndices.ProductChangeLogUrl] as string;
-				string strDependency = string.Empty;
+				string strLink = string.Empty;
 				if (null == strURL)
 				{
 					strURL = string.Empty;
@@ -600,16 +600,16 @@ namespace Dordenex.Updater
 				if (m_UpdaterList.DataRows.IndexOf(e.DataRow) > m_UpdaterList.DataRows.IndexOf(m_RowOtherAppsHeader))
 				{
 					//Transfer Queue. Change Log comes second.
-					strDependency = strURL != string.Empty? strURL : strURL2;
+					strLink = strURL != string.Empty? strURL : strURL2;
 				}
 				else
 				{
 					//Required Products & Installed Products. Change Log comes first.
-					strDependency = strURL2 != string.Empty? strURL2 : strURL;
+					strLink = strURL2 != string.Empty? strURL2 : strURL;
 				}
-				if (strDependency != string.Empty)
+				if (strLink != string.Empty)
 				{
-					CreateProcess("iexplore", strDependency, IntPtr.Zero, IntPtr.Zero, false, 0, IntPtr.Zero, IntPtr.Zero, IntPtr.Zero, IntPtr.Zero);
+					CreateProcess("iexplore", strLink, IntPtr.Zero, IntPtr.Zero, false, 0, IntPtr.Zero, IntPtr.Zero, IntPtr.Zero, IntPtr.Zero);
 				}
 			}
 			m_UpdaterList.ActiveRowIndex = e.RowIndex;
@@ -720,10 +720,10 @@ namespace Dordenex.Updater
 			}
 			if (Environment.OSVersion.Version.Major <= 4)
 			{
-				string[] iter = GetStorageCards(true);
-				if (1 < iter.Length)
+				string[] storageCards = GetStorageCards(true);
+				if (1 < storageCards.Length)
 				{
-					foreach (string card in iter)
+					foreach (string card in storageCards)
 					{
 						MenuItem subItem = new MenuItem();
 						subItem.Text = card;
@@ -1113,9 +1113,9 @@ namespace Dordenex.Updater
 			return state;
 		}
 
-		private AppInstallState DetectDordenexAppInstallState(string name, string version, bool isBeta)
+		private AppInstallState DetectDordenexAppInstallState(string regName, string version, bool isBeta)
 		{
-			RegistryKey	key = Registry.LocalMachine.OpenSubKey(NatSwRegKey + name);
+			RegistryKey	key = Registry.LocalMachine.OpenSubKey(NatSwRegKey + regName);
 			AppInstallState state = AppInstallState.NotInstalled;
 			if (null != key)
 			{
@@ -1753,24 +1753,24 @@ namespace Dordenex.Updater
 
 		private string GetInstallDestination()
 		{
-			string strTempDir = string.Empty;
+			string strDestDir = string.Empty;
 			foreach (MenuItem item in mitemLocation.MenuItems)
 			{
 				if (true == item.Checked)
 				{
 					if (item.Text != GetString("MainMemory"))
 					{
-						strTempDir = @"\" + item.Text + @"\";
+						strDestDir = @"\" + item.Text + @"\";
 					}
 					break;
 				}
 			}
-			return strTempDir;
+			return strDestDir;
 		}
 
 		private void DoInstallWork()
 		{
-			System.Collections.ArrayList alTempDirs = null;
+			System.Collections.ArrayList alDownloadFiles = null;
 			System.Collections.ArrayList alInstallDirs = null;
 			m_ActiveRow = null;
 			while (null == m_ActiveRow)
@@ -1818,13 +1818,13 @@ namespace Dordenex.Updater
 										Application.DoEvents();
 									}
 
-									if (null == alTempDirs)
+									if (null == alDownloadFiles)
 									{
-										alTempDirs = new System.Collections.ArrayList();
+										alDownloadFiles = new System.Collections.ArrayList();
 										alInstallDirs = new System.Collections.ArrayList();
 									}
 									
-									alTempDirs.Add(GetDownloadDirectory() + file);
+									alDownloadFiles.Add(GetDownloadDirectory() + file);
 									alInstallDirs.Add(GetInstallDestination() + ((string)(selRow[(int)UpdaterItem.ColIndices.InstallDir])));
 									// Shutdown DayNotez before installing framework or SQL components
 									string objName = selRow[(int)UpdaterItem.ColIndices.Name] as string;
@@ -1851,7 +1851,7 @@ namespace Dordenex.Updater
 						}
 					}
 				}
-				if (UpdaterItem.StatusEnum.DownloadComplete == m_CurrentState && null != alTempDirs && alTempDirs.Count > 0)
+				if (UpdaterItem.StatusEnum.DownloadComplete == m_CurrentState && null != alDownloadFiles && alDownloadFiles.Count > 0)
 				{	// No incomplete downloads active - install what we have now
 					if (null == m_Installer)
 					{
@@ -1878,7 +1878,7 @@ namespace Dordenex.Updater
 					if (!m_bInstallingUpdater)
 					{	// CeSetupEx starts installation and returns immediately
 						WriteRestartFile(); 
-						m_Installer.Install(alTempDirs, alInstallDirs);
+						m_Installer.Install(alDownloadFiles, alInstallDirs);
 					}
 					else
 					{	// Install the new updater executable
@@ -2030,7 +2030,7 @@ namespace Dordenex.Updater
 			{
 				string strURL = m_UpdaterList.SelectedRow[(int)UpdaterItem.ColIndices.ProductInfoUrl] as string;
 				string strURL2 = m_UpdaterList.SelectedRow[(int)UpdaterItem.ColIndices.ProductChangeLogUrl] as string;
-				string strDependency = string.Empty;
+				string strLink = string.Empty;
 				if (null == strURL)
 				{
 					strURL = string.Empty;
@@ -2042,16 +2042,16 @@ namespace Dordenex.Updater
 				if (m_UpdaterList.DataRows.IndexOf(m_UpdaterList.SelectedRow) > m_UpdaterList.DataRows.IndexOf(m_RowOtherAppsHeader))
 				{
 					//Transfer Queue. Change Log comes second.
-					strDependency = strURL != string.Empty? strURL : strURL2;
+					strLink = strURL != string.Empty? strURL : strURL2;
 				}
 				else
 				{
 					//Required Products & Installed Products. Change Log comes first.
-					strDependency = strURL2 != string.Empty? strURL2 : strURL;
+					strLink = strURL2 != string.Empty? strURL2 : strURL;
 				}
-				if (strDependency != string.Empty)
+				if (strLink != string.Empty)
 				{
-					CreateProcess("iexplore", strDependency, IntPtr.Zero, IntPtr.Zero, false, 0, IntPtr.Zero, IntPtr.Zero, IntPtr.Zero, IntPtr.Zero);
+					CreateProcess("iexplore", strLink, IntPtr.Zero, IntPtr.Zero, false, 0, IntPtr.Zero, IntPtr.Zero, IntPtr.Zero, IntPtr.Zero);
 				}
 			}
 		}
@@ -2425,8 +2425,8 @@ namespace Dordenex.Updater
 												MessageBoxButtons.YesNo, MessageBoxIcon.Error, MessageBoxDefaultButton.Button1);
 											if (dlgRes == DialogResult.Yes)
 											{	// Retry install from cached file if available
-												string cssFile = downloadFile.Remove(0, downloadFile.LastIndexOf('/')+1);
-												if (System.IO.File.Exists(GetDownloadDirectory() + cssFile))
+												string cabFile = downloadFile.Remove(0, downloadFile.LastIndexOf('/')+1);
+												if (System.IO.File.Exists(GetDownloadDirectory() + cabFile))
 												{	// Cab file is cached - resume install
 													status = UpdaterItem.StatusEnum.DownloadComplete;
 												}
@@ -2442,8 +2442,8 @@ namespace Dordenex.Updater
 										}
 										else if (status == UpdaterItem.StatusEnum.DownloadComplete)
 										{	// Check to see if download completed
-											string cssFile = downloadFile.Remove(0, downloadFile.LastIndexOf('/')+1);
-											if (System.IO.File.Exists(GetDownloadDirectory() + cssFile))
+											string cabFile = downloadFile.Remove(0, downloadFile.LastIndexOf('/')+1);
+											if (System.IO.File.Exists(GetDownloadDirectory() + cabFile))
 											{
 												status = UpdaterItem.StatusEnum.DownloadComplete;
 											}
