@@ -218,19 +218,19 @@ namespace Resco.Controls
 
       int iy = 0;
 
-      int curY;
+      int skippedLines;
       // When the layout starts above the visible area, whole lines above it are skipped. For
       // example, y -30 and lineHeight 13 skip 2 lines and leave y at -4.
       if(y < 0)
       {
-        curY = -y / lineHeight;
-        y += curY * lineHeight;
-        iy += curY;
+        skippedLines = -y / lineHeight;
+        y += skippedLines * lineHeight;
+        iy += skippedLines;
       }
 
       // Drawing stops once a line passes the bottom of the parent control, not the bottom of the
       // cell.
-      int cellBottom = Parent.Height;
+      int parentBottom = Parent.Height;
       while(iy < lineCount)
       {
         string line;
@@ -265,7 +265,7 @@ namespace Resco.Controls
 
         y += lineHeight;
 
-        if(y > cellBottom)
+        if(y > parentBottom)
           break;
 
         iy++;
