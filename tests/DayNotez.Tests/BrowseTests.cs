@@ -436,16 +436,16 @@ namespace DayNotez.Tests
 			var warnings = new List<string>();
 			Modal(() => Menu("mitemViewFiltersManage"), mgr =>
 			{
-				Click(mgr, "mitem2_Click");	// New
+				Click(mgr, "mitemNew_Click");	// New
 				Set(mgr, "tboxName", name);
 				Modal(() => Click(mgr, "cmdAdd_Click"), edit => { Set(edit, "tboxKeyword", "kw1"); edit.DialogResult = DialogResult.OK; });
-				Click(mgr, "mitem2_Click");
+				Click(mgr, "mitemNew_Click");
 				Set(mgr, "tboxName", name);
 				warnings = DayNotezApp.Answer(DialogResult.OK, () => Click(mgr, "cmdAdd_Click"));
 				Click(mgr, "mitemCancel_Click");
 				var names = (ListBox)DayNotezApp.Get(mgr, "lboxNameList");
 				names.SelectedIndex = names.FindStringExact(name);
-				Click(mgr, "mitem1_Click");	// Use
+				Click(mgr, "mitemUse_Click");	// Use
 			});
 			Assert.Contains(warnings, t => t.Contains(DayNotezForm.DnzGetString("FilterExist")));
 			Assert.Equal(new[] { "alpha one" }, Texts());
@@ -473,7 +473,7 @@ namespace DayNotez.Tests
 			{
 				var names = (ListBox)DayNotezApp.Get(mgr, "lboxNameList");
 				names.SelectedIndex = names.FindStringExact(name);
-				Modal(() => Click(mgr, "mitem3_Click"), edit => { type("tboxMatchText", "xyz")(edit); Click(edit, "cmdCancel_Click"); });
+				Modal(() => Click(mgr, "mitemEdit_Click"), edit => { type("tboxMatchText", "xyz")(edit); Click(edit, "cmdCancel_Click"); });
 				mgr.DialogResult = DialogResult.OK;
 			});
 			Modal(() => Menu("mitemViewFiltersQuickFilter"), f => { type("tboxKeyword", "kw1")(f); f.DialogResult = DialogResult.OK; });

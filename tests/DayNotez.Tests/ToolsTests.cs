@@ -98,7 +98,7 @@ namespace DayNotez.Tests
 		static void Rename(Form form, string name, string newName)
 		{
 			Select(form, name);
-			Click(form, "mitem4_Click");
+			Click(form, "mitemRename_Click");
 			Name(form, newName);
 			Click(form, "cmdRename_Click");
 		}
@@ -113,7 +113,7 @@ namespace DayNotez.Tests
 				{
 					foreach (string n in new[] { a, b, d, e })
 					{
-						Click(f, "mitem2_Click");
+						Click(f, "mitemNew_Click");
 						Name(f, n);
 						Click(f, "cmdAdd_Click");
 					}
@@ -143,7 +143,7 @@ namespace DayNotez.Tests
 				{
 					Rename(f, b, c);
 					Select(f, c);
-					Click(f, "mitem5_Click");
+					Click(f, "mitemDelete_Click");
 					f.DialogResult = DialogResult.OK;
 				}),
 				DialogResult.Yes);
@@ -160,7 +160,7 @@ namespace DayNotez.Tests
 				{
 					Rename(f, d, e);
 					Select(f, e);
-					Click(f, "mitem5_Click");
+					Click(f, "mitemDelete_Click");
 					f.DialogResult = DialogResult.OK;
 				}),
 				DialogResult.Yes, DialogResult.Yes);
@@ -177,7 +177,7 @@ namespace DayNotez.Tests
 			Drive(() => Click(main, "mitemToolsTemplates_Click"),
 				(Action<Form>)(f =>
 				{
-					Click(f, "mitem2_Click");
+					Click(f, "mitemNew_Click");
 					Name(f, name);
 					Click(f, "cmdAdd_Click");
 				}),
@@ -237,7 +237,7 @@ namespace DayNotez.Tests
 				(Action<Form>)(f =>
 				{
 					Select(f, renamed);
-					Click(f, "mitem5_Click");
+					Click(f, "mitemDelete_Click");
 					f.DialogResult = DialogResult.OK;
 				}),
 				DialogResult.Yes);
@@ -252,7 +252,7 @@ namespace DayNotez.Tests
 			Drive(() => Click(m_App.Main, "mitemToolsTemplates_Click"),
 				(Action<Form>)(f =>
 				{
-					Click(f, "mitem2_Click");
+					Click(f, "mitemNew_Click");
 					Name(f, name);
 					// The title bar's ok (WM_CLOSE) while the name is typed: it adds the template.
 					f.Close();

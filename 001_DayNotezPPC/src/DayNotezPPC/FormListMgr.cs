@@ -81,11 +81,11 @@ namespace DayNotezPPC
 		private System.Windows.Forms.ListBox lboxNameList;
 		private System.Windows.Forms.MainMenu mainMenu1;
 		private System.Windows.Forms.MainMenu menuAddRename;
-		protected System.Windows.Forms.MenuItem mitem1;
-		protected System.Windows.Forms.MenuItem mitem2;
-		protected System.Windows.Forms.MenuItem mitem3;
-		protected System.Windows.Forms.MenuItem mitem4;
-		protected System.Windows.Forms.MenuItem mitem5;
+		protected System.Windows.Forms.MenuItem mitemUse;
+		protected System.Windows.Forms.MenuItem mitemNew;
+		protected System.Windows.Forms.MenuItem mitemEdit;
+		protected System.Windows.Forms.MenuItem mitemRename;
+		protected System.Windows.Forms.MenuItem mitemDelete;
 		private System.Windows.Forms.MenuItem mitemCancel;
 		
 		ArrayList	m_DeletedIdList;
@@ -137,11 +137,11 @@ namespace DayNotezPPC
 			this.lboxNameList = new System.Windows.Forms.ListBox();
 			this.inputPanel1 = OpenNETCF.WindowsCE.Forms.InputPanelEx2.GetPanel;
 			this.mainMenu1 = new System.Windows.Forms.MainMenu();
-			this.mitem1 = new System.Windows.Forms.MenuItem();
-			this.mitem2 = new System.Windows.Forms.MenuItem();
-			this.mitem3 = new System.Windows.Forms.MenuItem();
-			this.mitem4 = new System.Windows.Forms.MenuItem();
-			this.mitem5 = new System.Windows.Forms.MenuItem();
+			this.mitemUse = new System.Windows.Forms.MenuItem();
+			this.mitemNew = new System.Windows.Forms.MenuItem();
+			this.mitemEdit = new System.Windows.Forms.MenuItem();
+			this.mitemRename = new System.Windows.Forms.MenuItem();
+			this.mitemDelete = new System.Windows.Forms.MenuItem();
 			this.labelName = new System.Windows.Forms.Label();
 			this.cmdAdd = new System.Windows.Forms.Button();
 			this.cmdRename = new System.Windows.Forms.Button();
@@ -175,30 +175,30 @@ namespace DayNotezPPC
 			this.inputPanel1.EnabledChanged += new System.EventHandler(this.inputPanel1_EnabledChanged);
 			this.inputPanel1.InputMethodChanged += new System.EventHandler(this.inputPanel1_InputMethodChanged);
 			// 
-			// mitem1
+			// mitemUse
 			// 
-			this.mitem1.Text = "&Use";
-			this.mitem1.Click += new System.EventHandler(this.mitem1_Click);
+			this.mitemUse.Text = "&Use";
+			this.mitemUse.Click += new System.EventHandler(this.mitemUse_Click);
 			// 
-			// mitem2
+			// mitemNew
 			// 
-			this.mitem2.Text = "&New";
-			this.mitem2.Click += new System.EventHandler(this.mitem2_Click);
+			this.mitemNew.Text = "&New";
+			this.mitemNew.Click += new System.EventHandler(this.mitemNew_Click);
 			// 
-			// mitem3
+			// mitemEdit
 			// 
-			this.mitem3.Text = "&Edit";
-			this.mitem3.Click += new System.EventHandler(this.mitem3_Click);
+			this.mitemEdit.Text = "&Edit";
+			this.mitemEdit.Click += new System.EventHandler(this.mitemEdit_Click);
 			// 
-			// mitem4
+			// mitemRename
 			// 
-			this.mitem4.Text = "&Rename";
-			this.mitem4.Click += new System.EventHandler(this.mitem4_Click);
+			this.mitemRename.Text = "&Rename";
+			this.mitemRename.Click += new System.EventHandler(this.mitemRename_Click);
 			// 
-			// mitem5
+			// mitemDelete
 			// 
-			this.mitem5.Text = "&Delete";
-			this.mitem5.Click += new System.EventHandler(this.mitem5_Click);
+			this.mitemDelete.Text = "&Delete";
+			this.mitemDelete.Click += new System.EventHandler(this.mitemDelete_Click);
 			// 
 			// labelName
 			// 
@@ -894,9 +894,9 @@ namespace DayNotezPPC
 					
 					// Adjust the menu items
 					mainMenu1.MenuItems.Clear();
-					mainMenu1.MenuItems.Add(mitem2);
-					mainMenu1.MenuItems.Add(mitem4);
-					mainMenu1.MenuItems.Add(mitem5);
+					mainMenu1.MenuItems.Add(mitemNew);
+					mainMenu1.MenuItems.Add(mitemRename);
+					mainMenu1.MenuItems.Add(mitemDelete);
 
 					m_DialogTitle = GetString("DlgTitleEditCat");
 					
@@ -927,11 +927,11 @@ namespace DayNotezPPC
 					
 					// Adjust the menu items
 					mainMenu1.MenuItems.Clear();
-					mainMenu1.MenuItems.Add(mitem1);
-					mainMenu1.MenuItems.Add(mitem2);
-					mainMenu1.MenuItems.Add(mitem3);
-					mainMenu1.MenuItems.Add(mitem4);
-					mainMenu1.MenuItems.Add(mitem5);
+					mainMenu1.MenuItems.Add(mitemUse);
+					mainMenu1.MenuItems.Add(mitemNew);
+					mainMenu1.MenuItems.Add(mitemEdit);
+					mainMenu1.MenuItems.Add(mitemRename);
+					mainMenu1.MenuItems.Add(mitemDelete);
 					
 					m_UseFilter = FilterIdNoFilter;
 
@@ -962,10 +962,10 @@ namespace DayNotezPPC
 					
 					// Adjust the menu items
 					mainMenu1.MenuItems.Clear();
-					mainMenu1.MenuItems.Add(mitem2);
-					mainMenu1.MenuItems.Add(mitem3);
-					mainMenu1.MenuItems.Add(mitem4);
-					mainMenu1.MenuItems.Add(mitem5);
+					mainMenu1.MenuItems.Add(mitemNew);
+					mainMenu1.MenuItems.Add(mitemEdit);
+					mainMenu1.MenuItems.Add(mitemRename);
+					mainMenu1.MenuItems.Add(mitemDelete);
 					
 					m_DialogTitle = GetString("DlgTitleEditTemplate");
 					labelName.Text = GetString("TemplatePrompt");
@@ -1127,7 +1127,7 @@ namespace DayNotezPPC
 			FormListMgr_PositionControls();
 		}
 		
-		private void mitem1_Click(object sender, System.EventArgs e)
+		private void mitemUse_Click(object sender, System.EventArgs e)
 		{
 			if (lboxNameList.SelectedIndex != -1)
 			{
@@ -1142,7 +1142,7 @@ namespace DayNotezPPC
 			}			
 		}
 		
-		private void mitem2_Click(object sender, System.EventArgs e)
+		private void mitemNew_Click(object sender, System.EventArgs e)
 		{
 			switch (m_ListType)
 			{
@@ -1166,7 +1166,7 @@ namespace DayNotezPPC
 			EnableMenus();
 		}
 		
-		private void mitem3_Click(object sender, System.EventArgs e)
+		private void mitemEdit_Click(object sender, System.EventArgs e)
 		{
 			if (lboxNameList.SelectedIndex != -1)
 			{
@@ -1204,7 +1204,7 @@ namespace DayNotezPPC
 			}
 		}
 		
-		private void mitem4_Click(object sender, System.EventArgs e)
+		private void mitemRename_Click(object sender, System.EventArgs e)
 		{
 			if (lboxNameList.SelectedIndex != -1)
 			{
@@ -1245,7 +1245,7 @@ namespace DayNotezPPC
 			                MessageBoxDefaultButton.Button1);
 		}
 		
-		private void mitem5_Click(object sender, System.EventArgs e)
+		private void mitemDelete_Click(object sender, System.EventArgs e)
 		{
 			if (lboxNameList.SelectedIndex != -1)
 			{
