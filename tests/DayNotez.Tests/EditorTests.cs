@@ -341,9 +341,9 @@ namespace DayNotez.Tests
 				Assert.Equal("http://www.example.com " + date + " see see", ((RichTextBox)ink).Text);
 				Click(form, "mitemEditSelectAll_Click");
 				Assert.Equal(ink.TextLength, ((RichTextBox)ink).SelectedText.Length);
-				Click(form, "mitemViewVerticalScroll_Click");
+				Click(form, "mitemViewWordWrap_Click");
 				Assert.False(ink.WordWrap);
-				Click(form, "mitemViewVerticalScroll_Click");
+				Click(form, "mitemViewWordWrap_Click");
 				Assert.True(ink.WordWrap);
 			});
 			Assert.Equal("http://www.example.com " + date + " see see", Column(id, "NoteText"));

@@ -652,7 +652,7 @@ namespace DayNotezPPC
 			// 
 			this.mitemViewWordWrap.Checked = true;
 			this.mitemViewWordWrap.Text = "Word Wrap";
-			this.mitemViewWordWrap.Click += new EventHandler(this.mitemViewVerticalScroll_Click);
+			this.mitemViewWordWrap.Click += new EventHandler(this.mitemViewWordWrap_Click);
 			// 
 			// mitemViewVoiceRecordBar
 			// 
@@ -1295,7 +1295,7 @@ namespace DayNotezPPC
 			SetSipState();
 		}
 
-		private void mitemViewVerticalScroll_Click(object sender, EventArgs e)
+		private void mitemViewWordWrap_Click(object sender, EventArgs e)
 		{
 			// Wrapping to the window turns off by going to WrapToPage, and back on again.
 			this.richInk1.WrapMode = this.richInk1.WrapMode == RichInk.RichInkWrapMode.WrapToWindow ?
