@@ -11,7 +11,7 @@ using static DayNotez.Tests.DayNotezApp;
 namespace DayNotez.Tests
 {
 	/// <summary>
-	/// Browsing the list (jobs J19-J29): notes of their own category, on days of their own, so
+	/// Browsing the list: notes of their own category, on days of their own, so
 	/// the category filter keeps other tests' notes out of the way.
 	/// </summary>
 	[Collection("DayNotez")]

@@ -9,7 +9,7 @@ using static DayNotez.Tests.DayNotezApp;
 namespace DayNotez.Tests
 {
 	/// <summary>
-	/// The note editor's text, formatting and views (jobs J13-J15): the editor is opened as the
+	/// The note editor's text, formatting and views: the editor is opened as the
 	/// main form opens it (New, or a tapped row), worked while its modal loop runs, then closed.
 	/// </summary>
 	[Collection("DayNotez")]
