@@ -436,7 +436,7 @@ namespace DayNotez.Tests
 			var warnings = new List<string>();
 			Modal(() => Menu("mitemViewFiltersManage"), mgr =>
 			{
-				Click(mgr, "mitemNew_Click");	// New
+				Click(mgr, "mitemNew_Click");
 				Set(mgr, "tboxName", name);
 				Modal(() => Click(mgr, "cmdAdd_Click"), edit => { Set(edit, "tboxKeyword", "kw1"); edit.DialogResult = DialogResult.OK; });
 				Click(mgr, "mitemNew_Click");
@@ -445,7 +445,7 @@ namespace DayNotez.Tests
 				Click(mgr, "mitemCancel_Click");
 				var names = (ListBox)DayNotezApp.Get(mgr, "lboxNameList");
 				names.SelectedIndex = names.FindStringExact(name);
-				Click(mgr, "mitemUse_Click");	// Use
+				Click(mgr, "mitemUse_Click");
 			});
 			Assert.Contains(warnings, t => t.Contains(DayNotezForm.DnzGetString("FilterExist")));
 			Assert.Equal(new[] { "alpha one" }, Texts());
